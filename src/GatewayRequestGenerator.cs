@@ -1,0 +1,7 @@
+public static class GatewayRequestGenerator
+{
+    public static IGateWayRequest GenerateRequest()
+    {
+        return new GatewayWebRequest();
+    }
+}

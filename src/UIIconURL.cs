@@ -1,0 +1,63 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Norvanor.UI;
+
+[RequireComponent(typeof(RawImage))]
+public class UIIconURL : UIURLImage
+{
+    private void Awake()
+    {
+        OnImageReady += OnGetImage;
+    }
+
+    private void OnDestroy()
+    {
+        OnImageReady -= OnGetImage;
+    }
+
+    private void OnEnable()
+    {
+        var holder = GetComponentInParent<UIStreamItemView>();
+        OnClipChange(holder.Clip);
+        holder.OnClipChanged.AddListener(OnClipChange);
+        FixAspectRatio();
+    }
+
+    private void OnDisable()
+    {
+        var holder = GetComponentInParent<UIStreamItemView>();
+        holder?.OnClipChanged.RemoveListener(OnClipChange);
+    }
+
+    private void OnClipChange(Clip c)
+    {
+        LoadImage(c.overlay?.infobar?.icon, "icons/" + c.id, false);
+    }
+
+    private void OnGetImage(Texture2D texture)
+    {
+        GetComponent<RawImage>().texture = texture;
+        FixAspectRatio();
+    }
+
+    private void FixAspectRatio()
+    {
+        if (GetComponent<RawImage>().texture == null)
+        {
+            return;
+        }
+
+        float ratio = (float) GetComponent<RawImage>().texture.width / (float) GetComponent<RawImage>().texture.height;
+        var tmp = GetComponent<RectTransform>().sizeDelta;
+        if (ratio > 1f)
+        {
+            tmp = new Vector2(tmp.x, tmp.y / ratio);
+        }
+        else
+        {
+            tmp = new Vector2(tmp.x * ratio, tmp.y);
+        }
+
+        GetComponent<RectTransform>().sizeDelta = tmp;
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using Framework.UI;
+
+[ExecuteInEditMode]
+public class UIStreamItemViewEditorHelper : MonoBehaviour
+{
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+using Norvanor.Player;
+
+public class VideoPlayerUtils : Singleton<VideoPlayerUtils>
+{
+  public Material NewVideoMaterialInstance => Instantiate(videoMaterial);
+
+  private IPlayer VideoPlayerPrefab => AndroidPrefabItem;
+  public IPlayer NewPlayerInstance => Instantiate(VideoPlayerPrefab, transform);
+
+  [SerializeField] private Material videoMaterial;
+  [SerializeField] private IPlayer EditorPrefabItem;
+  [SerializeField] private IPlayer AndroidPrefabItem;
+}

@@ -1,0 +1,9 @@
+using SRF;
+using Framework.UI;
+
+namespace Welratra.UI.BackendError
+{
+    public class UIWelratraErrorViewController : UIViewController
+    {
+    }
+}

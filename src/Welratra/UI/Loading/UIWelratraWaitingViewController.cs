@@ -1,0 +1,5 @@
+namespace Welratra.UI.Loading {
+    public class UIWelratraWaitingViewController : Framework.UI.UIViewController
+    {
+    }
+}

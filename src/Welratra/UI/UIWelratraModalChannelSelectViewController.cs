@@ -1,0 +1,9 @@
+using Framework.UI;
+
+namespace Welratra.UI
+{
+
+    public class UIWelratraModalChannelSelectViewController : UIModalChannelSelectViewController
+    {
+    }
+}
