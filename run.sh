@@ -1,0 +1,12 @@
+#!/usr/bin/env bash
+# Starts the backend stand-in and the host together; the host reads commands on stdin (see README.md).
+set -e
+cd "$(dirname "$0")"
+dotnet build Welratra.slnx -v q -nologo >&2
+export BACKEND_PORT="${BACKEND_PORT:-8765}"
+export STANDIN_URL_MAP="${STANDIN_URL_MAP:-https://api.backend.example=http://127.0.0.1:$BACKEND_PORT,https://media.backend.example=http://127.0.0.1:$BACKEND_PORT/media,https://upload.backend.example=http://127.0.0.1:$BACKEND_PORT/upload}"
+dotnet stubs/Backend/bin/Debug/net10.0/Backend.dll >&2 &
+backend=$!
+trap 'kill $backend 2>/dev/null' EXIT
+for _ in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/$BACKEND_PORT) 2>/dev/null && break; sleep 0.1; done
+dotnet host/bin/Debug/net10.0/Host.dll

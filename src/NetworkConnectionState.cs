@@ -1,0 +1,17 @@
+/*
+ * What the backend handshake says of the service.
+ */
+public enum NetworkConnectionState
+{
+    unreachable = 0,
+    healthy,
+    banned,
+    downForMaintenance,
+    updateRequired,
+    appConfigurationError,
+    fetchAppConfiguration,
+    healthProblem,
+    connectionError,
+    serverError,
+    maintenance
+}

@@ -1,0 +1,10 @@
+/*
+ * string.IsNullOrEmpty as an extension method.
+ */
+public static class StringExtensions
+{
+    public static bool IsNullOrEmpty(this string value)
+    {
+        return string.IsNullOrEmpty(value);
+    }
+}

@@ -1,0 +1,8 @@
+/*
+ * Outcome of a plain web request: FAIL on a network or HTTP error, else OK.
+ */
+public enum WebRequestStatus
+{
+    OK,
+    FAIL
+}

@@ -1,0 +1,12 @@
+namespace Welratra.FontData
+{
+    /*
+     * The three weights of the build's font set.
+     */
+    public enum FontType
+    {
+        Light = 0,
+        Regular = 1,
+        Bold = 2
+    }
+}

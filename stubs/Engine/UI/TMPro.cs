@@ -1,0 +1,34 @@
+// Stand-in for TextMesh Pro (TMPro): TMP_Text/TextMeshProUGUI, TMP_FontAsset and TMP_InputField, for the .NET build.
+using System;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public class TMP_FontAsset : ScriptableObject { }
+
+    public abstract class TMP_Text : MaskableGraphic
+    {
+        [SerializeField] protected string m_text = "";
+        [SerializeField] protected TMP_FontAsset m_fontAsset;
+        public virtual string text { get => m_text; set => m_text = value; }
+        public TMP_FontAsset font { get => m_fontAsset; set => m_fontAsset = value; }
+    }
+
+    public class TextMeshProUGUI : TMP_Text { }
+
+    public class TMP_InputField : StandInTextInput
+    {
+        [Serializable] public class SubmitEvent : UnityEvent<string> { }
+        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
+
+        [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+        [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
+
+        public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
+        protected override UnityEvent<string> ChangedEvent => m_OnValueChanged;
+        protected override UnityEvent<string> EndEditEvent => m_OnEndEdit;
+    }
+}

@@ -1,0 +1,56 @@
+using Host;
+using StandIn;
+using Xunit;
+
+namespace Tests
+{
+    // The app starts: the hello handshake, and what each answer of the backend does to it.
+    public class StartUpTests : HostTest
+    {
+        string m_RequestedScene;
+
+        public StartUpTests(BackendFixture fixture) : base(fixture)
+        {
+        }
+
+        void Start()
+        {
+            Scenes.BuildPreloader();
+            Engine.SceneBuilder = name => { m_RequestedScene = name; return true; };
+        }
+
+        [Fact]
+        public void HelloIsAnsweredAndThePreloaderAsksForTheMainScene()
+        {
+            Start();
+            Assert.True(Engine.RunUntil(() => m_RequestedScene != null));
+
+            Assert.Equal(Scenes.MAIN, m_RequestedScene);
+            Assert.Equal(NetworkConnectionState.healthy, NetworkConnection.Instance.state);
+            Assert.Contains(NetworkConnection.Signature, Backend.Signatures);
+
+            // The next call carries the decrypted signature: the backend refuses any other.
+            string[] countries = null;
+            Error error = null;
+            CommService.GetSupportedCountries((c, e) => { countries = c; error = e; });
+            Assert.True(Engine.RunUntil(() => countries != null || error != null));
+            Assert.NotEmpty(countries);
+        }
+
+        [Theory]
+        [InlineData("maintenance", NetworkConnectionState.downForMaintenance)]
+        [InlineData("update", NetworkConnectionState.updateRequired)]
+        [InlineData("banned", NetworkConnectionState.banned)]
+        [InlineData("garbage", NetworkConnectionState.unreachable)]
+        public void AnUnhealthyHelloKeepsThePreloader(string mode, NetworkConnectionState state)
+        {
+            Backend.Mode = mode;
+            Start();
+            Engine.RunFor(2f);
+
+            Assert.Equal(state, NetworkConnection.Instance.state);
+            Assert.False(NetworkConnection.Instance.IsReady);
+            Assert.Null(m_RequestedScene);
+        }
+    }
+}
