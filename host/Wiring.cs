@@ -25,7 +25,7 @@ namespace Host
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.IsPublic ? !field.IsNotSerialized : field.IsDefined(typeof(SerializeField), true))
+                    if (field.IsPublic ? !field.IsDefined(typeof(NonSerializedAttribute)) : field.IsDefined(typeof(SerializeField), true))
                     {
                         yield return field;
                     }
@@ -137,7 +137,7 @@ namespace Host
             }
             if (type == typeof(Sprite))
             {
-                return Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+                return new Sprite { name = field.Name };
             }
             if (type == typeof(Material))
             {
