@@ -36,7 +36,7 @@ namespace Host
                     {
                         break;
                     }
-                    Run(0.2f);
+                    Run(0.5f);
                 }
                 else if (lines.IsCompleted)
                 {

@@ -114,10 +114,11 @@ namespace Host
         static UnityEngine.Object Resolve(Component owner, FieldInfo field)
         {
             Type type = field.FieldType;
-            Component shared = Shared.Find(c => c != null && c != owner && type.IsInstanceOfType(c));
-            if (shared != null)
+            List<Component> shared = Shared.FindAll(c => c != null && c != owner && type.IsInstanceOfType(c));
+            if (shared.Count > 0 || typeof(Framework.UI.UIViewController).IsAssignableFrom(type))
             {
-                return shared;
+                // several of that type: the scene says which
+                return shared.Count == 1 ? shared[0] : null;
             }
             if (type == typeof(GameObject))
             {

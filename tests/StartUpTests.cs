@@ -1,5 +1,8 @@
 using Host;
 using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using Welratra.UI.Preloader;
 using Xunit;
 
 namespace Tests
@@ -23,10 +26,12 @@ namespace Tests
         public void HelloIsAnsweredAndThePreloaderAsksForTheMainScene()
         {
             Start();
+            Text infoText = InfoText();
             Assert.True(Engine.RunUntil(() => m_RequestedScene != null));
 
             Assert.Equal(Scenes.MAIN, m_RequestedScene);
             Assert.Equal(NetworkConnectionState.healthy, NetworkConnection.Instance.state);
+            Assert.False(infoText.enabled);
             Assert.Contains(NetworkConnection.Signature, Backend.Signatures);
 
             // The next call carries the decrypted signature: the backend refuses any other.
@@ -38,11 +43,11 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("maintenance", NetworkConnectionState.downForMaintenance)]
-        [InlineData("update", NetworkConnectionState.updateRequired)]
-        [InlineData("banned", NetworkConnectionState.banned)]
-        [InlineData("garbage", NetworkConnectionState.unreachable)]
-        public void AnUnhealthyHelloKeepsThePreloader(string mode, NetworkConnectionState state)
+        [InlineData("maintenance", NetworkConnectionState.downForMaintenance, true)]
+        [InlineData("update", NetworkConnectionState.updateRequired, true)]
+        [InlineData("banned", NetworkConnectionState.banned, true)]
+        [InlineData("garbage", NetworkConnectionState.unreachable, false)]
+        public void AnUnhealthyHelloKeepsThePreloader(string mode, NetworkConnectionState state, bool technicalError)
         {
             Backend.Mode = mode;
             Start();
@@ -51,6 +56,12 @@ namespace Tests
             Assert.Equal(state, NetworkConnection.Instance.state);
             Assert.False(NetworkConnection.Instance.IsReady);
             Assert.Null(m_RequestedScene);
+            Assert.Equal(technicalError, InfoText().enabled);
+        }
+
+        static Text InfoText()
+        {
+            return (Text)Wiring.Get(Object.FindObjectOfType<UIWelratraPreloaderView>(), "infoText");
         }
     }
 }

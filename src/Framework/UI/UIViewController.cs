@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Framework.Responders;
+using Framework.EventSystems;
 
 namespace Framework.UI
 {

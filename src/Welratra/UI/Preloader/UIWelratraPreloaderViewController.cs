@@ -47,9 +47,9 @@ namespace Welratra.UI.Preloader
             {
                 switch (state)
                 {
-                    case NetworkConnectionState.appConfigurationError:
-                    case NetworkConnectionState.fetchAppConfiguration:
-                    case NetworkConnectionState.healthProblem:
+                    case NetworkConnectionState.banned:
+                    case NetworkConnectionState.downForMaintenance:
+                    case NetworkConnectionState.updateRequired:
                         Debug.LogWarning(string.Format("NetworkConnectionState: {0}", (object)NetworkConnection.Instance.state));
                         PreloaderModel.Instance.OnTechnicalError.Invoke(true);
                         return;

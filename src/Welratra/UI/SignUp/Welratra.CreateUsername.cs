@@ -43,7 +43,7 @@ namespace Welratra.UI.SignUp
             }
         }
 
-        private void OnResponseReceived(Welratra.Error error)
+        private void OnResponseReceived(Error error)
         {
             m_LoginButton.interactable = true;
             if (error != null)

@@ -41,7 +41,7 @@ namespace Welratra.UI.SignUp
             Singleton<NetworkConnection>.Instance.OnReady += OnReadyStatus;
         }
 
-        private void OnResponseReceived(Welratra.Error error)
+        private void OnResponseReceived(Error error)
         {
             Debug.Log("UIWelratraLoadingViewController.OnResponseReceived(), error: " + error);
             SimpleSingleton<LoginRequestModel>.Instance.onResponseReceived -= OnResponseReceived;
@@ -51,9 +51,9 @@ namespace Welratra.UI.SignUp
         {
             switch (Singleton<NetworkConnection>.Instance.state)
             {
-                case NetworkConnectionState.connectionError:
-                case NetworkConnectionState.serverError:
-                case NetworkConnectionState.maintenance:
+                case NetworkConnectionState.banned:
+                case NetworkConnectionState.updateRequired:
+                case NetworkConnectionState.downForMaintenance:
                     ParentViewController.Show(m_ErrorViewController, UITransitionStyle.UseEditorValue, UIPresentationStyle.None);
                     SimpleSingleton<BackendErrorModel>.Instance.SetConnectionErrorState(Singleton<NetworkConnection>.Instance.state);
                     Singleton<NetworkConnection>.Instance.OnReady -= OnReadyStatus;

@@ -57,7 +57,7 @@ namespace Welratra.UI.SignUp
             Singleton<FacebookManager>.Instance.Init(null);
         }
 
-        private void OnResponseReceived(Welratra.Error error)
+        private void OnResponseReceived(Error error)
         {
             SimpleSingleton<LoginRequestModel>.Instance.onResponseReceived -= OnResponseReceived;
             if (error == null)
