@@ -4,15 +4,23 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using Framework.Animate;
+using Framework.Interaction;
 using Framework.UI;
+using Framework.Video;
+using Norvanor.Player;
+using Norvanor.UI;
 using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using StandIn;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 using Welratra.FontData;
 using Welratra.Helper;
+using Welratra.UI;
+using Welratra.UI.ChannelSelection;
 using Welratra.UI.Preloader;
 
 namespace Host
@@ -89,8 +97,10 @@ namespace Host
                 }
                 GameObject canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
                 BuildWindow(canvas);
+                BuildStream(services, canvas);
                 Wiring.Wire(services);
                 Wiring.Wire(canvas);
+                SignIn(canvas);
             }
             return true;
         }
@@ -169,6 +179,7 @@ namespace Host
             { "UIWelratraEditPhoneConfirmationViewController", "UIWelratraPhoneNumberConfimationView" },
             { "UIWelratraProfilePhotoViewController", "UIWelratraProfileOptionsView" },
             { "UIWelratraModalChannelSelectViewController", "UIWelratraChannelSelectionView" },
+            { "UIWelratraDialogBoxViewController", "UIWelratraDialogBoxView" },
         };
 
         // A button for each action id that the handler switches on, named after the id.
@@ -193,6 +204,234 @@ namespace Host
                     Wiring.Child(parent, id, typeof(RectTransform), typeof(UIAction)).GetComponent<UIAction>().Id = id;
                 }
             }
+        }
+
+        // ---- The clip stream: the video players' pool, the stream view with its item pool, the channel selections'
+        // tuners, the toolbar with the channel icon, and the one-shot channel animation. Templates are asset objects,
+        // kept inactive so that their clones wake when shown with their data.
+
+        static void BuildStream(GameObject services, GameObject canvas)
+        {
+            GameObject player = Engine.CreatePrefab("WDEditorPlayer");
+            player.AddComponent<WDEditorPlayer>();
+            VideoPlayerPool videoPool = Wiring.Child(services, "VideoPlayerPool", typeof(VideoPlayerPool)).GetComponent<VideoPlayerPool>();
+            Wiring.Set(videoPool, "EditorPrefabItem", player.GetComponent<WDEditorPlayer>());
+
+            UIWelratraMasterPlayerViewController master = Wiring.Shared.OfType<UIWelratraMasterPlayerViewController>().Single();
+            GameObject view = master.RootView.gameObject;
+            // the item pool first, so that it has its items when the stream view wakes to a session
+            GameObject stream = Wiring.Child(view, "UIStreamView", typeof(RectTransform), typeof(UIStreamItemPool), typeof(UIStreamView));
+            stream.GetComponent<UIStreamItemPool>().PrefabItem = StreamItemTemplate();
+            Wiring.Set(master.RootView, "m_PoolStreamRoot", stream.transform);
+
+            GameObject selection = Wiring.Child(view, "InViewChannelSelection", typeof(RectTransform), typeof(CanvasGroup), typeof(UIWelratraChannelSelectionView), typeof(AnimateBase));
+            selection.SetActive(false);
+            Wiring.Set(master.RootView, "m_InViewChannelSelection", selection.GetComponent<UIWelratraChannelSelectionView>());
+            GameObject toolbar = Wiring.Child(view, "ToolBar", typeof(RectTransform), typeof(CanvasGroup), typeof(UIFadeAnim));
+            toolbar.GetComponent<UIFadeAnim>().UICanvas = toolbar.GetComponent<CanvasGroup>();
+            Wiring.Set(master.RootView, "m_ToolBar", toolbar);
+            URLImage(Wiring.Child(toolbar, "ChannelIcon", typeof(RectTransform), typeof(RawImage), typeof(UICurrentBranchIcon)));
+
+            UIViewController oneShot = Controller(master.transform.parent.gameObject, typeof(UIViewController), typeof(UIView));
+            oneShot.name = "OneShotAnimationViewController";
+            GameObject animation = Wiring.Child(oneShot.RootView.gameObject, "ChannelAnimation", typeof(RectTransform), typeof(RawImage), typeof(UIChannelOneShotAnimation));
+            URLImage(animation);
+            UnityEvent done = new UnityEvent();
+            done.AddListener(() => oneShot.Dismiss());
+            Wiring.Set(animation.GetComponent<UIChannelOneShotAnimation>(), "OnComplete", done);
+            Wiring.Set(master, "m_OneShotAnimationVC", oneShot);
+
+            foreach (Component holder in canvas.GetComponentsInChildren<Component>(true))
+            {
+                Tuners(holder);
+            }
+        }
+
+        // A stream item with the parts the item view and its player handler reach: the video surface (a tap there
+        // plays and pauses), the thumbnail, and the fading controls: clip and publisher names, the publisher's button,
+        // the provider's button, the time slider and the play toggle.
+        static UIStreamItemView StreamItemTemplate()
+        {
+            GameObject item = Engine.CreatePrefab("UIStreamItemView");
+            item.AddComponent<RectTransform>();
+            UIStreamItemView view = item.AddComponent<UIStreamItemView>();
+            VideoPlayerHandler handler = item.AddComponent<VideoPlayerHandler>();
+            view.OnClipChanged = new UIStreamItemView.ClipEvent();
+            view.OnPlayerReady = new UnityEvent();
+            UITransitionController transition = item.GetComponent<UITransitionController>();
+            transition.Player = handler;
+            transition.Translate = Wiring.Child(item, "Translate", typeof(RectTransform), typeof(TranslateOnlySelf)).GetComponent<TranslateOnlySelf>();
+
+            GameObject surface = Wiring.Child(item, "ui-canvas-welratra-player", typeof(RectTransform), typeof(RawImage), typeof(UITap));
+            Wiring.Set(handler, "_image", surface.GetComponent<RawImage>());
+            Wiring.Set(handler, "_thumbImage", URLImage(Wiring.Child(item, "thumbnail", typeof(RectTransform), typeof(RawImage), typeof(UIThumbimage))).GetComponent<UIThumbimage>());
+
+            GameObject controls = Wiring.Child(item, "controls", typeof(RectTransform), typeof(CanvasGroup), typeof(UIFadeAnim));
+            controls.GetComponent<UIFadeAnim>().UICanvas = controls.GetComponent<CanvasGroup>();
+            Wiring.Set(view, "m_UIFadeAnimList", new[] { controls.GetComponent<UIFadeAnim>() });
+            Wiring.Child(controls, "clip-name", typeof(RectTransform), typeof(Text), typeof(UIClipName));
+            Wiring.Child(controls, "publisher-name", typeof(RectTransform), typeof(Text), typeof(UIPublisherName));
+            GameObject publisher = Wiring.Child(controls, "publisher-button", typeof(RectTransform), typeof(Button), typeof(UIPublisherButton), typeof(ClickCall));
+            publisher.GetComponent<ClickCall>().Set(publisher.GetComponent<UIPublisherButton>(), "OnClick");
+            GameObject provider = Wiring.Child(controls, "provider-button", typeof(RectTransform), typeof(RawImage), typeof(UIURLImage), typeof(Button), typeof(UIProviderIcon), typeof(UIAction));
+            URLImage(provider).GetComponent<UIAction>().Id = "PROVIDER_ACTION";
+            GameObject slider = Wiring.Child(controls, "time-slider", typeof(RectTransform), typeof(UIVideoTimeSlider));
+            Wiring.Set(slider.GetComponent<UIVideoTimeSlider>(), "m_knob", Wiring.Child(slider, "knob", typeof(RectTransform), typeof(Image), typeof(Selectable)).GetComponent<Image>());
+
+            UIToggleAction toggle = Wiring.Child(controls, "play-toggle", typeof(RectTransform), typeof(UIToggleAction), typeof(Selectable)).GetComponent<UIToggleAction>();
+            toggle.IdForOnAction = "PLAY_VIDEO";
+            toggle.IdForOffAction = "PAUSE_VIDEO";
+            toggle.GraphicForOn = Wiring.Child(toggle.gameObject, "play", typeof(RectTransform), typeof(Image));
+            toggle.GraphicForOn.GetComponent<Image>().sprite = new Sprite { name = "play" };
+            toggle.GraphicForOff = Wiring.Child(toggle.gameObject, "pause", typeof(RectTransform), typeof(Image));
+            toggle.GraphicForOff.GetComponent<Image>().sprite = new Sprite { name = "pause" };
+            Wiring.Set(view, "m_PlayToggleAction", toggle);
+            Wiring.Set(view, "m_FirstSelected", toggle.GetComponent<Selectable>());
+
+            Wiring.Wire(item);
+            item.SetActive(false);
+            return view;
+        }
+
+        // A tuner field gets its tuner, and the tuner's item field an item template showing its channel's title and icon.
+        static void Tuners(Component holder)
+        {
+            foreach (FieldInfo field in Wiring.SerializedFields(holder.GetType()).Where(f => typeof(UITunableView).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract))
+            {
+                if (field.GetValue(holder) as UnityEngine.Object != null)
+                {
+                    continue;
+                }
+                Component tuner = Wiring.Child(holder.gameObject, field.Name, typeof(RectTransform), field.FieldType).GetComponent(field.FieldType);
+                field.SetValue(holder, tuner);
+                foreach (FieldInfo itemField in Wiring.SerializedFields(field.FieldType).Where(f => typeof(UITunableItemView).IsAssignableFrom(f.FieldType)))
+                {
+                    GameObject item = Engine.CreatePrefab(itemField.FieldType.Name);
+                    item.AddComponent<RectTransform>();
+                    item.AddComponent(itemField.FieldType);
+                    item.AddComponent<Text>();
+                    Wiring.Set(item.AddComponent<UIChannelTagline>(), "useTitle", true);
+                    URLImage(Wiring.Child(item, "icon", typeof(RectTransform), typeof(RawImage), typeof(UIChannelIcon)));
+                    Wiring.Wire(item);
+                    item.SetActive(false);
+                    itemField.SetValue(tuner, item.GetComponent(itemField.FieldType));
+                }
+            }
+        }
+
+        // A picture loaded from a URL shows on the RawImage of its object.
+        static GameObject URLImage(GameObject go)
+        {
+            Wiring.Set(go.GetComponent<UIURLImage>(), "RawImage", go.GetComponent<RawImage>());
+            Wiring.Set(go.GetComponent<UIURLImage>(), "RawImageExtra", go.GetComponent<RawImage>());
+            return go;
+        }
+
+        // ---- Sign-in and sign-up: what the forms' objects carry beside their field's component (an input field's
+        // cross, the canvas groups the forms fade, a logo's RawImage, a flag's Image), the country list, the flag
+        // list's item, and the stream controller that the sign-in screens return to.
+
+        static void SignIn(GameObject canvas)
+        {
+            // a view whose own Awake hides UIView's (which hides a controller's view at start) is kept hidden in the scene
+            foreach (UIViewController vc in Wiring.Shared.OfType<UIViewController>().Where(vc => vc.RootView.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .Any(m => m.Name == "Awake" && m.GetParameters().Length == 0 && !m.IsVirtual)))
+            {
+                vc.RootView.gameObject.SetActive(false);
+            }
+            foreach (InputField field in canvas.GetComponentsInChildren<InputField>(true).Where(f => f.GetComponent<UIWelratraInputFieldView>() == null))
+            {
+                Wiring.Set(field.gameObject.AddComponent<UIWelratraInputFieldView>(), "m_Cross", Wiring.Child(field.gameObject, "m_Cross", typeof(RectTransform), typeof(Image)));
+            }
+            foreach (Selectable selectable in canvas.GetComponentsInChildren<Selectable>(true).Where(s => (s is Button || s is InputField) && s.GetComponent<CanvasGroup>() == null))
+            {
+                selectable.gameObject.AddComponent<CanvasGroup>();
+            }
+            foreach (UIURLImage image in canvas.GetComponentsInChildren<UIURLImage>(true).Where(i => i.GetComponent<RawImage>() == null))
+            {
+                image.gameObject.AddComponent<RectTransform>();
+                image.gameObject.AddComponent<RawImage>();
+                URLImage(image.gameObject);
+            }
+            foreach (UIFlagIcon icon in canvas.GetComponentsInChildren<UIFlagIcon>(true))
+            {
+                FlagIcon(icon.gameObject);
+            }
+            TextAsset countries = new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "countries.json")));
+            UIViewController stream = Wiring.Shared.OfType<UIWelratraMasterPlayerViewController>().Single();
+            foreach (Component component in canvas.GetComponentsInChildren<Component>(true))
+            {
+                foreach (FieldInfo field in Wiring.SerializedFields(component.GetType()).Where(f => f.GetValue(component) as UnityEngine.Object == null))
+                {
+                    if (field.FieldType == typeof(TextAsset))
+                    {
+                        field.SetValue(component, countries);
+                    }
+                    else if (field.FieldType == typeof(UIViewController) && field.Name == "m_StreamViewController")
+                    {
+                        field.SetValue(component, stream);
+                    }
+                }
+                if (component is UIFlagScrollView list)
+                {
+                    list.prefab = FlagTemplate();
+                }
+                else if (component is Welratra.UI.SignUp.UIWelratraSignupView signup)
+                {
+                    Wiring.Set(signup, "m_MoodIconPrefab", MoodTemplate());
+                }
+            }
+        }
+
+        // A country in the flag list: a button with the flag, the country's name and its calling code.
+        static GameObject FlagTemplate()
+        {
+            GameObject item = Engine.CreatePrefab("UIFlagView");
+            item.AddComponent<RectTransform>();
+            item.AddComponent<Button>();
+            UIFlagView view = item.AddComponent<UIFlagView>();
+            Wiring.Set(view, "m_FlagIcon", FlagIcon(Wiring.Child(item, "m_FlagIcon", typeof(RectTransform), typeof(UIFlagIcon))).GetComponent<UIFlagIcon>());
+            Wiring.Wire(item);
+            return item;
+        }
+
+        // A mood on the sign-up carousel: its icon and its title.
+        static GameObject MoodTemplate()
+        {
+            GameObject item = Engine.CreatePrefab("MoodIcon");
+            item.AddComponent<RectTransform>();
+            URLImage(Wiring.Child(item, "icon", typeof(RectTransform), typeof(RawImage), typeof(UIURLImage)));
+            Wiring.Child(item, "title", typeof(RectTransform), typeof(Text));
+            Wiring.Wire(item);
+            return item;
+        }
+
+        static GameObject FlagIcon(GameObject go)
+        {
+            go.AddComponent<RectTransform>();
+            if (go.GetComponent<Image>() == null)
+            {
+                go.AddComponent<Image>();
+            }
+            return go;
+        }
+    }
+
+    // A click listener as the editor keeps one on a template's button: its clones call their own target's method.
+    public class ClickCall : MonoBehaviour
+    {
+        [SerializeField] private Component m_Target;
+        [SerializeField] private string m_Method;
+
+        public void Set(Component target, string method)
+        {
+            m_Target = target;
+            m_Method = method;
+        }
+
+        private void Awake()
+        {
+            GetComponent<Button>().onClick.AddListener(() => m_Target.GetType().GetMethod(m_Method).Invoke(m_Target, null));
         }
     }
 }

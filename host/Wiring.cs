@@ -126,7 +126,7 @@ namespace Host
             }
             if (typeof(Transform).IsAssignableFrom(type))
             {
-                return Child(owner.gameObject, field.Name).transform;
+                return type == typeof(RectTransform) ? Child(owner.gameObject, field.Name, type).transform : Child(owner.gameObject, field.Name).transform;
             }
             if (typeof(Component).IsAssignableFrom(type))
             {

@@ -230,7 +230,7 @@ public class EditProfileModel : SimpleSingleton<EditProfileModel>
             }
             onPictureTaken?.Invoke(transformedImage);
 
-            Destroy(pickedImage);
+            UnityEngine.Object.Destroy(pickedImage);
         }
     }
     

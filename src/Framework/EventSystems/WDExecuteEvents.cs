@@ -1,8 +1,7 @@
 /*
  * Sends an event up the responder chain: from the target object on to each responder's Super (an object that is no
- * responder passes it to its transform parent). Handlers on the sender's own object and on a controller's root view
- * look at the event and pass it on; the first other object that handles it (an inner view, a controller, the window)
- * ends it. A handler's exception is logged, as Unity's ExecuteEvents does.
+ * responder passes it to its transform parent). Handlers on the sender's own object and on views look at the event
+ * and pass it on; the first controller or window that handles it ends it. A handler's exception is logged, as Unity's ExecuteEvents does.
  */
 using System;
 using System.Collections.Generic;
@@ -70,7 +69,7 @@ namespace Framework.EventSystems
                 return true;
             }
             UIView view = go.GetComponent<UIView>();
-            return view != null && view.IsRoot && go.GetComponent<UIViewController>() == null;
+            return view != null && go.GetComponent<UIViewController>() == null;
         }
 
         private static List<T> Handlers<T>(GameObject go)

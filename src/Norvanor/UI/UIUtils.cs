@@ -14,7 +14,7 @@ namespace Norvanor.UI
 	/// <summary>
 	/// An utility class for UI related operations.
 	/// </summary>
-	public class UIUtils
+	public static class UIUtils
 	{
 		/// <summary>
 		/// Add a custom action to the UI Triger's OnClick event.
@@ -35,7 +35,7 @@ namespace Norvanor.UI
 		/// <param name="action">The custom action to attach.</param>
 		/// <param name="arg">An argument for the custom action.</param>
 		/// <param name="passEvent">Whether the event data is passed to the action instead of the argument.</param>
-		public static void AttachAction(GameObject go, EventTriggerType eventType, UnityAction<object> action, object arg = null, bool passEvent = false)
+		public static void AttachAction(this GameObject go, EventTriggerType eventType, UnityAction<object> action, object arg = null, bool passEvent = false)
 		{
 			// An existing trigger is reused, so repeated calls accumulate entries. Attaching the
 			// same action twice makes it run twice per event.
@@ -124,7 +124,7 @@ namespace Norvanor.UI
 		/// <param name="targetHeight">The height of the area MiniGame occupies.</param>
 		/// <param name="minWidth">The minimum width desired.</param>
 		/// <param name="minHeight">The minimum height desired.</param>
-		public static void FixAspectRatio(RectTransform rectTransform, int targetWidth, int targetHeight, int minWidth, int minHeight)
+		public static void FixAspectRatio(this RectTransform rectTransform, int targetWidth, int targetHeight, int minWidth, int minHeight)
 		{
 			var _canvasRect = ((RectTransform)rectTransform.parent).rect;
 			var _parentAspect = _canvasRect.width / _canvasRect.height;

@@ -50,7 +50,7 @@ namespace Welratra.Analytics {
             Singleton<UniversalMonoBehaviour>.Instance.StartCoroutine(InvokeRepeatedly(FlushInterval, () => Flush()));
             Singleton<SessionManager>.Instance.AddListenerCurrentSessionChanged(CurrentSessionChanged);
         }
-        private void CurrentSessionChanged(Welratra.Models.Session session) {
+        private void CurrentSessionChanged(Session session) {
             //dispatch queued events once a session becomes available
             if (session != null && m_WaitingForSession) {
                 Flush();

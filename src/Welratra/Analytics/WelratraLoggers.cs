@@ -5,7 +5,6 @@
  * lifecycle through the general logger, and focus and exit events are flushed at once.
  */
 using Framework.Global;
-using Welratra.Models;
 using System;
 using System.Collections;
 using System.Collections.Generic;

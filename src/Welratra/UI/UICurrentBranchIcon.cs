@@ -46,7 +46,7 @@ namespace Welratra.UI
 
         void SetBranch(Tunable? tunable)
         {
-            m_RawImage.enabled = false;
+            GetComponent<RawImage>().enabled = false;
             LoadImage(tunable?.icon, $"branch/{tunable?.branchId}", false);
         }
 

@@ -189,6 +189,7 @@ namespace Welratra.UI
  
 		public override void Awake()
 		{
+            Initialise(null);
             SessionManager.Instance.AddListenerCurrentSessionChanged(CurrentSessionChanged);
             // sleep forever while this view is active
             Screen.sleepTimeout = SleepTimeout.NeverSleep;

@@ -49,7 +49,7 @@ namespace Welratra.UI
 					break;
 
 				case "OPEN_SETTINGS":
-					SimpleSingleton<Welratra.Model.Profile.EditProfileModel>.Instance.IsLikedButtonPressed = false;
+					SimpleSingleton<EditProfileModel>.Instance.IsLikedButtonPressed = false;
 					PresentAsModal(m_WelratraSettingsViewController, UITransitionStyle.UseEditorValue, UIPresentationStyle.None);
 					break;
 
@@ -129,7 +129,7 @@ namespace Welratra.UI
                 OnViewDidDisappear();
                 if (AndroidTvChecker.IsAndroidOrFireTv())
                 {
-					SimpleSingleton<Welratra.Model.Profile.EditProfileModel>.Instance.IsLikedButtonPressed = false;
+					SimpleSingleton<EditProfileModel>.Instance.IsLikedButtonPressed = false;
 					ParentViewController.Show(m_WelratraAndroidTVProfileViewController, UITransitionStyle.UseEditorValue, UIPresentationStyle.None);
                 }
                 else

@@ -43,8 +43,12 @@ namespace Welratra.UI.Login
             {
                 // Successful log in, let transition to page
                 (this.ParentViewController as UINavigationController).PopTo(m_StreamViewController);
+                return;
             }
-            else if (error is LoginService.LoginError)
+
+            // Failed: the waiting screen goes, the form shows the error
+            (this.ParentViewController as UINavigationController).PopTo(this);
+            if (error is LoginService.LoginError)
             {
                 if((error as LoginService.LoginError).type == LoginService.LoginError.Type.unknownUser)
                 {

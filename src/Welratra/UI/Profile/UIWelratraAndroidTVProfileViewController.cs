@@ -64,7 +64,7 @@ namespace Welratra.UI.Profile
             if (clip != null)
             {
                 clip.isBoosted = false;
-                Singleton<WelratraLoggers>.Instance.ClipLogger.Log("unboost", clip, null, clip.duration.Value);
+                Singleton<WelratraLoggers>.Instance.ClipLogger.Log("unboost", clip, null, clip.duration.Value, 0);
                 Singleton<UserManager>.Instance.RemoveLikedVideo(clip);
                 Singleton<SessionManager>.Instance.CurrentSession.Stream.GetClipModel.SetClipBoosted(clip.id, false);
             }

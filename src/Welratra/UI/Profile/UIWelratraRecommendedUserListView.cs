@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ContextService;
+using static ContextService;
 using Framework.UI;
 using UnityEngine;
 using UnityEngine.UI;

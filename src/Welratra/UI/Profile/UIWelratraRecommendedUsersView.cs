@@ -1,4 +1,4 @@
-using ContextService;
+using static ContextService;
 using UnityEngine;
 
 namespace Welratra.UI.Profile

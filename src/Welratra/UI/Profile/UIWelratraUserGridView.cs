@@ -94,7 +94,7 @@ namespace Welratra.UI.Profile
         {
             UIWelratraUserButtonView userButton = Instantiate(m_UserPrefab, m_UserParent);
 
-            bool followingState = user.followState == FollowState.following;
+            bool followingState = user.followState == Tunable.FollowState.following;
 
             userButton.Initialize(user.name,
                 user.id, 

@@ -92,6 +92,7 @@ namespace Welratra.UI.SignUp
             if (status)
             {
                 Debug.Log("Success, LoggedIn to facebook");
+                SimpleSingleton<LoginRequestModel>.Instance.onResponseReceived += OnResponseReceived;
                 SimpleSingleton<LoginRequestModel>.Instance.SendFacebookLoginRequest(Singleton<FacebookManager>.Instance.facebookUserID, Singleton<FacebookManager>.Instance.accessTokenString, Singleton<FacebookManager>.Instance.facebookAppID);
             }
             else

@@ -1,0 +1,10 @@
+namespace EldaRix.Enums
+{
+    /*
+     * How SaveManager writes what it saves.
+     */
+    public enum StorageMethod
+    {
+        JSON
+    }
+}

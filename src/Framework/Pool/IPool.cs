@@ -1,0 +1,9 @@
+/*
+ * A pool that PoolLookUp keeps by name.
+ */
+namespace Framework.Pool
+{
+    public interface IPool
+    {
+    }
+}

@@ -1,0 +1,12 @@
+/*
+ * The answer of a player asked to buffer ahead.
+ */
+namespace Norvanor.Player
+{
+    public enum BufferReturnCode
+    {
+        Ok,
+        Failed,
+        NotSupported,
+    }
+}

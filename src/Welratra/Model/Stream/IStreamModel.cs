@@ -1,0 +1,9 @@
+/*
+ * The stream of a session.
+ */
+namespace Welratra.Model.Stream
+{
+    public interface IStreamModel
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+
+namespace Welratra
+{
+    /*
+     * The app's own state on this device.
+     */
+    public class AppModel
+    {
+        private const string FIRST_LAUNCH = "FIRST_LAUNCH";
+
+        public bool IsFirstLaunch
+        {
+            get { return PlayerPrefs.GetInt(FIRST_LAUNCH, 1) == 1; }
+            set { PlayerPrefs.SetInt(FIRST_LAUNCH, value ? 1 : 0); }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Welratra
+{
+    /*
+     * Plays a channel in the stream, as a deep link to it does.
+     */
+    public class ChannelModel
+    {
+        public void PlayChannel(string branchId)
+        {
+            SessionManager.Instance.HandleCommand(Command.CreatePlayBranchCommand(branchId));
+        }
+    }
+}

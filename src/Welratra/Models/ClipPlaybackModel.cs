@@ -1,0 +1,13 @@
+namespace Welratra
+{
+    /*
+     * Plays a clip in the stream, as a deep link to it does.
+     */
+    public class ClipPlaybackModel
+    {
+        public void PlayClip(string clipId)
+        {
+            SessionManager.Instance.HandleCommand(Command.CreatePlayClipCommand(clipId));
+        }
+    }
+}

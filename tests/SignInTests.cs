@@ -1,0 +1,276 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Framework.UI;
+using Host;
+using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using Welratra.UI;
+using Welratra.UI.Login;
+using Welratra.UI.SignUp;
+using Xunit;
+using LoginError = LoginService.LoginError;
+
+namespace Tests
+{
+    // Guests, log-in, sign-up and sign-out through the sign-in screens and LoginManager on the backend stand-in.
+    public class SignInTests : HostTest
+    {
+        readonly string m_Suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        public SignInTests(BackendFixture fixture) : base(fixture)
+        {
+            Environment.SetEnvironmentVariable("STANDIN_FACEBOOK_LOGIN", null);
+        }
+
+        // The app starts as a new process would: its plain models fresh, the preloader, then the main scene.
+        static void Launch()
+        {
+            foreach (object model in new object[] { LoginRequestModel.Instance, SignUpRequestModel.Instance })
+            {
+                object fresh = Activator.CreateInstance(model.GetType());
+                foreach (FieldInfo field in model.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    field.SetValue(model, field.GetValue(fresh));
+                }
+            }
+            Engine.SceneBuilder = Scenes.Build;
+            Scenes.BuildPreloader();
+            Assert.True(Engine.RunUntil(() => Current is UIWelratraMasterPlayerViewController && LoginManager.hasInstance && LoginManager.Instance.currentCredentials?.id != null));
+        }
+
+        static void Restart()
+        {
+            Engine.Reset();
+            Launch();
+            Engine.RunFor(1f);
+        }
+
+        static UIViewController Current => UnityEngine.Object.FindObjectOfType<UIWindow>()?.transform.GetChild(0).GetComponent<UINavigationController>().Current;
+
+        static UserCredentials User => LoginManager.Instance.currentCredentials;
+
+        static string Text(string name) => Engine.AllObjects.LastOrDefault(go => go != null && go.name == name && go.activeInHierarchy)?.GetComponent<Text>().text;
+
+        // The controller is shown and its screen has started (as a person sees it before touching it).
+        static void Shows<T>()
+        {
+            Assert.True(Engine.RunUntil(() => Current is T), "waiting for " + typeof(T).Name + ", showing " + Current?.name);
+            Engine.RunFor(0.5f);
+        }
+
+        static void ShowsError(string text) => Assert.True(Engine.RunUntil(() => Text("m_Error") == text), "shows " + Text("m_Error") + Commands.Screen());
+
+        static void Type(params string[] nameAndText)
+        {
+            for (int i = 0; i < nameAndText.Length; i += 2)
+            {
+                Commands.Type(nameAndText[i], nameAndText[i + 1]);
+            }
+        }
+
+        static void OpenSignUp()
+        {
+            Commands.Tap("OPEN_PROFILE");
+            Shows<UIWelratraLoginViewController>();
+            Commands.Tap("SIGNUP_INSTEAD");
+            Shows<UIWelratraSignupViewController>();
+        }
+
+        // A new user name: the form's button leads through the notification screen back to the stream, logged in.
+        void CreateUsername(string password)
+        {
+            Shows<UIWelratraCreateUsernameViewController>();
+            Type("m_Username", "new-" + m_Suffix);
+            if (password != null)
+            {
+                Type("m_Password", password);
+            }
+            Commands.Tap("m_LoginButton");
+            Shows<UIWelratraNotificationViewController>();
+            Commands.Tap("CONTINUE");
+            Shows<UIWelratraMasterPlayerViewController>();
+            Assert.True(User.isLoggedIn);
+            Assert.Equal("new-" + m_Suffix, User.username);
+        }
+
+        [Fact]
+        public void FirstStartMakesAGuestAndARestartBringsItBack()
+        {
+            Launch();
+            int guest = User.id.Value;
+            Assert.True(LoginManager.Instance.isAnonymousUser);
+            Assert.Equal(SystemInfo.deviceUniqueIdentifier, Backend.Users.Single(u => u.Id == guest).DeviceId);
+            int users = Backend.Users.Count;
+
+            Restart();
+
+            Assert.Equal(guest, User.id);
+            Assert.True(LoginManager.Instance.isAnonymousUser);
+            Assert.Equal(users, Backend.Users.Count);
+        }
+
+        [Fact]
+        public void LogInWithUsernameAndPassword()
+        {
+            Launch();
+            Commands.Tap("OPEN_PROFILE");
+            Shows<UIWelratraLoginViewController>();
+
+            Type("m_UserID", "ada", "m_Password", "wrong");
+            Commands.Tap("m_LoginButton");
+            ShowsError("INVALID PASSWORD");
+            Shows<UIWelratraLoginViewController>();
+
+            Type("m_UserID", "nobody-" + m_Suffix);
+            Commands.Tap("m_LoginButton");
+            Shows<UIWelratraCreateUsernameViewController>();
+            Commands.Tap("BACK_USERNAME");
+            Shows<UIWelratraLoginViewController>();
+
+            Type("m_UserID", "ada", "m_Password", "ada-pass-1");
+            Commands.Tap("m_LoginButton");
+            Shows<UIWelratraMasterPlayerViewController>();
+            Assert.Equal(200001, User.id);
+            Assert.False(LoginManager.Instance.isAnonymousUser);
+        }
+
+        [Fact]
+        public void SignUpWithEmail()
+        {
+            Launch();
+            OpenSignUp();
+            Commands.Tap("SIGNUP");
+            Shows<UIWelratraSignupEmailViewController>();
+
+            Type("m_Email", "ada@mail.example");
+            Commands.Tap("m_Continue");
+            ShowsError("EMAIL IS ALREADY IN USE");
+
+            Type("m_Email", m_Suffix + "@mail.example");
+            Commands.Tap("m_Continue");
+            Shows<UIWelratraCreateUsernameViewController>();
+            Type("m_Username", "ben", "m_Password", "pass-" + m_Suffix);
+            Commands.Tap("m_LoginButton");
+            ShowsError("USERNAME IS NOT AVAILABLE");
+
+            CreateUsername(null);
+            Assert.Equal(m_Suffix + "@mail.example", User.email);
+            Assert.Equal("pass-" + m_Suffix, Backend.Users.Single(u => u.Id == User.id).Password);
+        }
+
+        [Fact]
+        public void SignUpWithPhone()
+        {
+            string number = "7700" + new Random().Next(100000, 999999);
+            Launch();
+            OpenSignUp();
+            Commands.Tap("SIGNUP");
+            Commands.Tap("SIGNUP_PHONE");
+            Shows<UIWelratraSignupPhoneViewController>();
+            Commands.Tap("SIGNUP_COUNTRY_CODE");
+            Assert.True(Engine.RunUntil(() => Text("m_CountryName") == "United Kingdom"));
+            Commands.Tap("United Kingdom");
+            Shows<UIWelratraSignupPhoneViewController>();
+            Assert.Equal("+44", Text("m_CountryCode"));
+
+            Type("m_PhoneNumber", number);
+            Commands.Tap("m_Continue");
+            Shows<UIWelratraPhoneSMSCodeViewController>();
+            string code = Backend.Codes["+44 " + number];
+            Type("m_Code", code == "000000" ? "111111" : "000000");
+            Commands.Tap("m_Continue");
+            ShowsError("CODE INVALID OR EXPIRED");
+            Type("m_Code", code);
+            Commands.Tap("m_Continue");
+
+            CreateUsername("pass-" + m_Suffix);
+            Assert.Equal("gb", User.country);
+            Assert.Equal(number, User.phoneNumber);
+        }
+
+        [Fact]
+        public void FacebookLogInAndSignUp()
+        {
+            Launch();
+            Commands.Tap("OPEN_PROFILE");
+            Shows<UIWelratraLoginViewController>();
+            Commands.Tap("SIGNIN_TO_FACEBOOK");
+            Engine.RunFor(1f);
+            Shows<UIWelratraLoginViewController>();
+            Assert.True(LoginManager.Instance.isAnonymousUser);
+
+            Environment.SetEnvironmentVariable("STANDIN_FACEBOOK_LOGIN", "fb-200002:token-" + m_Suffix);
+            Commands.Tap("SIGNIN_TO_FACEBOOK");
+            Shows<UIWelratraMasterPlayerViewController>();
+            Assert.Equal("ben", User.username);
+
+            LoginManager.Instance.Logout(null);
+            Assert.True(Engine.RunUntil(() => LoginManager.Instance.isAnonymousUser));
+            Environment.SetEnvironmentVariable("STANDIN_FACEBOOK_LOGIN", "fb-" + m_Suffix + ":token-" + m_Suffix);
+            OpenSignUp();
+            Commands.Tap("CONTINUE_WITH_FACEBOOK");
+            CreateUsername(null);
+            Assert.Equal("fb-" + m_Suffix, User.facebookUserId);
+            Assert.Equal("fb-" + m_Suffix + "@facebook.example", User.email);
+        }
+
+        [Fact]
+        public void SignOutGoesBackToTheGuestOnTheStream()
+        {
+            Launch();
+            int guest = User.id.Value;
+            LoginManager.Instance.Login("ada", "ada-pass-1", null);
+            Assert.True(Engine.RunUntil(() => User.isLoggedIn));
+
+            bool done = false;
+            LoginManager.Instance.Logout(e => done = e == null);
+            Assert.True(Engine.RunUntil(() => done));
+
+            Assert.Equal(guest, User.id);
+            Assert.True(LoginManager.Instance.isAnonymousUser);
+            Assert.True(Current is UIWelratraMasterPlayerViewController);
+        }
+
+        [Theory]
+        [InlineData("nobody", "x", 1, LoginError.Type.unknownUser, "UNKNOWN USERNAME")]
+        [InlineData("ada", "wrong", 1, LoginError.Type.invalidPassword, "INVALID PASSWORD")]
+        [InlineData("testuser", "wrong", 5, LoginError.Type.tooManyPasswordAttempts, "Too many password attempts.")]
+        [InlineData("suspended", "suspended-pass", 1, LoginError.Type.banned, "This account has been suspended.")]
+        public void ALoginErrorIsTranslated(string user, string password, int attempts, LoginError.Type type, string text)
+        {
+            Launch();
+            Error error = null;
+            for (int i = 0; i < attempts; i++)
+            {
+                error = null;
+                LoginManager.Instance.Login(user, password, e => error = e);
+                Assert.True(Engine.RunUntil(() => error != null));
+            }
+            Assert.Equal(type, ((LoginError)error).type);
+            Assert.StartsWith(text, error.localizedString.key);
+            Assert.True(LoginManager.Instance.isAnonymousUser);
+        }
+
+        [Fact]
+        public void CredentialsAreKeptAcrossARestartWhileTheBackendKnowsTheToken()
+        {
+            Launch();
+            int guest = User.id.Value;
+            LoginManager.Instance.Login("sampleuser", "sample-pass", null);
+            Assert.True(Engine.RunUntil(() => User.isLoggedIn));
+            string token = LoginManager.Instance.UserToken;
+
+            Restart();
+            Assert.Equal(200000, User.id);
+            Assert.True(User.isLoggedIn);
+            Assert.Equal(token, LoginManager.Instance.UserToken);
+
+            Backend.Users.Single(u => u.Id == 200000).Token = "t-forgotten-" + m_Suffix;
+            Restart();
+            Assert.Equal(guest, User.id);
+            Assert.True(LoginManager.Instance.isAnonymousUser);
+        }
+    }
+}

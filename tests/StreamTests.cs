@@ -1,0 +1,267 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Backend;
+using Framework.UI;
+using Host;
+using Newtonsoft.Json.Linq;
+using Norvanor.UI;
+using Norvanor.UniversalControl;
+using StandIn;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Welratra.Model.Stream;
+using Welratra.UI;
+using Welratra.UI.Native;
+using Xunit;
+
+namespace Tests
+{
+    // The session, the clip stream, its player and controls, and changing channel, on the backend stand-in.
+    public class StreamTests : HostTest, IDisposable
+    {
+        public StreamTests(BackendFixture fixture) : base(fixture)
+        {
+            Environment.SetEnvironmentVariable("STANDIN_VIDEO_SECONDS", "60");
+            File.Delete(Path.Combine(Application.persistentDataPath, "Session.json"));
+        }
+
+        public new void Dispose()
+        {
+            Environment.SetEnvironmentVariable("STANDIN_VIDEO_SECONDS", null);
+            Environment.SetEnvironmentVariable("STANDIN_DEVICE", null);
+            base.Dispose();
+        }
+
+        static UIStreamView Stream => UnityEngine.Object.FindObjectOfType<UIStreamView>();
+        static UIStreamItemView Item => Stream?.CurrentItem?.View;
+        static string Playing => Item != null && Item.Player.IsPlaying ? Item.Clip.id : null;
+        static StreamModel Model => SessionManager.Instance.CurrentSession.Stream;
+        static string Branch => Model.CurrentTunable?.branchId;
+        StreamSession Session => Backend.Sessions.Single(s => s.Id == SessionManager.Instance.CurrentSession.SessionID);
+
+        static void Launch()
+        {
+            Engine.SceneBuilder = Scenes.Build;
+            Scenes.BuildPreloader();
+            Assert.True(Engine.RunUntil(() => Playing != null, 15f), "no clip plays");
+            Engine.RunFor(0.5f);
+        }
+
+        static void Restart()
+        {
+            Engine.Reset();
+            Launch();
+        }
+
+        static void Key(KeyCode key)
+        {
+            Engine.PressKey(key);
+            Engine.RunFor(0.2f);
+        }
+
+        // the clip plays, and its item has come into view
+        static void Plays(string clipId)
+        {
+            Assert.True(Engine.RunUntil(() => Playing == clipId && Item.TransitValue == 0f), "plays " + Playing + ", not " + clipId);
+            Engine.RunFor(0.2f);
+        }
+
+        // A quick swipe over the video (dx < 0: to the left).
+        static void Flick(float dx)
+        {
+            GameObject surface = Item.transform.Find("ui-canvas-welratra-player").gameObject;
+            PointerEventData data = new PointerEventData(EventSystem.current) { position = new Vector2(500, 0), delta = new Vector2(dx, 0) };
+            ExecuteEvents.Execute(surface, data, ExecuteEvents.beginDragHandler);
+            data.position = new Vector2(500 + dx, 0);
+            ExecuteEvents.Execute(surface, data, ExecuteEvents.endDragHandler);
+        }
+
+        string FirstClipOf(string branch) => (string)Backend.Catalogue.Clips.First(c => (string)c["branchID"] == branch)["id"];
+
+        [Fact]
+        public void ASessionStartsAndIsResumedAfterARestart()
+        {
+            Launch();
+            string id = SessionManager.Instance.CurrentSession.SessionID;
+            int sessions = Backend.Sessions.Count;
+
+            Restart();
+
+            Assert.Equal(id, SessionManager.Instance.CurrentSession.SessionID);
+            Assert.Equal(sessions, Backend.Sessions.Count);
+        }
+
+        [Fact]
+        public void ASessionTheBackendDoesNotKnowIsReplaced()
+        {
+            Launch();
+            Engine.Reset();
+            string path = Path.Combine(Application.persistentDataPath, "Session.json");
+            JObject saved = JObject.Parse(File.ReadAllText(path));
+            saved["m_session_id"] = "s-expired";
+            File.WriteAllText(path, saved.ToString());
+
+            Launch();
+
+            Assert.NotEqual("s-expired", SessionManager.Instance.CurrentSession.SessionID);
+            Assert.Equal(SessionManager.Instance.CurrentSession.SessionID, (string)JObject.Parse(File.ReadAllText(path))["m_session_id"]);
+            Assert.NotNull(Session);
+        }
+
+        [Fact]
+        public void TheStreamPlaysTheCurrentChannelsFirstClip()
+        {
+            Launch();
+
+            string channel = (string)Backend.Catalogue.Channels[0]["branchId"];
+            Assert.Equal(channel, Branch);
+            Assert.Equal(FirstClipOf(channel), Playing);
+            Assert.Equal(Item.Clip.title, Item.GetComponentInChildren<UIClipName>().GetComponent<Text>().text);
+            Assert.True(Engine.RunUntil(() => Item.Player.CurrentPosition > 500));
+        }
+
+        [Fact]
+        public void ArrowKeysAndAFlickMoveThroughTheClips()
+        {
+            Launch();
+            Key(KeyCode.UpArrow); // wakes the controls: the play toggle takes the focus
+
+            Key(KeyCode.RightArrow);
+            Plays("1002");
+            Key(KeyCode.LeftArrow);
+            Plays("1001");
+            Flick(-400f);
+            Plays("1002");
+        }
+
+        [Fact]
+        public void AtTheEndOfAClipTheNextPlaysAndThenTheNextChannel()
+        {
+            Environment.SetEnvironmentVariable("STANDIN_VIDEO_SECONDS", "1");
+            Launch();
+
+            Plays("1002");
+            Assert.True(Engine.RunUntil(() => Branch == "#chill" && Item.Clip.branchID == "#chill" && Playing != null, 20f), "still on " + Branch);
+        }
+
+        [Fact]
+        public void TapKeysAndTheTimeSliderControlThePlayer()
+        {
+            Launch();
+            Commands.Tap("ui-canvas-welratra-player");
+            Assert.True(Engine.RunUntil(() => !Item.Player.IsPlaying));
+            Assert.True(Item.transform.Find("controls/play-toggle/play").gameObject.activeSelf);
+            Commands.Tap("ui-canvas-welratra-player");
+            Assert.True(Engine.RunUntil(() => Item.Player.IsPlaying));
+
+            Key(KeyCode.P);
+            Assert.False(Item.Player.IsPlaying);
+            Key(KeyCode.P);
+            Assert.True(Engine.RunUntil(() => Item.Player.IsPlaying));
+
+            long before = Item.Player.CurrentPosition;
+            Key(KeyCode.F);
+            Assert.True(Engine.RunUntil(() => Item.Player.CurrentPosition >= before + 10000));
+            Key(KeyCode.R);
+            Assert.True(Engine.RunUntil(() => Item.Player.CurrentPosition < before + 5000));
+
+            Key(KeyCode.UpArrow);
+            Commands.Tap("knob");
+            before = Item.Player.CurrentPosition;
+            Key(KeyCode.RightArrow);
+            Assert.True(Engine.RunUntil(() => Item.Player.CurrentPosition >= before + 8000));
+            Assert.Equal("1001", Item.Clip.id);
+        }
+
+        [Fact]
+        public void PickingAChannelChangesBranchPlaysItAndShowsItsIcon()
+        {
+            Launch();
+            Commands.Tap("OPEN_CHANNEL_SELECTION");
+            Assert.True(Engine.RunUntil(() => Commands.Find("item-2") != null));
+
+            Commands.Tap("item-2");
+
+            Assert.True(Engine.RunUntil(() => Branch == "#wow"));
+            Plays(FirstClipOf("#wow"));
+            UICurrentBranchIcon icon = UnityEngine.Object.FindObjectOfType<UICurrentBranchIcon>();
+            Assert.True(Engine.RunUntil(() => icon.GetComponent<RawImage>().enabled));
+            Assert.Equal((string)Backend.Catalogue.Channel("#wow")["assets"]["other"]["icon"], typeof(UIURLImage).GetField("m_ImageUrl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(icon));
+        }
+
+        [Fact]
+        public void ThePublisherButtonPlaysThePublishersChannel()
+        {
+            Launch();
+            string clip = Playing;
+            string channel = (string)Backend.Catalogue.Publisher(501)["tunable"]["branchId"];
+
+            Commands.Tap("publisher-button");
+
+            Assert.True(Engine.RunUntil(() => Branch == channel));
+            Plays(clip);
+            Assert.Contains(Model.AllTunables, t => t?.branchId == channel);
+        }
+
+        [Theory]
+        [InlineData("CONTINUE", true)]
+        [InlineData("CANCEL", false)]
+        public void TheProviderButtonAsksBeforeOpeningTheProvidersPage(string answer, bool opens)
+        {
+            Launch();
+            Key(KeyCode.UpArrow);
+            Key(KeyCode.RightArrow);
+            Plays("1002");
+            UIWelratraDialogBoxViewController dialog = UnityEngine.Object.FindObjectOfType<UIWelratraDialogBoxViewController>();
+            StringWriter output = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                Commands.Tap("provider-button");
+                Assert.True(Engine.RunUntil(() => dialog.RootView.gameObject.activeInHierarchy));
+                Commands.Tap(answer);
+                Assert.True(Engine.RunUntil(() => !dialog.RootView.gameObject.activeInHierarchy));
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            string url = (string)Backend.Catalogue.Clip("1002")["actions"][0]["url"];
+            Assert.Equal(opens, output.ToString().Contains("[Application.OpenURL] " + url));
+        }
+
+        [Fact]
+        public void OnATvMenuOpensTheChannelSelectionArrowsTuneAndEscapeQuits()
+        {
+            Environment.SetEnvironmentVariable("STANDIN_DEVICE", "androidtv");
+            Engine.Reset();
+            Launch();
+            UIWelratraModalChannelSelectViewController selection = UnityEngine.Object.FindObjectOfType<UIWelratraModalChannelSelectViewController>();
+
+            Key(KeyCode.Menu);
+            Assert.True(Engine.RunUntil(() => selection.RootView.gameObject.activeInHierarchy && UniversalControl.Instance.Current == (IUniversalControl)selection.RootView));
+            Key(KeyCode.RightArrow);
+            Assert.True(Engine.RunUntil(() => Branch == "#chill"));
+            Key(KeyCode.Escape);
+
+            Assert.True(Engine.QuitRequested);
+        }
+
+        [Fact]
+        public void WhenTheAnswerMovesToAnotherChannelTheStreamSwitchesThereAtItsEnd()
+        {
+            Launch();
+            ClipModel clips = Model.GetClipModel;
+            Assert.True(Engine.RunUntil(() => clips.GetNextBranch("#laughs") != null));
+
+            Assert.Equal("#chill", clips.GetNextBranch("#laughs"));
+            Assert.False(clips.CanRequestClip("#laughs"));
+            Assert.True(Model.ChangeBranchOnEndStream());
+            Assert.Equal("#chill", Branch);
+        }
+    }
+}
