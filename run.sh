@@ -5,8 +5,12 @@ cd "$(dirname "$0")"
 dotnet build Welratra.slnx -v q -nologo >&2
 export BACKEND_PORT="${BACKEND_PORT:-8765}"
 export STANDIN_URL_MAP="${STANDIN_URL_MAP:-https://api.backend.example=http://127.0.0.1:$BACKEND_PORT,https://media.backend.example=http://127.0.0.1:$BACKEND_PORT/media,https://upload.backend.example=http://127.0.0.1:$BACKEND_PORT/upload}"
-dotnet stubs/Backend/bin/Debug/net10.0/Backend.dll >&2 &
-backend=$!
-trap 'kill $backend 2>/dev/null' EXIT
-for _ in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/$BACKEND_PORT) 2>/dev/null && break; sleep 0.1; done
+listening() { (exec 3<>/dev/tcp/127.0.0.1/$BACKEND_PORT) 2>/dev/null; }
+# A backend stand-in already listening there is kept, with what it holds (start one alone: dotnet run --project stubs/Backend).
+if ! listening; then
+  dotnet stubs/Backend/bin/Debug/net10.0/Backend.dll >&2 &
+  backend=$!
+  trap 'kill $backend 2>/dev/null' EXIT
+  for _ in $(seq 50); do listening && break; sleep 0.1; done
+fi
 dotnet host/bin/Debug/net10.0/Host.dll

@@ -121,6 +121,7 @@ public class FacebookManager : Singleton<FacebookManager>
         else
         {
             Debug.Log("User cancelled login: "+ result.Error);
+            onLogin?.Invoke(false);
         }
     }
 

@@ -60,7 +60,7 @@ namespace Tests
             Engine.RunFor(0.5f);
         }
 
-        static void ShowsError(string text) => Assert.True(Engine.RunUntil(() => Text("m_Error") == text), "shows " + Text("m_Error") + Commands.Screen());
+        static void ShowsError(string text) => Assert.True(Engine.RunUntil(() => Text("m_Error") == text), "shows " + Text("m_Error"));
 
         static void Type(params string[] nameAndText)
         {
@@ -170,7 +170,8 @@ namespace Tests
             Commands.Tap("SIGNUP_PHONE");
             Shows<UIWelratraSignupPhoneViewController>();
             Commands.Tap("SIGNUP_COUNTRY_CODE");
-            Assert.True(Engine.RunUntil(() => Text("m_CountryName") == "United Kingdom"));
+            Assert.True(Engine.RunUntil(() => Engine.AllObjects.Any(go => go != null && go.name == "United Kingdom" && go.activeInHierarchy)));
+            Engine.RunFor(0.5f);
             Commands.Tap("United Kingdom");
             Shows<UIWelratraSignupPhoneViewController>();
             Assert.Equal("+44", Text("m_CountryCode"));
