@@ -98,6 +98,7 @@ namespace Host
                 GameObject canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
                 BuildWindow(canvas);
                 BuildStream(services, canvas);
+                BuildSearch();
                 Wiring.Wire(services);
                 Wiring.Wire(canvas);
                 SignIn(canvas);
@@ -285,12 +286,35 @@ namespace Host
             toggle.GraphicForOn.GetComponent<Image>().sprite = new Sprite { name = "play" };
             toggle.GraphicForOff = Wiring.Child(toggle.gameObject, "pause", typeof(RectTransform), typeof(Image));
             toggle.GraphicForOff.GetComponent<Image>().sprite = new Sprite { name = "pause" };
+            Wiring.Child(controls, "share-button", typeof(RectTransform), typeof(Button), typeof(UIShareButton));
             Wiring.Set(view, "m_PlayToggleAction", toggle);
             Wiring.Set(view, "m_FirstSelected", toggle.GetComponent<Selectable>());
 
             Wiring.Wire(item);
             item.SetActive(false);
             return view;
+        }
+
+        // ---- Search: the search field, a form field whose changes reach the search controller, and each result
+        // list's scroll content with a few items that a tap selects.
+        static void BuildSearch()
+        {
+            UIWelratraSearchView view = (UIWelratraSearchView)Wiring.Shared.OfType<UIWelratraSearchViewController>().Single().RootView;
+            GameObject form = Wiring.Child(view.gameObject, "search", typeof(RectTransform), typeof(Framework.UI.Form.UIFormView));
+            Wiring.Child(form, "search-field", typeof(RectTransform), typeof(InputField), typeof(Framework.UI.Form.UIFormField)).GetComponent<Framework.UI.Form.UIFormField>().Key = "text";
+            view.m_UIClipResults = Results<UIWelratraSearchClipView, UIWelratraSearchClipItem>(view.gameObject, "clips");
+            view.m_UIShowsResults = Results<UIWelratraSearchTunableView, UIWelratraSearchTunableItem>(view.gameObject, "shows");
+            Wiring.Wire(view.gameObject);
+        }
+
+        static TList Results<TList, TItem>(GameObject parent, string name) where TList : Component where TItem : Component
+        {
+            TList list = Wiring.Child(parent, name, typeof(RectTransform), typeof(TList)).GetComponent<TList>();
+            ScrollRect scroll = Wiring.Child(list.gameObject, "scroll", typeof(RectTransform), typeof(ScrollRect)).GetComponent<ScrollRect>();
+            scroll.content = Wiring.Child(scroll.gameObject, "content", typeof(RectTransform)).GetComponent<RectTransform>();
+            Wiring.Set(list, "m_ScrollRect", scroll);
+            Wiring.Set(list, "m_items", Enumerable.Range(0, 5).Select(i => Wiring.Child(scroll.content.gameObject, "None", typeof(RectTransform), typeof(TItem), typeof(UITap)).GetComponent<TItem>()).ToList());
+            return list;
         }
 
         // A tuner field gets its tuner, and the tuner's item field an item template showing its channel's title and icon.

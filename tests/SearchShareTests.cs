@@ -1,0 +1,98 @@
+using System;
+using System.IO;
+using System.Linq;
+using Framework.UI;
+using Host;
+using StandIn;
+using UnityEngine;
+using Welratra.UI;
+using Welratra.UI.Profile;
+using Xunit;
+
+namespace Tests
+{
+    // Search from the stream, sharing a clip and a profile, deep links, and the commands that links become.
+    public class SearchShareTests : HostTest, IDisposable
+    {
+        public SearchShareTests(BackendFixture fixture) : base(fixture)
+        {
+            Environment.SetEnvironmentVariable("STANDIN_VIDEO_SECONDS", "60");
+            File.Delete(Path.Combine(Application.persistentDataPath, "Session.json"));
+        }
+
+        public new void Dispose()
+        {
+            Environment.SetEnvironmentVariable("STANDIN_VIDEO_SECONDS", null);
+            Environment.SetEnvironmentVariable("STANDIN_DEEPLINK", null);
+            base.Dispose();
+        }
+
+        static UIStreamItemView Item => UnityEngine.Object.FindObjectOfType<UIStreamView>()?.CurrentItem?.View;
+        static string Playing => Item != null && Item.Player.IsPlaying ? Item.Clip.id : null;
+        static string Branch => SessionManager.Instance.CurrentSession.Stream.CurrentTunable?.branchId;
+
+        static void Launch()
+        {
+            Engine.SceneBuilder = Scenes.Build;
+            Scenes.BuildPreloader();
+            Assert.True(Engine.RunUntil(() => Playing != null, 15f), "no clip plays");
+            Engine.RunFor(0.5f);
+        }
+
+        static string[] Search(string text)
+        {
+            Commands.Tap("OPEN_SEARCH");
+            Engine.RunFor(0.5f);
+            Commands.Type("search-field", text);
+            Engine.RunFor(1f);
+            return UnityEngine.Object.FindObjectsOfType<UIView>().Where(v => (v is UIWelratraSearchClipItem || v is UIWelratraSearchTunableItem) && v.gameObject.activeInHierarchy)
+                .Select(v => v.name).OrderBy(n => n).ToArray();
+        }
+
+        [Fact]
+        public void SearchListsMatchesAndATapPlaysTheClipOrTheShow()
+        {
+            Launch();
+            Assert.Equal(new[] { "Glass Bridge", "Laughs", "Morning Fog Timelapse", "Rain on the Lake" }, Search("la"));
+            Commands.Tap("Glass Bridge");
+            Assert.True(Engine.RunUntil(() => Playing == "1008"), "plays " + Playing);
+
+            Assert.Empty(Search("zzqx"));
+            Assert.Equal(new[] { "Tasty" }, Search("TAS"));
+            Commands.Tap("Tasty");
+            Assert.True(Engine.RunUntil(() => Branch == "#tasty" && Playing == "1010"), Branch + " plays " + Playing);
+        }
+
+        [Fact]
+        public void SharingAClipHandsItsLinkAndTitleToTheShareSheet()
+        {
+            Launch();
+            string clip = Item.Clip.id, title = Item.Clip.title;
+            Commands.Tap("share-button");
+            Assert.True(Engine.RunUntil(() => NativeShare.LastShare?.Contains("/" + clip + "?") == true));
+            Assert.Equal($"[NativeShare] Welratra - {title} | https://share.backend.example/{clip}?feature=sharing |  | ", NativeShare.LastShare);
+        }
+
+        [Theory]
+        [InlineData("https://share.backend.example/1010", "#laughs", "1010")]
+        [InlineData("https://share.backend.example/?$deeplink_path=app%2Fplay%3Fbranch%3D%23wow", "#wow", "1007")]
+        public void ADeepLinkPlaysItsClipOrChannel(string link, string branch, string clip)
+        {
+            Environment.SetEnvironmentVariable("STANDIN_DEEPLINK", link);
+            Launch();
+            Assert.True(Engine.RunUntil(() => Branch == branch && Playing == clip), Branch + " plays " + Playing);
+        }
+
+        [Theory]
+        [InlineData("play?clip=1004", true, false, false)]
+        [InlineData("play?branch=#chill", false, true, false)]
+        [InlineData("play?save_branch=1&new_branch=#wow", false, false, true)]
+        [InlineData("open?clip=1004", false, false, false)]
+        public void CommandsParseTheirQuery(string text, bool clip, bool branch, bool save)
+        {
+            Command command = new Command(text);
+            Assert.Equal((clip, branch, save), (command.IsPlayClip, command.IsPlayBranch, command.ShouldSaveBranch));
+            Assert.Equal(text.Split('?')[1].Split('&')[0].Split('=')[1], command.parameters.Values.First());
+        }
+    }
+}
