@@ -6,7 +6,6 @@ using Host;
 using StandIn;
 using UnityEngine;
 using Welratra.UI;
-using Welratra.UI.Profile;
 using Xunit;
 
 namespace Tests
