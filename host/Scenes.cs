@@ -99,6 +99,7 @@ namespace Host
                 BuildWindow(canvas);
                 BuildStream(services, canvas);
                 Wiring.Wire(services);
+                Wiring.Set(services.GetComponentInChildren<AmplitudeManager>(), "APIKey", "standin-amplitude-key");
                 Wiring.Wire(canvas);
                 SignIn(canvas);
             }
@@ -249,7 +250,7 @@ namespace Host
 
         // A stream item with the parts the item view and its player handler reach: the video surface (a tap there
         // plays and pauses), the thumbnail, and the fading controls: clip and publisher names, the publisher's button,
-        // the provider's button, the time slider and the play toggle.
+        // the provider's button, the time slider, the play toggle and the boost (like) toggle.
         static UIStreamItemView StreamItemTemplate()
         {
             GameObject item = Engine.CreatePrefab("UIStreamItemView");
@@ -287,6 +288,7 @@ namespace Host
             toggle.GraphicForOff.GetComponent<Image>().sprite = new Sprite { name = "pause" };
             Wiring.Set(view, "m_PlayToggleAction", toggle);
             Wiring.Set(view, "m_FirstSelected", toggle.GetComponent<Selectable>());
+            Wiring.Child(controls, "boost-toggle", typeof(RectTransform), typeof(Toggle), typeof(UIBoostToggle));
 
             Wiring.Wire(item);
             item.SetActive(false);

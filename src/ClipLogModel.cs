@@ -28,7 +28,7 @@ public class ClipLogModel
             Clip.hasPlayedCalledOnce = true;
         }
 
-        WelratraLoggers.Instance.ClipLogger.Log(eventString, Clip, payload, playTime ?? PlayTime, duration ?? Duration, sendNow);
+        WelratraLoggers.Instance.ClipLogger.Log(eventString, Clip, payload, duration ?? Duration, playTime ?? PlayTime, sendNow);
 
     }
 }

@@ -31,7 +31,7 @@ namespace Welratra.Analytics {
                 // A user id of 0 and a null session mean no user and no session, and
                 // LogEvent.ToDictionary then omits those keys.
                 LogEvent _logevent = new LogEvent(eventString) {
-                    UserID = LoginManager.Instance.currentCredentials.id.HasValue ? LoginManager.Instance.currentCredentials.id.Value : 0,
+                    UserID = LoginManager.Instance.currentCredentials?.id ?? 0,
                     SessionID = SessionManager.Instance.CurrentSession?.SessionID,
                     Payload = payload ?? new Dictionary<string, object>()
                 };

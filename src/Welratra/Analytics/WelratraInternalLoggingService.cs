@@ -121,7 +121,7 @@ namespace Welratra.Analytics {
             }
         }
         private void RemoveEventsFromQueue(string[] uuids) {
-            Array.ForEach(uuids, x => m_Queue.Remove(x));
+            m_Queue = m_Queue.Where(x => !uuids.Contains(x.Key)).ToDictionary(x => x.Key, x => x.Value);
             WriteCache(WelratraInternalLoggingService.PPREF_KEY_CACHE);
         }
         private bool WriteCache(string key) {

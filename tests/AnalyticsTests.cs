@@ -1,0 +1,148 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Host;
+using Newtonsoft.Json.Linq;
+using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using Welratra.Analytics;
+using Welratra.UI;
+using Xunit;
+
+namespace Tests
+{
+    // Usage events to the backend, likes from the stream, the push token and opened notifications.
+    public class AnalyticsTests : HostTest, IDisposable
+    {
+        public AnalyticsTests(BackendFixture fixture) : base(fixture)
+        {
+            Environment.SetEnvironmentVariable("STANDIN_VIDEO_SECONDS", "3");
+            File.Delete(Path.Combine(Application.persistentDataPath, "Session.json"));
+            m_From = Backend.UsageEvents.Count;
+        }
+
+        public new void Dispose()
+        {
+            Environment.SetEnvironmentVariable("STANDIN_VIDEO_SECONDS", null);
+            Environment.SetEnvironmentVariable("STANDIN_PUSH_TOKEN", null);
+            Environment.SetEnvironmentVariable("STANDIN_PUSH_OPENED", null);
+            base.Dispose();
+        }
+
+        static UIStreamItemView Item => UnityEngine.Object.FindObjectOfType<UIStreamView>()?.CurrentItem?.View;
+        static string Session => SessionManager.Instance?.CurrentSession?.SessionID;
+        readonly int m_From;
+        JObject[] Events => Backend.UsageEvents.Skip(m_From).ToArray();
+        string[] Names => Events.Select(e => (string)e["event"]).ToArray();
+        static string Cache => PlayerPrefs.GetString(WelratraInternalLoggingService.PPREF_KEY_CACHE);
+
+        // a launch is a new process: the internal logging service starts afresh from its cache
+        static void Launch()
+        {
+            typeof(WelratraInternalLoggingService).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Engine.SceneBuilder = Scenes.Build;
+            Scenes.BuildPreloader();
+            Assert.True(Engine.RunUntil(() => Item != null && Item.Player.IsPlaying, 15f), "no clip plays");
+        }
+
+        [Fact]
+        public void UsageEventsReachTheBackendInOrder()
+        {
+            Launch();
+            Assert.True(Engine.RunUntil(() => Names.Contains("clipEnd"), 15f));
+            Engine.SendApplicationPause(true);
+            Engine.SendApplicationPause(false);
+            Assert.True(Engine.RunUntil(() => Names.Contains("foreground")));
+
+            string[] names = Names;
+            int[] at = new[] { "app_install", "launch", "tuned", "clipStart", "clipEnd", "background", "foreground" }.Select(n => Array.IndexOf(names, n)).ToArray();
+            Assert.DoesNotContain(-1, at);
+            Assert.Equal(at.OrderBy(i => i), at);
+            JObject end = Events.First(e => (string)e["event"] == "clipEnd");
+            Assert.True((long)end["clip_time"] >= 2 && (long)end["clip_time"] <= (long)end["event_duration"], end.ToString());
+
+            Engine.Reset();
+            Launch();
+            Assert.True(Engine.RunUntil(() => Names.Contains("clipStart")));
+            Assert.Single(Events, e => (string)e["event"] == "app_install");
+        }
+
+        [Fact]
+        public void AFailedSendKeepsTheEventsForTheNextOne()
+        {
+            Launch();
+            Backend.Mode = "banned";
+            Engine.SendApplicationPause(true);
+            Engine.RunFor(1f);
+            Assert.Contains("\"background\"", Cache);
+            Assert.DoesNotContain("background", Names);
+
+            Backend.Mode = "normal";
+            Engine.SendApplicationPause(false);
+            Assert.True(Engine.RunUntil(() => Names.Contains("foreground")));
+            Engine.RunFor(0.5f);
+            Assert.Equal(new[] { "background", "foreground" }, Names.Where(n => n.EndsWith("ground")).TakeLast(2));
+            Assert.DoesNotContain("\"background\"", Cache);
+        }
+
+        [Fact]
+        public void ALikeInTheStreamAndItsUndoReachTheLikedTab()
+        {
+            Launch();
+            Toggle boost = Item.GetComponentInChildren<UIBoostToggle>(true).GetComponent<Toggle>();
+            string clip = Item.Clip.id;
+            var user = Backend.Users.Single(u => u.Id == LoginManager.Instance.currentCredentials.id);
+
+            boost.isOn = true;
+            Assert.True(Engine.RunUntil(() => user.Likes.Contains(clip)));
+            Clip[] liked = null;
+            UserManager.Instance.FetchLikedVideos(c => liked = c);
+            Assert.True(Engine.RunUntil(() => liked != null && liked.Any(c => c.id == clip)));
+
+            boost.isOn = false;
+            Assert.True(Engine.RunUntil(() => !user.Likes.Contains(clip)));
+            liked = null;
+            UserManager.Instance.FetchLikedVideos(c => liked = c);
+            Engine.RunFor(1f);
+            Assert.DoesNotContain(UserManager.Instance.LikedVideos ?? new Clip[0], c => c.id == clip);
+        }
+
+        [Fact]
+        public void ThePushTokenReachesTheSessionAndAnOpenedNotificationIsLogged()
+        {
+            Environment.SetEnvironmentVariable("STANDIN_PUSH_TOKEN", "push-token-1");
+            Environment.SetEnvironmentVariable("STANDIN_PUSH_OPENED", "title=Hello");
+            Launch();
+
+            Assert.True(Engine.RunUntil(() => Backend.Sessions.Single(s => s.Id == Session).DeviceToken == "push-token-1"));
+            Engine.SendApplicationPause(true); // the event waits in the queue for the next send
+            Assert.True(Engine.RunUntil(() => Names.Contains("notificationOpened")));
+        }
+
+        // The queue's rules: nine events wait, the tenth sends them all; sendNow sends at once.
+        [Theory]
+        [InlineData(9, false, false)]
+        [InlineData(10, false, true)]
+        [InlineData(1, true, true)]
+        public void TheQueueSendsAtItsThresholdOrOnSendNow(int count, bool sendNow, bool sent)
+        {
+            Launch();
+            Engine.RunFor(0.5f);
+            var logger = WelratraLoggers.Instance.GeneralLogger;
+            while (Cache != "{}")
+            {
+                logger.Log("flush", true);
+                Engine.RunFor(0.5f);
+            }
+            for (int i = 0; i < count; i++)
+            {
+                logger.Log("queued", i == count - 1 && sendNow);
+            }
+            Engine.RunFor(1f);
+            Assert.Equal(sent ? count : 0, Names.Count(n => n == "queued"));
+            Assert.Equal(sent, Cache == "{}");
+        }
+    }
+}
