@@ -205,7 +205,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("STANDIN_FACEBOOK_LOGIN", "fb-200002:token-" + m_Suffix);
             Commands.Tap("SIGNIN_TO_FACEBOOK");
             Shows<UIWelratraMasterPlayerViewController>();
-            Assert.Equal("ben", User.username);
+            Assert.True(Engine.RunUntil(() => User.username == "ben"), "logged in as " + User.username);
 
             LoginManager.Instance.Logout(null);
             Assert.True(Engine.RunUntil(() => LoginManager.Instance.isAnonymousUser));
