@@ -22,6 +22,7 @@ using Welratra.Helper;
 using Welratra.UI;
 using Welratra.UI.ChannelSelection;
 using Welratra.UI.Preloader;
+using Welratra.UI.Profile;
 
 namespace Host
 {
@@ -102,6 +103,7 @@ namespace Host
                 Wiring.Wire(services);
                 Wiring.Wire(canvas);
                 SignIn(canvas);
+                Profile(canvas);
             }
             return true;
         }
@@ -349,6 +351,54 @@ namespace Host
             Wiring.Set(go.GetComponent<UIURLImage>(), "RawImage", go.GetComponent<RawImage>());
             Wiring.Set(go.GetComponent<UIURLImage>(), "RawImageExtra", go.GetComponent<RawImage>());
             return go;
+        }
+
+        // ---- Profiles: list item templates (inactive, with their picture), the lists' grid parents, the options
+        // panel's own canvas group and background button, and the tab toggles (named with their index) in their group.
+        static void Profile(GameObject canvas)
+        {
+            foreach (Component c in canvas.GetComponentsInChildren<Component>(true).Where(c => c != null && c.GetType().Namespace == "Welratra.UI.Profile"))
+            {
+                foreach (FieldInfo field in Wiring.SerializedFields(c.GetType()))
+                {
+                    if (field.Name.EndsWith("Prefab") && field.GetValue(c) is Component item)
+                    {
+                        if (item.GetComponent<UIURLImage>() == null)
+                        {
+                            RawImage raw = item.GetComponentInChildren<RawImage>(true) ?? Wiring.Child(item.gameObject, "thumbnail", typeof(RectTransform), typeof(RawImage)).GetComponent<RawImage>();
+                            Wiring.Set(item.gameObject.AddComponent<UIURLImage>(), "RawImage", raw);
+                        }
+                        foreach (Transform t in item.GetComponentsInChildren<Transform>(true).Where(t => !(t is RectTransform)))
+                        {
+                            t.gameObject.AddComponent<RectTransform>();
+                        }
+                        item.gameObject.SetActive(false);
+                    }
+                    else if (field.Name.EndsWith("Parent") && field.GetValue(c) is Transform parent && parent.GetComponent<GridLayoutGroup>() == null)
+                    {
+                        parent.gameObject.AddComponent<RectTransform>();
+                        parent.gameObject.AddComponent<GridLayoutGroup>();
+                        field.SetValue(c, parent.gameObject.transform);
+                    }
+                }
+                if (c is UIWelratraProfileOptionsView options && options.GetComponent<Button>() == null)
+                {
+                    options.gameObject.AddComponent<CanvasGroup>();
+                    options.gameObject.AddComponent<Button>();
+                }
+                if (Wiring.SerializedFields(c.GetType()).Any(f => f.Name == "m_TabToggles") && Wiring.Get(c, "m_TabToggles") == null)
+                {
+                    ToggleGroup group = (ToggleGroup)Wiring.Get(c, "m_TabToggleGroup");
+                    MethodInfo changed = c.GetType().GetMethod("OnToggleValueChanged");
+                    Wiring.Set(c, "m_TabToggles", Enumerable.Range(0, 4).Select(i =>
+                    {
+                        Toggle toggle = Wiring.Child(group.gameObject, "Tab" + i, typeof(RectTransform), typeof(Toggle)).GetComponent<Toggle>();
+                        toggle.group = group;
+                        toggle.onValueChanged.AddListener(on => changed?.Invoke(c, new object[] { toggle }));
+                        return toggle;
+                    }).ToArray());
+                }
+            }
         }
 
         // ---- Sign-in and sign-up: what the forms' objects carry beside their field's component (an input field's

@@ -1,0 +1,58 @@
+using System.Linq;
+using Framework.UI;
+using Host;
+using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using Welratra.UI.Profile;
+using Xunit;
+
+namespace Tests
+{
+    // Profiles and the social graph on the backend stand-in, logged in.
+    public class ProfileTests : HostTest
+    {
+        public ProfileTests(BackendFixture fixture) : base(fixture)
+        {
+        }
+
+        static UIViewController Current => Object.FindObjectOfType<UIWindow>()?.transform.GetChild(0).GetComponent<UINavigationController>().Current;
+
+        static void LogIn()
+        {
+            Engine.SceneBuilder = Scenes.Build;
+            Scenes.BuildPreloader();
+            Assert.True(Engine.RunUntil(() => LoginManager.hasInstance && LoginManager.Instance.currentCredentials?.id != null, 15f));
+            bool done = false;
+            LoginManager.Instance.Login("sampleuser", "sample-pass", e => done = e == null);
+            Assert.True(Engine.RunUntil(() => done, 15f));
+            Engine.RunFor(1f);
+        }
+
+        static void Shows<T>()
+        {
+            Assert.True(Engine.RunUntil(() => Current is T), "showing " + Current?.name);
+            Engine.RunFor(1f);
+        }
+
+        static int Shown<T>() where T : Component => Object.FindObjectOfType<UIWelratraProfileView>().GetComponentsInChildren<T>().Length;
+
+        [Fact]
+        public void OwnProfileShowsEachTab()
+        {
+            LogIn();
+            Commands.Tap("OPEN_PROFILE");
+            Shows<UIWelratraProfileViewController>();
+            Assert.Equal(2, Shown<UIWelratraVideoButtonView>());
+            Commands.Tap("Tab1");
+            Engine.RunFor(2f);
+            Assert.Equal(3, Shown<UIWelratraVideoButtonView>());
+            Commands.Tap("Tab2");
+            Engine.RunFor(2f);
+            Assert.Equal(1, Shown<UIWelratraUserButtonView>());
+            Commands.Tap("Tab3");
+            Engine.RunFor(2f);
+            Assert.NotEqual(0, Shown<UIWelratraUserActivityButtonView>());
+        }
+    }
+}
