@@ -354,7 +354,7 @@ namespace Host
         }
 
         // ---- Profiles: list item templates (inactive, with their picture), the lists' grid parents, the options
-        // panel's own canvas group and background button, and the tab toggles (named with their index) in their group.
+        // panel's own canvas group and background button, a recommended user's follow toggle on (on: not followed), and the tab toggles (named with their index) in their group.
         static void Profile(GameObject canvas)
         {
             foreach (Component c in canvas.GetComponentsInChildren<Component>(true).Where(c => c != null && c.GetType().Namespace == "Welratra.UI.Profile"))
@@ -371,6 +371,10 @@ namespace Host
                         foreach (Transform t in item.GetComponentsInChildren<Transform>(true).Where(t => !(t is RectTransform)))
                         {
                             t.gameObject.AddComponent<RectTransform>();
+                        }
+                        if (item is UIWelratraRecommendedUserButtonView recommended)
+                        {
+                            recommended.followToggle.SetIsOnWithoutNotify(true);
                         }
                         item.gameObject.SetActive(false);
                     }

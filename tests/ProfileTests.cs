@@ -37,6 +37,12 @@ namespace Tests
 
         static int Shown<T>() where T : Component => Object.FindObjectOfType<UIWelratraProfileView>().GetComponentsInChildren<T>().Length;
 
+        static void Click(Component target)
+        {
+            UnityEngine.EventSystems.ExecuteEvents.Execute(target.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            Engine.RunFor(2f);
+        }
+
         [Fact]
         public void OwnProfileShowsEachTab()
         {
@@ -53,6 +59,26 @@ namespace Tests
             Commands.Tap("Tab3");
             Engine.RunFor(2f);
             Assert.NotEqual(0, Shown<UIWelratraUserActivityButtonView>());
+        }
+    
+        [Fact]
+        public void FindFriendsFollowsAndUnfollows()
+        {
+            LogIn();
+            Commands.Tap("OPEN_PROFILE");
+            Shows<UIWelratraProfileViewController>();
+            Commands.Tap("ADD_FRIENDS");
+            Shows<UIWelratraAddFriendsViewController>();
+            UIWelratraRecommendedUserButtonView ben = Object.FindObjectsOfType<UIWelratraRecommendedUserButtonView>().Single(b => b.usernameText.text == "ben");
+            Click(ben.followToggle);
+            Assert.Contains((200000, 200002), Backend.Follows);
+            Commands.Tap("BACK");
+            Shows<UIWelratraProfileViewController>();
+            Commands.Tap("Tab2");
+            Engine.RunFor(2f);
+            Assert.Equal(2, Shown<UIWelratraUserButtonView>());
+            Click(Object.FindObjectsOfType<UIWelratraUserButtonView>().Single(b => b.usernameText.text == "Ben Ortiz").followToggle);
+            Assert.DoesNotContain((200000, 200002), Backend.Follows);
         }
     }
 }

@@ -27,7 +27,7 @@ namespace Welratra.UI.Profile
         public void Initialize(string username, int userId, bool isFollowing)
         {
             m_UsernameText.text = username;
-            m_FollowToggle.isOn = isFollowing;
+            m_FollowToggle.isOn = !isFollowing;
             this.userId = userId;
             isInitialized = true;
         }
