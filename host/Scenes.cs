@@ -129,7 +129,9 @@ namespace Host
             List<Type> types = typeof(UIViewController).Assembly.GetTypes()
                 .Where(t => typeof(UIViewController).IsAssignableFrom(t) && !t.IsAbstract && t.Namespace != "Framework.UI")
                 .ToList();
-            foreach (Type type in types.Where(t => !types.Any(other => other != t && t.IsAssignableFrom(other))))
+            // the phone's profile or the TV's: both answer the same profile events
+            string otherProfile = AndroidTvChecker.IsAndroidOrFireTv() ? "UIWelratraProfileViewController" : "UIWelratraAndroidTVProfileViewController";
+            foreach (Type type in types.Where(t => !types.Any(other => other != t && t.IsAssignableFrom(other)) && t.Name != otherProfile))
             {
                 UIViewController vc = Controller(window, type, ViewOf(type));
                 if (type.Name == "UIWelratraRootViewController")
@@ -353,8 +355,8 @@ namespace Host
             return go;
         }
 
-        // ---- Profiles: list item templates (inactive, with their picture), the lists' grid parents, the options
-        // panel's own canvas group and background button, a recommended user's follow toggle on (on: not followed), and the tab toggles (named with their index) in their group.
+        // ---- Profiles: list item templates (inactive, with their picture), pictures loaded from URLs, the lists' grid parents, the options
+        // panels' own canvas group and background button and their buttons' labels, a recommended user's follow toggle on (on: not followed), and the tab toggles (named with their index) in their group.
         static void Profile(GameObject canvas)
         {
             foreach (Component c in canvas.GetComponentsInChildren<Component>(true).Where(c => c != null && c.GetType().Namespace == "Welratra.UI.Profile"))
@@ -378,6 +380,10 @@ namespace Host
                         }
                         item.gameObject.SetActive(false);
                     }
+                    else if (field.GetValue(c) is RawImage picture && picture.GetComponent<UIURLImage>() == null)
+                    {
+                        Wiring.Set(picture.gameObject.AddComponent<UIURLImage>(), "RawImage", picture);
+                    }
                     else if (field.Name.EndsWith("Parent") && field.GetValue(c) is Transform parent && parent.GetComponent<GridLayoutGroup>() == null)
                     {
                         parent.gameObject.AddComponent<RectTransform>();
@@ -385,20 +391,24 @@ namespace Host
                         field.SetValue(c, parent.gameObject.transform);
                     }
                 }
-                if (c is UIWelratraProfileOptionsView options && options.GetComponent<Button>() == null)
+                if (c.GetType().Name.EndsWith("OptionsView") && c.GetComponent<Button>() == null)
                 {
-                    options.gameObject.AddComponent<CanvasGroup>();
-                    options.gameObject.AddComponent<Button>();
+                    c.gameObject.AddComponent<CanvasGroup>();
+                    c.gameObject.AddComponent<Button>();
+                    foreach (Button button in c.GetComponentsInChildren<Button>(true).Where(b => b.gameObject != c.gameObject))
+                    {
+                        Wiring.Child(button.gameObject, "label", typeof(RectTransform), typeof(Text));
+                    }
                 }
                 if (Wiring.SerializedFields(c.GetType()).Any(f => f.Name == "m_TabToggles") && Wiring.Get(c, "m_TabToggles") == null)
                 {
                     ToggleGroup group = (ToggleGroup)Wiring.Get(c, "m_TabToggleGroup");
-                    MethodInfo changed = c.GetType().GetMethod("OnToggleValueChanged");
+                    MethodInfo changed = c.GetType().GetMethod("OnToggleValueChanged") ?? c.GetType().GetMethod("OnTabToggleClicked");
                     Wiring.Set(c, "m_TabToggles", Enumerable.Range(0, 4).Select(i =>
                     {
                         Toggle toggle = Wiring.Child(group.gameObject, "Tab" + i, typeof(RectTransform), typeof(Toggle)).GetComponent<Toggle>();
                         toggle.group = group;
-                        toggle.onValueChanged.AddListener(on => changed?.Invoke(c, new object[] { toggle }));
+                        toggle.onValueChanged.AddListener(on => changed.Invoke(c, new[] { changed.GetParameters()[0].ParameterType == typeof(bool) ? on : (object)toggle }));
                         return toggle;
                     }).ToArray());
                 }

@@ -80,5 +80,31 @@ namespace Tests
             Click(Object.FindObjectsOfType<UIWelratraUserButtonView>().Single(b => b.usernameText.text == "Ben Ortiz").followToggle);
             Assert.DoesNotContain((200000, 200002), Backend.Follows);
         }
+    
+        [Fact]
+        public void AnotherUsersProfileBlocksUnblocksAndShares()
+        {
+            LogIn();
+            Commands.Tap("OPEN_PROFILE");
+            Shows<UIWelratraProfileViewController>();
+            Commands.Tap("ADD_FRIENDS");
+            Shows<UIWelratraAddFriendsViewController>();
+            Click(Object.FindObjectsOfType<UIWelratraRecommendedUserButtonView>().Single(b => b.usernameText.text == "ben").recommendedUserButton);
+            Shows<UIWelratraUserProfileViewController>();
+            UIWelratraUserProfileView view = Object.FindObjectOfType<UIWelratraUserProfileView>();
+            Assert.Equal("ben", ((Text)Host.Wiring.Get(view, "m_Username")).text);
+            Option(view, "m_SecondButton");
+            Assert.Contains((200000, 200002), Backend.Blocks);
+            Option(view, "m_SecondButton");
+            Assert.DoesNotContain((200000, 200002), Backend.Blocks);
+            Option(view, "m_FirstButton");
+            Assert.True(Engine.RunUntil(() => NativeShare.LastShare?.Contains("Ben Ortiz") == true), NativeShare.LastShare);
+        }
+
+        static void Option(UIWelratraUserProfileView view, string button)
+        {
+            Click((Button)Host.Wiring.Get(view, "m_UserOptionsButton"));
+            Click((Button)Host.Wiring.Get((Component)Host.Wiring.Get(view, "m_UserOptionsPanel"), button));
+        }
     }
 }
