@@ -355,8 +355,9 @@ namespace Host
             return go;
         }
 
-        // ---- Profiles: list item templates (inactive, with their picture), pictures loaded from URLs, the lists' grid parents, the options
-        // panels' own canvas group and background button and their buttons' labels, a recommended user's follow toggle on (on: not followed), and the tab toggles (named with their index) in their group.
+        // ---- Profiles: list item templates (inactive, with their picture), pictures loaded from URLs, the lists'
+        // grid parents, the options panels' own canvas group and background button and their buttons' labels, a
+        // recommended user's follow toggle on (on: not followed), and the tab toggles (named with their index).
         static void Profile(GameObject canvas)
         {
             foreach (Component c in canvas.GetComponentsInChildren<Component>(true).Where(c => c != null && c.GetType().Namespace == "Welratra.UI.Profile"))

@@ -20,6 +20,12 @@ namespace Tests
 
         static void LogIn()
         {
+            // the plain model fresh, as in a new process: no handlers of an earlier scene's controllers
+            object model = SimpleSingleton<EditProfileModel>.Instance, fresh = System.Activator.CreateInstance(model.GetType());
+            foreach (var field in model.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+            {
+                field.SetValue(model, field.GetValue(fresh));
+            }
             Engine.SceneBuilder = Scenes.Build;
             Scenes.BuildPreloader();
             Assert.True(Engine.RunUntil(() => LoginManager.hasInstance && LoginManager.Instance.currentCredentials?.id != null, 15f));
