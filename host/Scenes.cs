@@ -22,6 +22,7 @@ using Welratra.Helper;
 using Welratra.UI;
 using Welratra.UI.ChannelSelection;
 using Welratra.UI.Preloader;
+using Welratra.UI.Profile;
 
 namespace Host
 {
@@ -103,6 +104,7 @@ namespace Host
                 Wiring.Set(services.GetComponentInChildren<AmplitudeManager>(), "APIKey", "standin-amplitude-key");
                 Wiring.Wire(canvas);
                 SignIn(canvas);
+                Profile(canvas);
             }
             return true;
         }
@@ -128,7 +130,9 @@ namespace Host
             List<Type> types = typeof(UIViewController).Assembly.GetTypes()
                 .Where(t => typeof(UIViewController).IsAssignableFrom(t) && !t.IsAbstract && t.Namespace != "Framework.UI")
                 .ToList();
-            foreach (Type type in types.Where(t => !types.Any(other => other != t && t.IsAssignableFrom(other))))
+            // the phone's profile or the TV's: both answer the same profile events
+            string otherProfile = AndroidTvChecker.IsAndroidOrFireTv() ? "UIWelratraProfileViewController" : "UIWelratraAndroidTVProfileViewController";
+            foreach (Type type in types.Where(t => !types.Any(other => other != t && t.IsAssignableFrom(other)) && t.Name != otherProfile))
             {
                 UIViewController vc = Controller(window, type, ViewOf(type));
                 if (type.Name == "UIWelratraRootViewController")
@@ -351,6 +355,67 @@ namespace Host
             Wiring.Set(go.GetComponent<UIURLImage>(), "RawImage", go.GetComponent<RawImage>());
             Wiring.Set(go.GetComponent<UIURLImage>(), "RawImageExtra", go.GetComponent<RawImage>());
             return go;
+        }
+
+        // ---- Profiles: list item templates (inactive, with their picture), pictures loaded from URLs, the lists'
+        // grid parents, the options panels' own canvas group and background button and their buttons' labels, a
+        // recommended user's follow toggle on (on: not followed), and the tab toggles (named with their index).
+        static void Profile(GameObject canvas)
+        {
+            foreach (Component c in canvas.GetComponentsInChildren<Component>(true).Where(c => c != null && c.GetType().Namespace == "Welratra.UI.Profile"))
+            {
+                foreach (FieldInfo field in Wiring.SerializedFields(c.GetType()))
+                {
+                    if (field.Name.EndsWith("Prefab") && field.GetValue(c) is Component item)
+                    {
+                        if (item.GetComponent<UIURLImage>() == null)
+                        {
+                            RawImage raw = item.GetComponentInChildren<RawImage>(true) ?? Wiring.Child(item.gameObject, "thumbnail", typeof(RectTransform), typeof(RawImage)).GetComponent<RawImage>();
+                            Wiring.Set(item.gameObject.AddComponent<UIURLImage>(), "RawImage", raw);
+                        }
+                        foreach (Transform t in item.GetComponentsInChildren<Transform>(true).Where(t => !(t is RectTransform)))
+                        {
+                            t.gameObject.AddComponent<RectTransform>();
+                        }
+                        if (item is UIWelratraRecommendedUserButtonView recommended)
+                        {
+                            recommended.followToggle.SetIsOnWithoutNotify(true);
+                        }
+                        item.gameObject.SetActive(false);
+                    }
+                    else if (field.GetValue(c) is RawImage picture && picture.GetComponent<UIURLImage>() == null)
+                    {
+                        Wiring.Set(picture.gameObject.AddComponent<UIURLImage>(), "RawImage", picture);
+                    }
+                    else if (field.Name.EndsWith("Parent") && field.GetValue(c) is Transform parent && parent.GetComponent<GridLayoutGroup>() == null)
+                    {
+                        parent.gameObject.AddComponent<RectTransform>();
+                        parent.gameObject.AddComponent<GridLayoutGroup>();
+                        field.SetValue(c, parent.gameObject.transform);
+                    }
+                }
+                if (c.GetType().Name.EndsWith("OptionsView") && c.GetComponent<Button>() == null)
+                {
+                    c.gameObject.AddComponent<CanvasGroup>();
+                    c.gameObject.AddComponent<Button>();
+                    foreach (Button button in c.GetComponentsInChildren<Button>(true).Where(b => b.gameObject != c.gameObject))
+                    {
+                        Wiring.Child(button.gameObject, "label", typeof(RectTransform), typeof(Text));
+                    }
+                }
+                if (Wiring.SerializedFields(c.GetType()).Any(f => f.Name == "m_TabToggles") && Wiring.Get(c, "m_TabToggles") == null)
+                {
+                    ToggleGroup group = (ToggleGroup)Wiring.Get(c, "m_TabToggleGroup");
+                    MethodInfo changed = c.GetType().GetMethod("OnToggleValueChanged") ?? c.GetType().GetMethod("OnTabToggleClicked");
+                    Wiring.Set(c, "m_TabToggles", Enumerable.Range(0, 4).Select(i =>
+                    {
+                        Toggle toggle = Wiring.Child(group.gameObject, "Tab" + i, typeof(RectTransform), typeof(Toggle)).GetComponent<Toggle>();
+                        toggle.group = group;
+                        toggle.onValueChanged.AddListener(on => changed.Invoke(c, new[] { changed.GetParameters()[0].ParameterType == typeof(bool) ? on : (object)toggle }));
+                        return toggle;
+                    }).ToArray());
+                }
+            }
         }
 
         // ---- Sign-in and sign-up: what the forms' objects carry beside their field's component (an input field's
