@@ -236,7 +236,7 @@ namespace Host
             GameObject toolbar = Wiring.Child(view, "ToolBar", typeof(RectTransform), typeof(CanvasGroup), typeof(UIFadeAnim));
             toolbar.GetComponent<UIFadeAnim>().UICanvas = toolbar.GetComponent<CanvasGroup>();
             Wiring.Set(master.RootView, "m_ToolBar", toolbar);
-            URLImage(Wiring.Child(toolbar, "ChannelIcon", typeof(RectTransform), typeof(RawImage), typeof(UICurrentBranchIcon)));
+            URLImage(Wiring.Child(toolbar, "ChannelIcon", typeof(RectTransform), typeof(RawImage), typeof(Welratra.UI.UICurrentBranchIcon)));
 
             UIViewController oneShot = Controller(master.transform.parent.gameObject, typeof(UIViewController), typeof(UIView));
             oneShot.name = "OneShotAnimationViewController";

@@ -187,7 +187,7 @@ namespace Tests
 
             Assert.True(Engine.RunUntil(() => Branch == "#wow"));
             Plays(FirstClipOf("#wow"));
-            UICurrentBranchIcon icon = UnityEngine.Object.FindObjectOfType<UICurrentBranchIcon>();
+            Welratra.UI.UICurrentBranchIcon icon = UnityEngine.Object.FindObjectOfType<Welratra.UI.UICurrentBranchIcon>();
             Assert.True(Engine.RunUntil(() => icon.GetComponent<RawImage>().enabled));
             Assert.Equal((string)Backend.Catalogue.Channel("#wow")["assets"]["other"]["icon"], typeof(UIURLImage).GetField("m_ImageUrl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(icon));
         }
