@@ -1,5 +1,6 @@
 // The host's input: a person's taps, typing and keys, and a text print of the screen.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
@@ -8,6 +9,9 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using static UnityEngine.UIElements.UQueryExtensions;
+using UIDocument = UnityEngine.UIElements.UIDocument;
+using VisualElement = UnityEngine.UIElements.VisualElement;
 
 namespace Host
 {
@@ -60,6 +64,12 @@ namespace Host
 
         public static void Tap(string name)
         {
+            // no object of that name: a UI Toolkit element of that name in a shown document
+            if (!Engine.AllObjects.Any(go => go != null && go.name == name && go.activeInHierarchy) && Element(name) is VisualElement element)
+            {
+                element.StandInClick();
+                return;
+            }
             GameObject target = Find(name);
             if (target == null)
             {
@@ -69,6 +79,16 @@ namespace Host
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerUpHandler);
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerClickHandler);
+        }
+
+        static VisualElement Element(string name)
+        {
+            return Documents(Engine.AllObjects).Select(d => d.rootVisualElement.Q(name)).LastOrDefault(e => e != null);
+        }
+
+        static IEnumerable<UIDocument> Documents(IEnumerable<GameObject> objects)
+        {
+            return objects.Where(go => go != null && go.activeInHierarchy).SelectMany(go => go.GetComponents<UIDocument>()).Where(d => d.enabled && d.visualTreeAsset != null);
         }
 
         public static void Type(string name, string text)
@@ -108,9 +128,29 @@ namespace Host
             {
                 screen.Append(new string(' ', depth * 2)).Append(transform.name).Append(shown).Append('\n');
             }
+            foreach (UIDocument document in Documents(new[] { transform.gameObject }))
+            {
+                Print(document.rootVisualElement, depth + 1, screen);
+            }
             for (int i = 0; i < transform.childCount; i++)
             {
                 Print(transform.GetChild(i), shown != null ? depth + 1 : depth, screen);
+            }
+        }
+
+        // A document's elements that show a text or a picture.
+        static void Print(VisualElement element, int depth, StringBuilder screen)
+        {
+            string text = (element as UnityEngine.UIElements.TextElement)?.text;
+            Texture2D image = element.style.backgroundImage.value.texture;
+            if (!string.IsNullOrEmpty(text) || image != null)
+            {
+                screen.Append(' ', depth * 2).Append(element.name).Append(string.IsNullOrEmpty(text) ? "" : " \"" + text + "\"")
+                    .Append(element is UnityEngine.UIElements.Button ? " [button]" : "").Append(image != null ? $" [image {image.width}x{image.height}]" : "").Append('\n');
+            }
+            foreach (VisualElement child in element.Children())
+            {
+                Print(child, depth, screen);
             }
         }
 
@@ -140,6 +180,10 @@ namespace Host
             foreach (Dropdown dropdown in go.GetComponents<Dropdown>())
             {
                 shown.Append(" [dropdown ").Append(dropdown.value).Append(']');
+            }
+            if (Documents(new[] { go }).Any())
+            {
+                shown.Append(" [document]");
             }
             if (go.GetComponent<Button>() != null)
             {

@@ -105,6 +105,7 @@ namespace Host
                 Wiring.Wire(canvas);
                 SignIn(canvas);
                 Profile(canvas);
+                Viva();
             }
             return true;
         }
@@ -299,6 +300,45 @@ namespace Host
             Wiring.Wire(item);
             item.SetActive(false);
             return view;
+        }
+
+        // ---- The UI Toolkit screen set (STANDIN_SCREENS=viva): the sign-up, login, notifications offer and home documents
+        // over the main scene. The home view stays active: as a root view its Awake hides it until the offer shows it.
+        static void Viva()
+        {
+            if (Environment.GetEnvironmentVariable("STANDIN_SCREENS") != "viva")
+            {
+                return;
+            }
+            GameObject signUp = Document("VivaSignUp", typeof(UIVivaSignUpView), "<Label name='text-heading' text='Sign up'/><Button name='button-goto-login' text='Log in'/><Button name='button-continue-as-guest' text='Continue as guest'/>");
+            GameObject login = Document("VivaLogin", typeof(UIVivaLoginView), "<Label name='text-heading' text='Log in'/><Button name='button-goto-signup' text='Sign up'/>");
+            GameObject offer = Document("VivaNotificationsOffer", typeof(UIVivaNotificationsOfferView), "<Label name='text-heading' text='Get notified of new clips'/><Button name='button-skip' text='Skip'/>");
+            GameObject home = Document("VivaHome", typeof(UIVivaHomeView), "<Label name='text-heading' text='Home'/><ListView name='listView-story'/><ListView name='listView-feed'/>");
+            Wiring.Set(signUp.GetComponent<UIVivaSignUpView>(), "loginDocument", login.GetComponent<UnityEngine.UIElements.UIDocument>());
+            Wiring.Set(signUp.GetComponent<UIVivaSignUpView>(), "notificationsOfferDocument", offer.GetComponent<UnityEngine.UIElements.UIDocument>());
+            Wiring.Set(login.GetComponent<UIVivaLoginView>(), "signUpDocument", signUp.GetComponent<UnityEngine.UIElements.UIDocument>());
+            Wiring.Set(offer.GetComponent<UIVivaNotificationsOfferView>(), "homeDocument", home.GetComponent<UnityEngine.UIElements.UIDocument>());
+            Wiring.Set(home.GetComponent<UIVivaHomeView>(), "isStopped", true);
+            Wiring.Set(home.GetComponent<UIVivaHomeView>(), "storyItem", Uxml("<StoryElement><VisualElement name='story'><VisualElement name='image-user-avatar'/><Label name='text-label'/></VisualElement></StoryElement>"));
+            Wiring.Set(home.GetComponent<UIVivaHomeView>(), "feedItem", Uxml("<FeedElement><VisualElement name='feedItem'><VisualElement name='image-user-avatar'/><Label name='text-user-name'/><Label name='text-title'/><VisualElement name='image-media'/></VisualElement></FeedElement>"));
+            Wiring.Set(Wiring.Shared.OfType<UIVivaHomeViewController>().Single(), "rootDocument", home.GetComponent<UnityEngine.UIElements.UIDocument>());
+            login.SetActive(false);
+            offer.SetActive(false);
+        }
+
+        static GameObject Document(string name, Type view, string uxml)
+        {
+            GameObject go = new GameObject(name, typeof(UnityEngine.UIElements.UIDocument), view);
+            go.GetComponent<UnityEngine.UIElements.UIDocument>().visualTreeAsset = Uxml(uxml);
+            Wiring.Set(go.GetComponent(view), "rootDocument", go.GetComponent<UnityEngine.UIElements.UIDocument>());
+            return go;
+        }
+
+        static UnityEngine.UIElements.VisualTreeAsset Uxml(string elements)
+        {
+            UnityEngine.UIElements.VisualTreeAsset asset = ScriptableObject.CreateInstance<UnityEngine.UIElements.VisualTreeAsset>();
+            asset.StandInUxml = "<UXML>" + elements + "</UXML>";
+            return asset;
         }
 
         // ---- Search: the search field, a form field whose changes reach the search controller, and each result

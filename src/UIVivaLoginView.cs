@@ -14,7 +14,7 @@ public class UIVivaLoginView : MonoBehaviour
     [SerializeField]
     private UIDocument signUpDocument;
     
-    private void Start()
+    private void OnEnable()
     {
         // Root
         rootDocument.rootVisualElement.Q<TemplateContainer>(null, "unity-ui-document__root").style.flexGrow = 1f;

@@ -18,7 +18,7 @@ public class UIVivaSignUpView : MonoBehaviour
     [SerializeField]
     private UIDocument notificationsOfferDocument;
     
-    private void Start()
+    private void OnEnable()
     {
         // Root
         rootDocument.rootVisualElement.Q<TemplateContainer>(null, "unity-ui-document__root").style.flexGrow = 1f;
