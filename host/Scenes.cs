@@ -75,6 +75,7 @@ namespace Host
                 ((Text)Wiring.Get(preloader.GetComponent<UIWelratraPreloaderView>(), "infoText")).text = "No connection. Retrying…";
                 ((Text)Wiring.Get(preloader.GetComponent<UIWelratraPreloaderView>(), "infoText")).enabled = false;
             }
+            RuntimeInitialize();
         }
 
         // The main scene: what the build holds of it, in the order the services must wake.
@@ -106,6 +107,7 @@ namespace Host
                 SignIn(canvas);
                 Profile(canvas);
                 Viva();
+                DebugTools(canvas);
             }
             return true;
         }
@@ -339,6 +341,50 @@ namespace Host
             UnityEngine.UIElements.VisualTreeAsset asset = ScriptableObject.CreateInstance<UnityEngine.UIElements.VisualTreeAsset>();
             asset.StandInUxml = "<UXML>" + elements + "</UXML>";
             return asset;
+        }
+
+        // Unity calls the product's [RuntimeInitializeOnLoadMethod] methods once the first scene has loaded.
+        static void RuntimeInitialize()
+        {
+            foreach (MethodInfo method in typeof(SystemConfigHolder).Assembly.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                .Where(m => m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute))))
+            {
+                method.Invoke(null, null);
+            }
+        }
+
+        // ---- The debug components (STANDIN_DEBUG=1), in the stream's toolbar: the network and search tests, the Json
+        // parser test, the native player tester, and a panel whose modes (Menu key) are the frame rate, the user id and
+        // the flag atlas tester (Space: next flag); each stream item shows its clip's URL.
+        static void DebugTools(GameObject canvas)
+        {
+            if (Environment.GetEnvironmentVariable("STANDIN_DEBUG") != "1")
+            {
+                return;
+            }
+            GameObject debug = Wiring.Child(canvas.GetComponentsInChildren<Transform>(true).First(t => t.name == "ToolBar").gameObject, "Debug", typeof(RectTransform), typeof(NetworkTest), typeof(JsonParserTest));
+            ((JsonParserTest)debug.GetComponent<JsonParserTest>()).jsonString = "{\"debug\":true}";
+            Wiring.Child(debug, "search-by-name", typeof(RectTransform), typeof(InputField), typeof(SearchByNameTest));
+            GameObject exo = Wiring.Child(debug, "exo-tester", typeof(RectTransform), typeof(RawImage), typeof(WDExoPlayer), typeof(WDExoTester));
+            exo.GetComponent<WDExoTester>().videoURL = new[] { "https://media.backend.example/clips/1001.mp4" };
+            exo.GetComponent<WDExoTester>().index = 1;
+
+            GameObject modes = Wiring.Child(debug, "debug-mode", typeof(RectTransform), typeof(DebugUIMode));
+            Wiring.Child(modes, "fps", typeof(RectTransform), typeof(Text), typeof(UnityUIFPSCounter));
+            Wiring.Child(modes, "user-id", typeof(RectTransform), typeof(Text), typeof(UIWelratraUserIDLabel)).SetActive(false);
+            CountryCodeDropDown flags = Wiring.Child(modes, "flag-tester", typeof(RectTransform), typeof(Image), typeof(CountryCodeDropDown)).GetComponent<CountryCodeDropDown>();
+            flags.textAsset = new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "countries.json")));
+            flags.flagTexture1 = new Texture2D(4096, 64);
+            flags.flagTexture2 = new Texture2D(4096, 64);
+            flags.ActualTextureSize = new Vector2(16384, 64);
+            flags.UnityTextureSize = new Vector2(4096, 64);
+            flags.textureThreshold = 8192;
+            flags.content = Wiring.Child(flags.gameObject, "content", typeof(RectTransform));
+            flags.prefab = FlagTemplate();
+            flags.gameObject.SetActive(false);
+
+            GameObject template = canvas.GetComponentInChildren<UIStreamItemPool>(true).PrefabItem.gameObject;
+            Wiring.Child(template.transform.Find("controls").gameObject, "clip-url", typeof(RectTransform), typeof(Text), typeof(UIClipUrl));
         }
 
         // ---- Search: the search field, a form field whose changes reach the search controller, and each result
