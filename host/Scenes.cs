@@ -315,18 +315,22 @@ namespace Host
             GameObject signUp = Document("VivaSignUp", typeof(UIVivaSignUpView), "<Label name='text-heading' text='Sign up'/><Button name='button-goto-login' text='Log in'/><Button name='button-continue-as-guest' text='Continue as guest'/>");
             GameObject login = Document("VivaLogin", typeof(UIVivaLoginView), "<Label name='text-heading' text='Log in'/><Button name='button-goto-signup' text='Sign up'/>");
             GameObject offer = Document("VivaNotificationsOffer", typeof(UIVivaNotificationsOfferView), "<Label name='text-heading' text='Get notified of new clips'/><Button name='button-skip' text='Skip'/>");
-            GameObject home = Document("VivaHome", typeof(UIVivaHomeView), "<Label name='text-heading' text='Home'/><ListView name='listView-story'/><ListView name='listView-feed'/>");
+            GameObject home = Document("VivaHome", typeof(UIVivaHomeView), "<Label name='text-heading' text='Home'/>" + Lists);
             Wiring.Set(signUp.GetComponent<UIVivaSignUpView>(), "loginDocument", login.GetComponent<UnityEngine.UIElements.UIDocument>());
             Wiring.Set(signUp.GetComponent<UIVivaSignUpView>(), "notificationsOfferDocument", offer.GetComponent<UnityEngine.UIElements.UIDocument>());
             Wiring.Set(login.GetComponent<UIVivaLoginView>(), "signUpDocument", signUp.GetComponent<UnityEngine.UIElements.UIDocument>());
             Wiring.Set(offer.GetComponent<UIVivaNotificationsOfferView>(), "homeDocument", home.GetComponent<UnityEngine.UIElements.UIDocument>());
             Wiring.Set(home.GetComponent<UIVivaHomeView>(), "isStopped", true);
-            Wiring.Set(home.GetComponent<UIVivaHomeView>(), "storyItem", Uxml("<StoryElement><VisualElement name='story'><VisualElement name='image-user-avatar'/><Label name='text-label'/></VisualElement></StoryElement>"));
-            Wiring.Set(home.GetComponent<UIVivaHomeView>(), "feedItem", Uxml("<FeedElement><VisualElement name='feedItem'><VisualElement name='image-user-avatar'/><Label name='text-user-name'/><Label name='text-title'/><VisualElement name='image-media'/></VisualElement></FeedElement>"));
+            Wiring.Set(home.GetComponent<UIVivaHomeView>(), "storyItem", Uxml(StoryItem));
+            Wiring.Set(home.GetComponent<UIVivaHomeView>(), "feedItem", Uxml(FeedItem));
             Wiring.Set(Wiring.Shared.OfType<UIVivaHomeViewController>().Single(), "rootDocument", home.GetComponent<UnityEngine.UIElements.UIDocument>());
             login.SetActive(false);
             offer.SetActive(false);
         }
+
+        const string StoryItem = "<StoryElement><VisualElement name='story'><VisualElement name='image-user-avatar'/><Label name='text-label'/></VisualElement></StoryElement>";
+        const string FeedItem = "<FeedElement><VisualElement name='feedItem'><VisualElement name='image-user-avatar'/><Label name='text-user-name'/><Label name='text-date'/><Label name='text-title'/><VisualElement name='image-media'/></VisualElement></FeedElement>";
+        const string Lists = "<ListView name='listView-story'/><ListView name='listView-feed'/>";
 
         static GameObject Document(string name, Type view, string uxml)
         {
@@ -354,8 +358,8 @@ namespace Host
         }
 
         // ---- The debug components (STANDIN_DEBUG=1), in the stream's toolbar: the network and search tests, the Json
-        // parser test, the native player tester, and a panel whose modes (Menu key) are the frame rate, the user id and
-        // the flag atlas tester (Space: next flag); each stream item shows its clip's URL.
+        // parser test, the native player tester, and a panel whose modes (Menu key) are the frame rate, the user id, the
+        // flag atlas tester (Space: next flag) and the UI Toolkit list demo; each stream item shows its clip's URL.
         static void DebugTools(GameObject canvas)
         {
             if (Environment.GetEnvironmentVariable("STANDIN_DEBUG") != "1")
@@ -382,6 +386,12 @@ namespace Host
             flags.content = Wiring.Child(flags.gameObject, "content", typeof(RectTransform));
             flags.prefab = FlagTemplate();
             flags.gameObject.SetActive(false);
+            GameObject demo = Document("test-ui", typeof(TestUIController), Lists);
+            demo.transform.SetParent(modes.transform, false);
+            Wiring.Set(demo.GetComponent<TestUIController>(), "storyItem", Uxml(StoryItem));
+            Wiring.Set(demo.GetComponent<TestUIController>(), "feedItem", Uxml(FeedItem));
+            Wiring.Set(demo.GetComponent<TestUIController>(), "usersList", new List<string> { "Ann", "Bo" });
+            demo.SetActive(false);
 
             GameObject template = canvas.GetComponentInChildren<UIStreamItemPool>(true).PrefabItem.gameObject;
             Wiring.Child(template.transform.Find("controls").gameObject, "clip-url", typeof(RectTransform), typeof(Text), typeof(UIClipUrl));
