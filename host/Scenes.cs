@@ -367,10 +367,10 @@ namespace Host
                 return;
             }
             GameObject debug = Wiring.Child(canvas.GetComponentsInChildren<Transform>(true).First(t => t.name == "ToolBar").gameObject, "Debug", typeof(RectTransform), typeof(NetworkTest), typeof(JsonParserTest));
-            ((JsonParserTest)debug.GetComponent<JsonParserTest>()).jsonString = "{\"debug\":true}";
+            debug.GetComponent<JsonParserTest>().jsonString = "{\"debug\":true}";
             Wiring.Child(debug, "search-by-name", typeof(RectTransform), typeof(InputField), typeof(SearchByNameTest));
             GameObject exo = Wiring.Child(debug, "exo-tester", typeof(RectTransform), typeof(RawImage), typeof(WDExoPlayer), typeof(WDExoTester));
-            exo.GetComponent<WDExoTester>().videoURL = new[] { "https://media.backend.example/clips/1001.mp4" };
+            exo.GetComponent<WDExoTester>().videoURL = new[] { "https://media.backend.example/video/1001.mp4" };
             exo.GetComponent<WDExoTester>().index = 1;
 
             GameObject modes = Wiring.Child(debug, "debug-mode", typeof(RectTransform), typeof(DebugUIMode));
