@@ -75,6 +75,7 @@ namespace Host
                 ((Text)Wiring.Get(preloader.GetComponent<UIWelratraPreloaderView>(), "infoText")).text = "No connection. Retrying…";
                 ((Text)Wiring.Get(preloader.GetComponent<UIWelratraPreloaderView>(), "infoText")).enabled = false;
             }
+            RuntimeInitialize();
         }
 
         // The main scene: what the build holds of it, in the order the services must wake.
@@ -105,6 +106,8 @@ namespace Host
                 Wiring.Wire(canvas);
                 SignIn(canvas);
                 Profile(canvas);
+                Viva();
+                DebugTools(canvas);
             }
             return true;
         }
@@ -299,6 +302,99 @@ namespace Host
             Wiring.Wire(item);
             item.SetActive(false);
             return view;
+        }
+
+        // ---- The UI Toolkit screen set (STANDIN_SCREENS=viva): the sign-up, login, notifications offer and home documents
+        // over the main scene. The home view stays active: as a root view its Awake hides it until the offer shows it.
+        static void Viva()
+        {
+            if (Environment.GetEnvironmentVariable("STANDIN_SCREENS") != "viva")
+            {
+                return;
+            }
+            GameObject signUp = Document("VivaSignUp", typeof(UIVivaSignUpView), "<Label name='text-heading' text='Sign up'/><Button name='button-goto-login' text='Log in'/><Button name='button-continue-as-guest' text='Continue as guest'/>");
+            GameObject login = Document("VivaLogin", typeof(UIVivaLoginView), "<Label name='text-heading' text='Log in'/><Button name='button-goto-signup' text='Sign up'/>");
+            GameObject offer = Document("VivaNotificationsOffer", typeof(UIVivaNotificationsOfferView), "<Label name='text-heading' text='Get notified of new clips'/><Button name='button-skip' text='Skip'/>");
+            GameObject home = Document("VivaHome", typeof(UIVivaHomeView), "<Label name='text-heading' text='Home'/>" + Lists);
+            Wiring.Set(signUp.GetComponent<UIVivaSignUpView>(), "loginDocument", login.GetComponent<UnityEngine.UIElements.UIDocument>());
+            Wiring.Set(signUp.GetComponent<UIVivaSignUpView>(), "notificationsOfferDocument", offer.GetComponent<UnityEngine.UIElements.UIDocument>());
+            Wiring.Set(login.GetComponent<UIVivaLoginView>(), "signUpDocument", signUp.GetComponent<UnityEngine.UIElements.UIDocument>());
+            Wiring.Set(offer.GetComponent<UIVivaNotificationsOfferView>(), "homeDocument", home.GetComponent<UnityEngine.UIElements.UIDocument>());
+            Wiring.Set(home.GetComponent<UIVivaHomeView>(), "isStopped", true);
+            Wiring.Set(home.GetComponent<UIVivaHomeView>(), "storyItem", Uxml(StoryItem));
+            Wiring.Set(home.GetComponent<UIVivaHomeView>(), "feedItem", Uxml(FeedItem));
+            Wiring.Set(Wiring.Shared.OfType<UIVivaHomeViewController>().Single(), "rootDocument", home.GetComponent<UnityEngine.UIElements.UIDocument>());
+            login.SetActive(false);
+            offer.SetActive(false);
+        }
+
+        const string StoryItem = "<StoryElement><VisualElement name='story'><VisualElement name='image-user-avatar'/><Label name='text-label'/></VisualElement></StoryElement>";
+        const string FeedItem = "<FeedElement><VisualElement name='feedItem'><VisualElement name='image-user-avatar'/><Label name='text-user-name'/><Label name='text-date'/><Label name='text-title'/><VisualElement name='image-media'/></VisualElement></FeedElement>";
+        const string Lists = "<ListView name='listView-story'/><ListView name='listView-feed'/>";
+
+        static GameObject Document(string name, Type view, string uxml)
+        {
+            GameObject go = new GameObject(name, typeof(UnityEngine.UIElements.UIDocument), view);
+            go.GetComponent<UnityEngine.UIElements.UIDocument>().visualTreeAsset = Uxml(uxml);
+            Wiring.Set(go.GetComponent(view), "rootDocument", go.GetComponent<UnityEngine.UIElements.UIDocument>());
+            return go;
+        }
+
+        static UnityEngine.UIElements.VisualTreeAsset Uxml(string elements)
+        {
+            UnityEngine.UIElements.VisualTreeAsset asset = ScriptableObject.CreateInstance<UnityEngine.UIElements.VisualTreeAsset>();
+            asset.StandInUxml = "<UXML>" + elements + "</UXML>";
+            return asset;
+        }
+
+        // Unity calls the product's [RuntimeInitializeOnLoadMethod] methods once the first scene has loaded.
+        static void RuntimeInitialize()
+        {
+            foreach (MethodInfo method in typeof(SystemConfigHolder).Assembly.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                .Where(m => m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute))))
+            {
+                method.Invoke(null, null);
+            }
+        }
+
+        // ---- The debug components (STANDIN_DEBUG=1), in the stream's toolbar: the network and search tests, the Json
+        // parser test, the native player tester, and a panel whose modes (Menu key) are the frame rate, the user id, the
+        // flag atlas tester (Space: next flag) and the UI Toolkit list demo; each stream item shows its clip's URL.
+        static void DebugTools(GameObject canvas)
+        {
+            if (Environment.GetEnvironmentVariable("STANDIN_DEBUG") != "1")
+            {
+                return;
+            }
+            GameObject debug = Wiring.Child(canvas.GetComponentsInChildren<Transform>(true).First(t => t.name == "ToolBar").gameObject, "Debug", typeof(RectTransform), typeof(NetworkTest), typeof(JsonParserTest));
+            debug.GetComponent<JsonParserTest>().jsonString = "{\"debug\":true}";
+            Wiring.Child(debug, "search-by-name", typeof(RectTransform), typeof(InputField), typeof(SearchByNameTest));
+            GameObject exo = Wiring.Child(debug, "exo-tester", typeof(RectTransform), typeof(RawImage), typeof(WDExoPlayer), typeof(WDExoTester));
+            exo.GetComponent<WDExoTester>().videoURL = new[] { "https://media.backend.example/video/1001.mp4" };
+            exo.GetComponent<WDExoTester>().index = 1;
+
+            GameObject modes = Wiring.Child(debug, "debug-mode", typeof(RectTransform), typeof(DebugUIMode));
+            Wiring.Child(modes, "fps", typeof(RectTransform), typeof(Text), typeof(UnityUIFPSCounter));
+            Wiring.Child(modes, "user-id", typeof(RectTransform), typeof(Text), typeof(UIWelratraUserIDLabel)).SetActive(false);
+            CountryCodeDropDown flags = Wiring.Child(modes, "flag-tester", typeof(RectTransform), typeof(Image), typeof(CountryCodeDropDown)).GetComponent<CountryCodeDropDown>();
+            flags.textAsset = new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "countries.json")));
+            flags.flagTexture1 = new Texture2D(4096, 64);
+            flags.flagTexture2 = new Texture2D(4096, 64);
+            flags.ActualTextureSize = new Vector2(16384, 64);
+            flags.UnityTextureSize = new Vector2(4096, 64);
+            flags.textureThreshold = 8192;
+            flags.content = Wiring.Child(flags.gameObject, "content", typeof(RectTransform));
+            flags.prefab = FlagTemplate();
+            flags.gameObject.SetActive(false);
+            GameObject demo = Document("test-ui", typeof(TestUIController), Lists);
+            demo.transform.SetParent(modes.transform, false);
+            Wiring.Set(demo.GetComponent<TestUIController>(), "storyItem", Uxml(StoryItem));
+            Wiring.Set(demo.GetComponent<TestUIController>(), "feedItem", Uxml(FeedItem));
+            Wiring.Set(demo.GetComponent<TestUIController>(), "usersList", new List<string> { "Ann", "Bo" });
+            demo.SetActive(false);
+
+            GameObject template = canvas.GetComponentInChildren<UIStreamItemPool>(true).PrefabItem.gameObject;
+            Wiring.Child(template.transform.Find("controls").gameObject, "clip-url", typeof(RectTransform), typeof(Text), typeof(UIClipUrl));
         }
 
         // ---- Search: the search field, a form field whose changes reach the search controller, and each result
