@@ -23,6 +23,7 @@ using Welratra.UI;
 using Welratra.UI.ChannelSelection;
 using Welratra.UI.Preloader;
 using Welratra.UI.Profile;
+using Welratra.UI.Settings;
 
 namespace Host
 {
@@ -105,6 +106,8 @@ namespace Host
                 Wiring.Wire(canvas);
                 SignIn(canvas);
                 Profile(canvas);
+                Settings();
+                Onboarding();
             }
             return true;
         }
@@ -416,6 +419,46 @@ namespace Host
                     }).ToArray());
                 }
             }
+        }
+
+        // ---- Settings: the settings form's two toggles and the quit button, the report form's concern types and
+        // message field.
+        static void Settings()
+        {
+            UIView settings = Wiring.Shared.OfType<UIWelratraSettingViewController>().Single().RootView;
+            foreach (string key in new[] { UIWelratraSettingsView.KEY_FORM_FIELD_ALLOW_MATURE_CONTENT, UIWelratraSettingsView.KEY_FORM_FIELD_DEV_USE_STAGING })
+            {
+                Wiring.Child(settings.gameObject, key, typeof(RectTransform), typeof(Toggle), typeof(Framework.UI.Form.UIFormField)).GetComponent<Framework.UI.Form.UIFormField>().Key = key;
+            }
+            Wiring.Child(settings.gameObject, "QuitApplication", typeof(RectTransform), typeof(Button), typeof(QuitApplication));
+            UIView report = Wiring.Shared.OfType<UIWelratraReportAConcernViewController>().Single().RootView;
+            GameObject type = Wiring.Child(report.gameObject, "CONCERN_TYPE", typeof(RectTransform), typeof(Dropdown), typeof(Framework.UI.Form.UIFormField));
+            type.GetComponent<Dropdown>().AddOptions(Enum.GetNames(typeof(Welratra.Enum.ConcernType)).ToList());
+            type.GetComponent<Framework.UI.Form.UIFormField>().Key = "CONCERN_TYPE";
+            Wiring.Child(report.gameObject, "CONCERN_MESSAGE", typeof(RectTransform), typeof(InputField), typeof(Framework.UI.Form.UIFormField)).GetComponent<Framework.UI.Form.UIFormField>().Key = "CONCERN_MESSAGE";
+        }
+
+        // ---- Onboarding: the sign-up carousel's three pages (moods with the intro video, boosts, registration) and
+        // the intro video's player; the video utility's editor player.
+        static void Onboarding()
+        {
+            UIView signup = Wiring.Shared.OfType<Welratra.UI.SignUp.UIWelratraSignupViewController>().Single().RootView;
+            Transform pages = ((Component)Wiring.Get(signup, "m_HorizontalScrollSnap")).transform;
+            GameObject mood = (GameObject)Wiring.Get(signup, "m_Mood");
+            mood.transform.SetParent(pages, false);
+            ((Transform)Wiring.Get(signup, "m_MoodIconContainer")).SetParent(mood.transform, false);
+            ((GameObject)Wiring.Get(signup, "m_BetterAsYouWatch")).transform.SetParent(pages, false);
+            Wiring.Child(pages.gameObject, "Registration", typeof(RectTransform));
+
+            GameObject intro = Wiring.Child(mood, "IntroVideo", typeof(RectTransform), typeof(Welratra.UI.SignUp.UIIntroVideoView), typeof(CopyAndEnable));
+            intro.GetComponent<CopyAndEnable>().filename = "intro.mp4";
+            SimpleVideoPlayer video = Wiring.Child(intro, "video", typeof(RectTransform), typeof(RawImage), typeof(SimpleVideoPlayer)).GetComponent<SimpleVideoPlayer>();
+            Wiring.Set(video, "m_PlayOnEnable", true);
+            Wiring.Set(video, "m_RepeatMode", RepeatMode.One);
+            video.enabled = false;
+            Wiring.Set(intro.GetComponent<Welratra.UI.SignUp.UIIntroVideoView>(), "m_VideoPlayer", video);
+            Wiring.Set(intro.GetComponent<Welratra.UI.SignUp.UIIntroVideoView>(), "m_CopyAndEnable", intro.GetComponent<CopyAndEnable>());
+            Wiring.Set(Wiring.Shared.OfType<VideoPlayerUtils>().Single(), "EditorPrefabItem", Engine.CreatePrefab("WDEditorPlayer").AddComponent<WDEditorPlayer>());
         }
 
         // ---- Sign-in and sign-up: what the forms' objects carry beside their field's component (an input field's

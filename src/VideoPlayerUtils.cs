@@ -5,7 +5,7 @@ public class VideoPlayerUtils : Singleton<VideoPlayerUtils>
 {
   public Material NewVideoMaterialInstance => Instantiate(videoMaterial);
 
-  private IPlayer VideoPlayerPrefab => AndroidPrefabItem;
+  private IPlayer VideoPlayerPrefab => Application.isEditor ? EditorPrefabItem : AndroidPrefabItem;
   public IPlayer NewPlayerInstance => Instantiate(VideoPlayerPrefab, transform);
 
   [SerializeField] private Material videoMaterial;

@@ -15,7 +15,7 @@ namespace Welratra.UI.Settings
             var useStagingField = Get(KEY_FORM_FIELD_DEV_USE_STAGING);
             if(!PlayerPrefs.HasKey("SERVER"))
             {
-                useStagingField.Value = 0;
+                useStagingField.Value = true;
                 return;
             }
             useStagingField.Value = PlayerPrefs.GetInt("SERVER", 0) == 0;
