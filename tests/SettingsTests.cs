@@ -16,6 +16,7 @@ namespace Tests
     {
         public SettingsTests(BackendFixture fixture) : base(fixture)
         {
+            File.Delete(Path.Combine(Application.persistentDataPath, "Session.json"));
         }
 
         static UIViewController Current => Object.FindObjectOfType<UIWelratraSettingViewController>().ParentViewController is UINavigationController settings ? settings.Current : null;
@@ -26,7 +27,7 @@ namespace Tests
         {
             Engine.SceneBuilder = Scenes.Build;
             Scenes.BuildPreloader();
-            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<UIStreamView>()?.CurrentItem != null, 15f), "no stream");
+            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<UIStreamView>()?.CurrentItem != null && SessionManager.Instance.CurrentSession.Stream.CurrentTunable != null, 15f), "no stream");
             Commands.Tap("OPEN_SETTINGS");
             Assert.True(Engine.RunUntil(() => Current is UIWelratraSettingViewController && Current.RootView.gameObject.activeInHierarchy));
         }
@@ -46,7 +47,8 @@ namespace Tests
         {
             OpenSettings();
             Commands.Tap("DEV_OPEN_TEST_CHANNEL");
-            Assert.True(Engine.RunUntil(() => Session.Branch == "@sampleuser"), Session.Branch);
+            UIStreamView stream = Object.FindObjectOfType<UIStreamView>();
+            Assert.True(Engine.RunUntil(() => SessionManager.Instance.CurrentSession.Stream.CurrentTunable?.branchId == "@sampleuser" && stream.CurrentItem?.View.Clip.id == "1003"));
             Assert.False(Object.FindObjectOfType<UIWelratraSettingViewController>().RootView.gameObject.activeInHierarchy);
         }
 
