@@ -47,6 +47,8 @@ namespace Host
                     Run(FRAME);
                 }
             }
+            // the player's window closes: the product hears OnApplicationQuit as on any quit
+            UnityEngine.Application.Quit();
             return 0;
         }
 
