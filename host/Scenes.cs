@@ -359,7 +359,9 @@ namespace Host
 
         // ---- Profiles: list item templates (inactive, with their picture), pictures loaded from URLs, the lists'
         // grid parents, the options panels' own canvas group and background button and their buttons' labels, a
-        // recommended user's follow toggle on (on: not followed), and the tab toggles (named with their index).
+        // recommended user's follow toggle on (on: not followed), the tab toggles (named with their index; the first
+        // one selected first on a TV), the edit form's gender options, custom gender panel and picture camera, and
+        // no photo screen (nothing presents it; the edit form's options take the photo).
         static void Profile(GameObject canvas)
         {
             foreach (Component c in canvas.GetComponentsInChildren<Component>(true).Where(c => c != null && c.GetType().Namespace == "Welratra.UI.Profile"))
@@ -394,6 +396,25 @@ namespace Host
                         field.SetValue(c, parent.gameObject.transform);
                     }
                 }
+                if (c is UIWelratraProfilePhotoViewController)
+                {
+                    c.gameObject.SetActive(false);
+                }
+                if (c is UIWelratraEditProfileViewController editor)
+                {
+                    // the picture's camera: it renders the picked photo on its target texture
+                    GameObject camera = Engine.CreatePrefab("ProfilePictureCamera");
+                    camera.AddComponent<Camera>().targetTexture = new RenderTexture(800, 800, 24);
+                    ProfilePictureHelper helper = camera.AddComponent<ProfilePictureHelper>();
+                    Wiring.Set(helper, "m_Camera", camera.GetComponent<Camera>());
+                    Wiring.Set(helper, "m_RawImage", Wiring.Child(camera, "picture", typeof(RectTransform), typeof(RawImage)).GetComponent<RawImage>());
+                    Wiring.Set(editor, "m_ProfilePictureCameraPrefab", camera);
+                }
+                if (c is UIWelratraEditProfileView edit)
+                {
+                    ((Dropdown)Wiring.Get(edit, "m_Gender")).AddOptions(Enum.GetNames(typeof(Gender)).ToList());
+                    ((GameObject)Wiring.Get(edit, "m_CustomGenderPanel")).AddComponent<CanvasGroup>();
+                }
                 if (c.GetType().Name.EndsWith("OptionsView") && c.GetComponent<Button>() == null)
                 {
                     c.gameObject.AddComponent<CanvasGroup>();
@@ -414,6 +435,10 @@ namespace Host
                         toggle.onValueChanged.AddListener(on => changed.Invoke(c, new[] { changed.GetParameters()[0].ParameterType == typeof(bool) ? on : (object)toggle }));
                         return toggle;
                     }).ToArray());
+                    if (c is UIView view && view.FirstSelected == null)
+                    {
+                        Wiring.Set(view, "m_FirstSelected", ((Toggle[])Wiring.Get(c, "m_TabToggles"))[0]);
+                    }
                 }
             }
         }

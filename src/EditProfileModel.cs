@@ -164,9 +164,9 @@ public class EditProfileModel : SimpleSingleton<EditProfileModel>
 
         var credential = new Dictionary<string, object>
         {
-            {"facebookToken", FacebookManager.Instance.name},
-            {"facebookUserId", FacebookManager.Instance.name},
-            {"facebookAppId", FacebookManager.Instance.name},
+            {"facebookToken", FacebookManager.Instance.accessTokenString},
+            {"facebookUserId", FacebookManager.Instance.facebookUserID},
+            {"facebookAppId", FacebookManager.Instance.facebookAppID},
         };
         var authData = new Dictionary<string, object>
         {

@@ -34,6 +34,10 @@ public class LoginManager : Singleton<LoginManager>
     public void AddCredentialsChangedListner(UnityAction<UserCredentials, UserCredentials> listener)
     {
         onCredentialsDidChange += listener;
+        if (currentCredentials != null)
+        {
+            listener(currentCredentials, currentCredentials);
+        }
     }
 
     public void RemoveCredentialsChangedListner(UnityAction<UserCredentials, UserCredentials> listener)

@@ -54,7 +54,7 @@ public class UINativeAndroid : SimpleSingleton<UINativeAndroid>
 
   public void ShowDatePicker(Action<DateTime> callback = null)
   {
-    datePickerCallback = new DatePickerCallback((year, month, day) =>
+    datePickerCallback = new DatePickerCallback((day, month, year) =>
     {
       DateTime date = new DateTime(year, month, day);
       if (callback != null)

@@ -1,11 +1,17 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using Framework.UI;
 using Host;
 using StandIn;
 using UnityEngine;
 using UnityEngine.UI;
+using TMPro;
+using Welratra.UI;
 using Welratra.UI.Profile;
 using Xunit;
+using Account = Backend.Account;
+using Object = UnityEngine.Object;
 
 namespace Tests
 {
@@ -18,19 +24,31 @@ namespace Tests
 
         static UIViewController Current => Object.FindObjectOfType<UIWindow>()?.transform.GetChild(0).GetComponent<UINavigationController>().Current;
 
-        static void LogIn()
+        // sampleuser, or a new account of its own for a test that changes it
+        static void LogIn(bool newAccount = false)
         {
-            // the plain model fresh, as in a new process: no handlers of an earlier scene's controllers
-            object model = SimpleSingleton<EditProfileModel>.Instance, fresh = System.Activator.CreateInstance(model.GetType());
-            foreach (var field in model.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+            // the plain models fresh, as in a new process: no handlers of an earlier scene's controllers
+            foreach (object model in new object[] { SimpleSingleton<EditProfileModel>.Instance, Welratra.UI.SignUp.SignUpRequestModel.Instance })
             {
-                field.SetValue(model, field.GetValue(fresh));
+                object fresh = Activator.CreateInstance(model.GetType());
+                foreach (var field in model.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                {
+                    field.SetValue(model, field.GetValue(fresh));
+                }
             }
             Engine.SceneBuilder = Scenes.Build;
             Scenes.BuildPreloader();
             Assert.True(Engine.RunUntil(() => LoginManager.hasInstance && LoginManager.Instance.currentCredentials?.id != null, 15f));
             bool done = false;
-            LoginManager.Instance.Login("sampleuser", "sample-pass", e => done = e == null);
+            string name = "u" + System.Guid.NewGuid().ToString("N").Substring(0, 8);
+            if (newAccount)
+            {
+                LoginManager.Instance.CreateUser(new Dictionary<string, object> { { "username", name }, { "password", "pass-1" }, { "email", name + "@mail.example" } }, "", e => done = e == null);
+            }
+            else
+            {
+                LoginManager.Instance.Login("sampleuser", "sample-pass", e => done = e == null);
+            }
             Assert.True(Engine.RunUntil(() => done, 15f));
             Engine.RunFor(1f);
         }
@@ -105,6 +123,255 @@ namespace Tests
             Assert.DoesNotContain((200000, 200002), Backend.Blocks);
             Option(view, "m_FirstButton");
             Assert.True(Engine.RunUntil(() => NativeShare.LastShare?.Contains("Ben Ortiz") == true), NativeShare.LastShare);
+        }
+
+        static UIStreamItemView Item => Object.FindObjectOfType<UIStreamView>()?.CurrentItem?.View;
+        Account Me => Backend.Users.Single(u => u.Id == LoginManager.Instance.currentCredentials.id);
+        static string Text(string name) => Engine.AllObjects.LastOrDefault(go => go != null && go.name == name && go.activeInHierarchy)?.GetComponent<Text>()?.text;
+
+        [Fact]
+        public void ALikedVideoPlaysInItsUserChannel()
+        {
+            LogIn();
+            Commands.Tap("OPEN_PROFILE");
+            Shows<UIWelratraProfileViewController>();
+            UIWelratraVideoGridView.Video video = Liked().Last();
+            Click(video.videoButtonView.videoButton);
+            Shows<UIWelratraMasterPlayerViewController>();
+            Assert.True(Engine.RunUntil(() => Item != null && Item.Player.IsPlaying && Item.Clip.id == video.clip.id));
+            Assert.Equal("@sampleuser", SessionManager.Instance.CurrentSession.Stream.CurrentTunable?.branchId);
+        }
+
+        [Fact]
+        public void EditedNameBioGenderAndBirthdayReachTheAccountAndTheHeader()
+        {
+            LogIn(newAccount: true);
+            Commands.Tap("OPEN_PROFILE");
+            Shows<UIWelratraProfileViewController>();
+            UIWelratraProfileView profile = Object.FindObjectOfType<UIWelratraProfileView>();
+            Assert.Equal(LoginManager.Instance.currentCredentials.username, ((Text)Host.Wiring.Get(profile, "m_Username")).text);
+            Commands.Tap("EDIT_PROFILE");
+            Shows<UIWelratraEditProfileViewController>();
+            Commands.Type("m_UsersName", "Sam New");
+            Commands.Type("m_Description", "A new bio.");
+            Commands.Tap("m_Gender");
+            Engine.RunFor(0.5f);
+            Commands.Tap("Item 2: custom");
+            Commands.Type("m_CustomGenderValue", "agender");
+            Commands.Tap("m_CustomGenderOkButton");
+            Commands.Tap("BIRTHDAY");
+            // the device's date picker answers through its Java callback, (day, month, year)
+            object picker = typeof(UINativeAndroid).GetField("datePickerCallback", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(UINativeAndroid.Instance);
+            picker.GetType().GetMethod("onDateSet").Invoke(picker, new object[] { 18, 12, 1990 });
+            Account me = Me;
+            Assert.True(Engine.RunUntil(() => (me.Name, me.Description, me.GenderId, me.GenderMore, me.BirthYear, me.BirthMonth, me.BirthDay) == ("Sam New", "A new bio.", 2, "agender", 1990, 12, 18)));
+            Assert.Equal(new DateTime(1990, 12, 18).ToShortDateString(), Text("m_Birthday"));
+            Commands.Tap("DONE");
+            Shows<UIWelratraProfileViewController>();
+            Assert.Equal("Sam New", ((TMP_Text)Host.Wiring.Get(profile, "m_UsersName")).text);
+            Assert.Equal("A new bio.", ((TMP_Text)Host.Wiring.Get(profile, "m_Description")).text);
+        }
+
+        [Fact]
+        public void AGalleryPhotoIsUploadedAndBecomesTheAvatar()
+        {
+            string photo = System.IO.Path.Combine(Application.persistentDataPath, "gallery.png");
+            Texture2D picked = new Texture2D(64, 48);
+            System.IO.File.WriteAllBytes(photo, picked.EncodeToPNG());
+            Environment.SetEnvironmentVariable("STANDIN_GALLERY_IMAGE", photo);
+            try
+            {
+                LogIn(newAccount: true);
+                int uploads = Backend.Uploads.Count;
+                Commands.Tap("OPEN_PROFILE");
+                Shows<UIWelratraProfileViewController>();
+                Commands.Tap("EDIT_PROFILE");
+                Shows<UIWelratraEditProfileViewController>();
+                Commands.Tap("m_ProfilePictureButton");
+                Engine.RunFor(0.5f);
+                Commands.Tap("m_FirstButton");
+                Assert.True(Engine.RunUntil(() => LoginManager.Instance.currentCredentials.avatar?.Contains("/uploads/") == true));
+                Assert.Equal(uploads + 1, Backend.Uploads.Count);
+                Assert.Equal(Me.Avatar, LoginManager.Instance.currentCredentials.avatar);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("STANDIN_GALLERY_IMAGE", null);
+            }
+        }
+
+        [Fact]
+        public void EmailPhoneAndPasswordChangesShowTheirErrors()
+        {
+            LogIn(newAccount: true);
+            Commands.Tap("OPEN_PROFILE");
+            Shows<UIWelratraProfileViewController>();
+            Commands.Tap("EDIT_PROFILE");
+            Shows<UIWelratraEditProfileViewController>();
+
+            Commands.Tap("EDIT_EMAIL");
+            Shows<UIWelratraEditEmailViewController>();
+            Commands.Type("m_Email", "ada@mail.example");
+            Commands.Tap("m_Continue");
+            Assert.True(Engine.RunUntil(() => Text("m_Error") == "EMAIL IS ALREADY IN USE"), Text("m_Error"));
+            string email = "new." + LoginManager.Instance.currentCredentials.username + "@mail.example";
+            Commands.Type("m_Email", email);
+            Commands.Tap("m_Continue");
+            Shows<UIWelratraVerifyEmailViewController>();
+            Assert.True(Engine.RunUntil(() => Backend.Codes.ContainsKey(email)));
+            Commands.Tap("FINISH");
+            Shows<UIWelratraEditProfileViewController>();
+
+            Commands.Tap("RESET_PASSWORD");
+            Shows<UIWelratraEnterCurrentPasswordViewController>();
+            Commands.Type("m_CurrentPassword", "wrong");
+            Commands.Tap("m_Next");
+            Assert.True(Engine.RunUntil(() => Text("m_Error") == "WRONG PASSWORD"), Text("m_Error"));
+            Commands.Tap("BACK");
+            Shows<UIWelratraEditProfileViewController>();
+
+            Commands.Tap("EDIT_PHONE_NUMBER");
+            Shows<UIWelratraEditPhoneNumberViewController>();
+            Commands.Tap("SIGNUP_COUNTRY_CODE");
+            Engine.RunFor(1f);
+            Commands.Tap("United Kingdom");
+            Engine.RunFor(1f);
+            string number = "7700" + new System.Random().Next(100000, 999999);
+            Commands.Type("m_PhoneNumber", number);
+            Commands.Tap("m_Continue");
+            Shows<UIWelratraEditPhoneConfirmationViewController>();
+            Commands.Type("m_Code", Backend.Codes["+44 " + number] == "000000" ? "111111" : "000000");
+            Commands.Tap("m_Continue");
+            Assert.True(Engine.RunUntil(() => Text("m_Error") == "CODE INVALID OR EXPIRED"), Text("m_Error"));
+            Assert.Null(Me.PhoneNumber);
+        }
+
+        [Fact]
+        public void ConnectingFacebookKeepsTheFacebookIds()
+        {
+            Environment.SetEnvironmentVariable("STANDIN_FACEBOOK_LOGIN", "fb-77:fb-token-77");
+            try
+            {
+                LogIn(newAccount: true);
+                Commands.Tap("OPEN_PROFILE");
+                Shows<UIWelratraProfileViewController>();
+                Commands.Tap("EDIT_PROFILE");
+                Shows<UIWelratraEditProfileViewController>();
+                Commands.Tap("SIGNIN_WITH_FACEBOOK");
+                Assert.True(Engine.RunUntil(() => Me.FacebookUserId != null));
+                Assert.Equal("fb-77", Me.FacebookUserId);
+                Assert.True(Engine.RunUntil(() => Text("m_FacebookButtonText") == "Signed in with Facebook"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("STANDIN_FACEBOOK_LOGIN", null);
+            }
+        }
+
+        [Fact]
+        public void OnATvTheTvProfileShowsAndEscapeGoesBack()
+        {
+            Environment.SetEnvironmentVariable("STANDIN_DEVICE", "androidtv");
+            Engine.Reset();
+            try
+            {
+                LogIn();
+                Commands.Tap("OPEN_PROFILE");
+                Shows<UIWelratraAndroidTVProfileViewController>();
+                Assert.Null(Object.FindObjectOfType<UIWelratraProfileViewController>());
+                Assert.Equal(2, Object.FindObjectOfType<UIWelratraAndroidTVProfileView>().GetComponentsInChildren<UIWelratraVideoButtonView>().Length);
+                Engine.PressKey(KeyCode.Escape);
+                Shows<UIWelratraMasterPlayerViewController>();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("STANDIN_DEVICE", null);
+            }
+        }
+
+        [Fact]
+        public void TheLikedTabFollowsALikeAndAnUnlikeInTheStream()
+        {
+            LogIn(newAccount: true);
+            Assert.True(Engine.RunUntil(() => Item != null && Item.Player.IsPlaying));
+            string clip = Item.Clip.id;
+            Toggle boost = Item.GetComponentInChildren<UIBoostToggle>(true).GetComponent<Toggle>();
+            boost.isOn = true;
+            Assert.True(Engine.RunUntil(() => Me.Likes.Contains(clip)));
+            Commands.Tap("OPEN_PROFILE");
+            Shows<UIWelratraProfileViewController>();
+            Assert.True(Engine.RunUntil(() => Liked().Any(v => v.clip.id == clip)));
+
+            Commands.Tap("STREAM_VIEW");
+            Shows<UIWelratraMasterPlayerViewController>();
+            Assert.Equal(clip, Item.Clip.id);
+            boost.isOn = false;
+            Assert.True(Engine.RunUntil(() => !Me.Likes.Contains(clip)));
+            Commands.Tap("OPEN_PROFILE");
+            Shows<UIWelratraProfileViewController>();
+            // the profile reopens on the tab it showed, as it was; the tab fetches again when chosen
+            Commands.Tap("Tab1");
+            Engine.RunFor(1f);
+            Commands.Tap("Tab0");
+            Assert.True(Engine.RunUntil(() => Liked().All(v => v.clip.id != clip)));
+        }
+
+        // the liked tab's videos
+        static UIWelratraVideoGridView.Video[] Liked() => ((List<UIWelratraVideoGridView.Video>)typeof(UIWelratraVideoGridView).GetField("videos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .GetValue(Host.Wiring.Get(Object.FindObjectOfType<UIWelratraProfileView>(), "m_LikedVideosView"))).ToArray();
+
+        // userDetail's answers as the client shows them: an account's empty lists show their empty panels, and an
+        // unknown user brings no detail.
+        [Theory]
+        [InlineData("Tab1", "m_ChannelVideosView", "m_NoVideoPanel")]
+        [InlineData("Tab2", "m_FollowedUsersView", "m_NoUserPanel")]
+        public void EmptyListsShowTheirEmptyPanel(string tab, string list, string panel)
+        {
+            LogIn(newAccount: true);
+            Commands.Tap("OPEN_PROFILE");
+            Shows<UIWelratraProfileViewController>();
+            Commands.Tap(tab);
+            Component view = (Component)Host.Wiring.Get(Object.FindObjectOfType<UIWelratraProfileView>(), list);
+            Assert.True(Engine.RunUntil(() => ((CanvasGroup)Host.Wiring.Get(view, panel)).alpha == 1));
+            ContextService.UserDetail unknown = null;
+            UserManager.Instance.FetchTargetUserDetails(999999, 0, d => unknown = d);
+            Engine.RunFor(2f);
+            Assert.Null(unknown);
+        }
+
+        // The follow and block rules the profile screens rest on, through UserManager: a block ends the follows
+        // both ways and keeps new ones out until unblocked; nobody follows themselves; a blocked user leaves the
+        // recommendations.
+        [Theory]
+        [InlineData("follow", true, false)]
+        [InlineData("follow unfollow", false, false)]
+        [InlineData("follow block", false, true)]
+        [InlineData("block follow", false, true)]
+        [InlineData("block unblock follow", true, false)]
+        [InlineData("self", false, false)]
+        public void FollowAndBlockRules(string steps, bool following, bool blocked)
+        {
+            LogIn(newAccount: true);
+            int me = UserManager.Instance.PrimaryUserID, ada = 200001;
+            foreach (string step in steps.Split(' '))
+            {
+                switch (step)
+                {
+                    case "follow": UserManager.Instance.AddFollow(0, ada, null); break;
+                    case "unfollow": UserManager.Instance.RemoveFollow(0, ada, null); break;
+                    case "block": UserManager.Instance.SetBlocked(0, ada, true, null); break;
+                    case "unblock": UserManager.Instance.SetBlocked(0, ada, false, null); break;
+                    case "self": UserManager.Instance.AddFollow(0, me, null); break;
+                }
+                Engine.RunFor(1f);
+            }
+            Assert.Equal(following, Backend.Follows.Contains((me, ada)));
+            Assert.Equal(blocked, Backend.Blocks.Contains((me, ada)));
+            Assert.DoesNotContain((me, me), Backend.Follows);
+            ContextService.RecommendedUserDatum[] recommended = null;
+            UserManager.Instance.FetchRecommendedToFollow(0, r => recommended = r);
+            Assert.True(Engine.RunUntil(() => recommended != null));
+            Assert.Equal(!blocked, recommended.Any(r => r.id == ada));
         }
 
         static void Option(UIWelratraUserProfileView view, string button)

@@ -23,6 +23,7 @@ namespace Welratra.UI.SignUp
 
         private void OnPhoneNumberCodeVerified(Error error)
         {
+            if (ParentViewController == null) return; // not shown: the profile's edit screens use the same model
             ParentViewController.DismissPresented(UITransitionStyle.UseEditorValue);
             if (error == null)
             {

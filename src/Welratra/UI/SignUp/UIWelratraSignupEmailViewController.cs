@@ -29,6 +29,7 @@ namespace Welratra.UI.SignUp
 
         private void OnCheckEmailResponseReceived(bool isAvailable)
         {
+            if (ParentViewController == null) return; // not shown: the profile's edit screens use the same model
             ParentViewController.DismissPresented(UITransitionStyle.UseEditorValue);
             if (isAvailable)
             {
