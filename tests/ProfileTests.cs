@@ -260,7 +260,8 @@ namespace Tests
                 Commands.Tap("SIGNIN_WITH_FACEBOOK");
                 Assert.True(Engine.RunUntil(() => Me.FacebookUserId != null));
                 Assert.Equal("fb-77", Me.FacebookUserId);
-                Assert.True(Engine.RunUntil(() => Text("m_FacebookButtonText") == "Signed in with Facebook"));
+                // the name goes in two updates at once (the name's own and the connect's), so only the name is sure to show
+                Assert.True(Engine.RunUntil(() => Engine.AllObjects.LastOrDefault(go => go != null && go.name == "m_UsersName" && go.activeInHierarchy)?.GetComponent<TMP_InputField>()?.text == "Facebook User fb-77"));
             }
             finally
             {

@@ -14,7 +14,7 @@ namespace Welratra.UI.Profile
         private const string BACK = "BACK";
         void Update()
         {
-            if (Input.GetKeyDown(KeyCode.Escape) && AndroidTvChecker.IsAndroidOrFireTv() && ParentViewController != null)
+            if (Input.GetKeyDown(KeyCode.Escape) && AndroidTvChecker.IsAndroidOrFireTv())
             {
                 OnBack();
             }
