@@ -14,21 +14,13 @@ using Xunit;
 namespace Tests
 {
     // Usage events to the backend, likes from the stream, the push token and opened notifications.
-    public class AnalyticsTests : HostTest, IDisposable
+    public class AnalyticsTests : HostTest
     {
         public AnalyticsTests(BackendFixture fixture) : base(fixture)
         {
-            Environment.SetEnvironmentVariable("STANDIN_VIDEO_SECONDS", "3");
+            Setting("STANDIN_VIDEO_SECONDS", "3");
             File.Delete(Path.Combine(Application.persistentDataPath, "Session.json"));
             m_From = Backend.UsageEvents.Count;
-        }
-
-        public new void Dispose()
-        {
-            Environment.SetEnvironmentVariable("STANDIN_VIDEO_SECONDS", null);
-            Environment.SetEnvironmentVariable("STANDIN_PUSH_TOKEN", null);
-            Environment.SetEnvironmentVariable("STANDIN_PUSH_OPENED", null);
-            base.Dispose();
         }
 
         static UIStreamItemView Item => UnityEngine.Object.FindObjectOfType<UIStreamView>()?.CurrentItem?.View;
@@ -113,8 +105,8 @@ namespace Tests
         [Fact]
         public void ThePushTokenReachesTheSessionAndAnOpenedNotificationIsLogged()
         {
-            Environment.SetEnvironmentVariable("STANDIN_PUSH_TOKEN", "push-token-1");
-            Environment.SetEnvironmentVariable("STANDIN_PUSH_OPENED", "title=Hello");
+            Setting("STANDIN_PUSH_TOKEN", "push-token-1");
+            Setting("STANDIN_PUSH_OPENED", "title=Hello");
             Launch();
 
             Assert.True(Engine.RunUntil(() => Backend.Sessions.Single(s => s.Id == Session).DeviceToken == "push-token-1"));

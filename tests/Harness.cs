@@ -1,5 +1,6 @@
 // Test helpers: one backend stand-in for the run, and a fresh engine and data folder per test.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Backend;
 using StandIn;
@@ -37,6 +38,7 @@ namespace Tests
     public abstract class HostTest : IDisposable
     {
         protected readonly Server Backend;
+        readonly List<string> m_Settings = new List<string>();
 
         protected HostTest(BackendFixture fixture)
         {
@@ -46,8 +48,16 @@ namespace Tests
             UnityEngine.PlayerPrefs.DeleteAll();
         }
 
+        // A setting (environment variable) for this test alone: cleared when the test ends.
+        protected void Setting(string name, string value)
+        {
+            m_Settings.Add(name);
+            Environment.SetEnvironmentVariable(name, value);
+        }
+
         public void Dispose()
         {
+            m_Settings.ForEach(name => Environment.SetEnvironmentVariable(name, null));
             Engine.Reset();
         }
     }

@@ -178,26 +178,19 @@ namespace Tests
             string photo = System.IO.Path.Combine(Application.persistentDataPath, "gallery.png");
             Texture2D picked = new Texture2D(64, 48);
             System.IO.File.WriteAllBytes(photo, picked.EncodeToPNG());
-            Environment.SetEnvironmentVariable("STANDIN_GALLERY_IMAGE", photo);
-            try
-            {
-                LogIn(newAccount: true);
-                int uploads = Backend.Uploads.Count;
-                Commands.Tap("OPEN_PROFILE");
-                Shows<UIWelratraProfileViewController>();
-                Commands.Tap("EDIT_PROFILE");
-                Shows<UIWelratraEditProfileViewController>();
-                Commands.Tap("m_ProfilePictureButton");
-                Engine.RunFor(0.5f);
-                Commands.Tap("m_FirstButton");
-                Assert.True(Engine.RunUntil(() => LoginManager.Instance.currentCredentials.avatar?.Contains("/uploads/") == true));
-                Assert.Equal(uploads + 1, Backend.Uploads.Count);
-                Assert.Equal(Me.Avatar, LoginManager.Instance.currentCredentials.avatar);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("STANDIN_GALLERY_IMAGE", null);
-            }
+            Setting("STANDIN_GALLERY_IMAGE", photo);
+            LogIn(newAccount: true);
+            int uploads = Backend.Uploads.Count;
+            Commands.Tap("OPEN_PROFILE");
+            Shows<UIWelratraProfileViewController>();
+            Commands.Tap("EDIT_PROFILE");
+            Shows<UIWelratraEditProfileViewController>();
+            Commands.Tap("m_ProfilePictureButton");
+            Engine.RunFor(0.5f);
+            Commands.Tap("m_FirstButton");
+            Assert.True(Engine.RunUntil(() => LoginManager.Instance.currentCredentials.avatar?.Contains("/uploads/") == true));
+            Assert.Equal(uploads + 1, Backend.Uploads.Count);
+            Assert.Equal(Me.Avatar, LoginManager.Instance.currentCredentials.avatar);
         }
 
         [Fact]
@@ -249,45 +242,31 @@ namespace Tests
         [Fact]
         public void ConnectingFacebookKeepsTheFacebookIds()
         {
-            Environment.SetEnvironmentVariable("STANDIN_FACEBOOK_LOGIN", "fb-77:fb-token-77");
-            try
-            {
-                LogIn(newAccount: true);
-                Commands.Tap("OPEN_PROFILE");
-                Shows<UIWelratraProfileViewController>();
-                Commands.Tap("EDIT_PROFILE");
-                Shows<UIWelratraEditProfileViewController>();
-                Commands.Tap("SIGNIN_WITH_FACEBOOK");
-                Assert.True(Engine.RunUntil(() => Me.FacebookUserId != null));
-                Assert.Equal("fb-77", Me.FacebookUserId);
-                // the name goes in two updates at once (the name's own and the connect's), so only the name is sure to show
-                Assert.True(Engine.RunUntil(() => Engine.AllObjects.LastOrDefault(go => go != null && go.name == "m_UsersName" && go.activeInHierarchy)?.GetComponent<TMP_InputField>()?.text == "Facebook User fb-77"));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("STANDIN_FACEBOOK_LOGIN", null);
-            }
+            Setting("STANDIN_FACEBOOK_LOGIN", "fb-77:fb-token-77");
+            LogIn(newAccount: true);
+            Commands.Tap("OPEN_PROFILE");
+            Shows<UIWelratraProfileViewController>();
+            Commands.Tap("EDIT_PROFILE");
+            Shows<UIWelratraEditProfileViewController>();
+            Commands.Tap("SIGNIN_WITH_FACEBOOK");
+            Assert.True(Engine.RunUntil(() => Me.FacebookUserId != null));
+            Assert.Equal("fb-77", Me.FacebookUserId);
+            // the name goes in two updates at once (the name's own and the connect's), so only the name is sure to show
+            Assert.True(Engine.RunUntil(() => Engine.AllObjects.LastOrDefault(go => go != null && go.name == "m_UsersName" && go.activeInHierarchy)?.GetComponent<TMP_InputField>()?.text == "Facebook User fb-77"));
         }
 
         [Fact]
         public void OnATvTheTvProfileShowsAndEscapeGoesBack()
         {
-            Environment.SetEnvironmentVariable("STANDIN_DEVICE", "androidtv");
+            Setting("STANDIN_DEVICE", "androidtv");
             Engine.Reset();
-            try
-            {
-                LogIn();
-                Commands.Tap("OPEN_PROFILE");
-                Shows<UIWelratraAndroidTVProfileViewController>();
-                Assert.Null(Object.FindObjectOfType<UIWelratraProfileViewController>());
-                Assert.Equal(2, Object.FindObjectOfType<UIWelratraAndroidTVProfileView>().GetComponentsInChildren<UIWelratraVideoButtonView>().Length);
-                Engine.PressKey(KeyCode.Escape);
-                Shows<UIWelratraMasterPlayerViewController>();
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("STANDIN_DEVICE", null);
-            }
+            LogIn();
+            Commands.Tap("OPEN_PROFILE");
+            Shows<UIWelratraAndroidTVProfileViewController>();
+            Assert.Null(Object.FindObjectOfType<UIWelratraProfileViewController>());
+            Assert.Equal(2, Object.FindObjectOfType<UIWelratraAndroidTVProfileView>().GetComponentsInChildren<UIWelratraVideoButtonView>().Length);
+            Engine.PressKey(KeyCode.Escape);
+            Shows<UIWelratraMasterPlayerViewController>();
         }
 
         [Fact]

@@ -11,19 +11,12 @@ using Xunit;
 namespace Tests
 {
     // Search from the stream, sharing a clip and a profile, deep links, and the commands that links become.
-    public class SearchShareTests : HostTest, IDisposable
+    public class SearchShareTests : HostTest
     {
         public SearchShareTests(BackendFixture fixture) : base(fixture)
         {
-            Environment.SetEnvironmentVariable("STANDIN_VIDEO_SECONDS", "60");
+            Setting("STANDIN_VIDEO_SECONDS", "60");
             File.Delete(Path.Combine(Application.persistentDataPath, "Session.json"));
-        }
-
-        public new void Dispose()
-        {
-            Environment.SetEnvironmentVariable("STANDIN_VIDEO_SECONDS", null);
-            Environment.SetEnvironmentVariable("STANDIN_DEEPLINK", null);
-            base.Dispose();
         }
 
         static UIStreamItemView Item => UnityEngine.Object.FindObjectOfType<UIStreamView>()?.CurrentItem?.View;
@@ -77,7 +70,7 @@ namespace Tests
         [InlineData("https://share.backend.example/?$deeplink_path=app%2Fplay%3Fbranch%3D%23wow", "#wow", "1007")]
         public void ADeepLinkPlaysItsClipOrChannel(string link, string branch, string clip)
         {
-            Environment.SetEnvironmentVariable("STANDIN_DEEPLINK", link);
+            Setting("STANDIN_DEEPLINK", link);
             Launch();
             Assert.True(Engine.RunUntil(() => Branch == branch && Playing == clip), Branch + " plays " + Playing);
         }

@@ -21,7 +21,6 @@ namespace Tests
 
         public SignInTests(BackendFixture fixture) : base(fixture)
         {
-            Environment.SetEnvironmentVariable("STANDIN_FACEBOOK_LOGIN", null);
         }
 
         // The app starts as a new process would: its plain models fresh, the preloader, then the main scene.
@@ -202,14 +201,14 @@ namespace Tests
             Shows<UIWelratraLoginViewController>();
             Assert.True(LoginManager.Instance.isAnonymousUser);
 
-            Environment.SetEnvironmentVariable("STANDIN_FACEBOOK_LOGIN", "fb-200002:token-" + m_Suffix);
+            Setting("STANDIN_FACEBOOK_LOGIN", "fb-200002:token-" + m_Suffix);
             Commands.Tap("SIGNIN_TO_FACEBOOK");
             Shows<UIWelratraMasterPlayerViewController>();
             Assert.True(Engine.RunUntil(() => User.username == "ben"), "logged in as " + User.username);
 
             LoginManager.Instance.Logout(null);
             Assert.True(Engine.RunUntil(() => LoginManager.Instance.isAnonymousUser));
-            Environment.SetEnvironmentVariable("STANDIN_FACEBOOK_LOGIN", "fb-" + m_Suffix + ":token-" + m_Suffix);
+            Setting("STANDIN_FACEBOOK_LOGIN", "fb-" + m_Suffix + ":token-" + m_Suffix);
             OpenSignUp();
             Commands.Tap("CONTINUE_WITH_FACEBOOK");
             CreateUsername(null);

@@ -20,19 +20,12 @@ using Xunit;
 namespace Tests
 {
     // The session, the clip stream, its player and controls, and changing channel, on the backend stand-in.
-    public class StreamTests : HostTest, IDisposable
+    public class StreamTests : HostTest
     {
         public StreamTests(BackendFixture fixture) : base(fixture)
         {
-            Environment.SetEnvironmentVariable("STANDIN_VIDEO_SECONDS", "60");
+            Setting("STANDIN_VIDEO_SECONDS", "60");
             File.Delete(Path.Combine(Application.persistentDataPath, "Session.json"));
-        }
-
-        public new void Dispose()
-        {
-            Environment.SetEnvironmentVariable("STANDIN_VIDEO_SECONDS", null);
-            Environment.SetEnvironmentVariable("STANDIN_DEVICE", null);
-            base.Dispose();
         }
 
         static UIStreamView Stream => UnityEngine.Object.FindObjectOfType<UIStreamView>();
@@ -140,7 +133,7 @@ namespace Tests
         [Fact]
         public void AtTheEndOfAClipTheNextPlaysAndThenTheNextChannel()
         {
-            Environment.SetEnvironmentVariable("STANDIN_VIDEO_SECONDS", "1");
+            Setting("STANDIN_VIDEO_SECONDS", "1");
             Launch();
 
             Plays("1002");
@@ -237,7 +230,7 @@ namespace Tests
         [Fact]
         public void OnATvMenuOpensTheChannelSelectionArrowsTuneAndEscapeQuits()
         {
-            Environment.SetEnvironmentVariable("STANDIN_DEVICE", "androidtv");
+            Setting("STANDIN_DEVICE", "androidtv");
             Engine.Reset();
             Launch();
             UIWelratraModalChannelSelectViewController selection = UnityEngine.Object.FindObjectOfType<UIWelratraModalChannelSelectViewController>();

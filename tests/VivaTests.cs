@@ -10,17 +10,11 @@ namespace Tests
 {
     // The UI Toolkit screen set: sign-up and login back and forth, then as a guest past the notifications offer to the
     // home feed of the liked clips.
-    public class VivaTests : HostTest, IDisposable
+    public class VivaTests : HostTest
     {
         public VivaTests(BackendFixture fixture) : base(fixture)
         {
-            Environment.SetEnvironmentVariable("STANDIN_SCREENS", "viva");
-        }
-
-        public new void Dispose()
-        {
-            Environment.SetEnvironmentVariable("STANDIN_SCREENS", null);
-            base.Dispose();
+            Setting("STANDIN_SCREENS", "viva");
         }
 
         [Fact]
