@@ -380,7 +380,7 @@ namespace Host
             Wiring.Child(modes, "fps", typeof(RectTransform), typeof(Text), typeof(UnityUIFPSCounter));
             Wiring.Child(modes, "user-id", typeof(RectTransform), typeof(Text), typeof(UIWelratraUserIDLabel)).SetActive(false);
             CountryCodeDropDown flags = Wiring.Child(modes, "flag-tester", typeof(RectTransform), typeof(Image), typeof(CountryCodeDropDown)).GetComponent<CountryCodeDropDown>();
-            flags.textAsset = new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "countries.json")));
+            flags.textAsset = Resources.Load<TextAsset>("countries");
             flags.flagTexture1 = new Texture2D(4096, 64);
             flags.flagTexture2 = new Texture2D(4096, 64);
             flags.ActualTextureSize = new Vector2(16384, 64);
@@ -406,7 +406,7 @@ namespace Host
         {
             UIWelratraSearchView view = (UIWelratraSearchView)Wiring.Shared.OfType<UIWelratraSearchViewController>().Single().RootView;
             GameObject form = Wiring.Child(view.gameObject, "search", typeof(RectTransform), typeof(Framework.UI.Form.UIFormView));
-            Wiring.Child(form, "search-field", typeof(RectTransform), typeof(InputField), typeof(Framework.UI.Form.UIFormField)).GetComponent<Framework.UI.Form.UIFormField>().Key = "text";
+            FormField(form, "search-field", typeof(InputField), "text");
             view.m_UIClipResults = Results<UIWelratraSearchClipView, UIWelratraSearchClipItem>(view.gameObject, "clips");
             view.m_UIShowsResults = Results<UIWelratraSearchTunableView, UIWelratraSearchTunableItem>(view.gameObject, "shows");
             Wiring.Wire(view.gameObject);
@@ -549,14 +549,20 @@ namespace Host
             UIView settings = Wiring.Shared.OfType<UIWelratraSettingViewController>().Single().RootView;
             foreach (string key in new[] { UIWelratraSettingsView.KEY_FORM_FIELD_ALLOW_MATURE_CONTENT, UIWelratraSettingsView.KEY_FORM_FIELD_DEV_USE_STAGING })
             {
-                Wiring.Child(settings.gameObject, key, typeof(RectTransform), typeof(Toggle), typeof(Framework.UI.Form.UIFormField)).GetComponent<Framework.UI.Form.UIFormField>().Key = key;
+                FormField(settings.gameObject, key, typeof(Toggle));
             }
             Wiring.Child(settings.gameObject, "QuitApplication", typeof(RectTransform), typeof(Button), typeof(QuitApplication));
             UIView report = Wiring.Shared.OfType<UIWelratraReportAConcernViewController>().Single().RootView;
-            GameObject type = Wiring.Child(report.gameObject, "CONCERN_TYPE", typeof(RectTransform), typeof(Dropdown), typeof(Framework.UI.Form.UIFormField));
-            type.GetComponent<Dropdown>().AddOptions(Enum.GetNames(typeof(Welratra.Enum.ConcernType)).ToList());
-            type.GetComponent<Framework.UI.Form.UIFormField>().Key = "CONCERN_TYPE";
-            Wiring.Child(report.gameObject, "CONCERN_MESSAGE", typeof(RectTransform), typeof(InputField), typeof(Framework.UI.Form.UIFormField)).GetComponent<Framework.UI.Form.UIFormField>().Key = "CONCERN_MESSAGE";
+            FormField(report.gameObject, "CONCERN_TYPE", typeof(Dropdown)).GetComponent<Dropdown>().AddOptions(Enum.GetNames(typeof(Welratra.Enum.ConcernType)).ToList());
+            FormField(report.gameObject, "CONCERN_MESSAGE", typeof(InputField));
+        }
+
+        // A form's control with the form field that gives its value under the key (by default its name).
+        static GameObject FormField(GameObject form, string name, Type control, string key = null)
+        {
+            GameObject field = Wiring.Child(form, name, typeof(RectTransform), control, typeof(Framework.UI.Form.UIFormField));
+            field.GetComponent<Framework.UI.Form.UIFormField>().Key = key ?? name;
+            return field;
         }
 
         // ---- Onboarding: the sign-up carousel's three pages (moods with the intro video, boosts, registration) and
@@ -612,7 +618,7 @@ namespace Host
             {
                 FlagIcon(icon.gameObject);
             }
-            TextAsset countries = new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "countries.json")));
+            TextAsset countries = Resources.Load<TextAsset>("countries");
             UIViewController stream = Wiring.Shared.OfType<UIWelratraMasterPlayerViewController>().Single();
             foreach (Component component in canvas.GetComponentsInChildren<Component>(true))
             {
