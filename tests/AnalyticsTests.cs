@@ -129,12 +129,14 @@ namespace Tests
                 logger.Log("flush", true);
                 Engine.RunFor(0.5f);
             }
+            // the service outlives a test as it would a scene: what an earlier test left queued is sent by now
+            int from = Backend.UsageEvents.Count;
             for (int i = 0; i < count; i++)
             {
                 logger.Log("queued", i == count - 1 && sendNow);
             }
             Engine.RunFor(1f);
-            Assert.Equal(sent ? count : 0, Names.Count(n => n == "queued"));
+            Assert.Equal(sent ? count : 0, Backend.UsageEvents.Skip(from).Count(e => (string)e["event"] == "queued"));
             Assert.Equal(sent, Cache == "{}");
         }
     }
