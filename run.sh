@@ -8,9 +8,11 @@ export STANDIN_URL_MAP="${STANDIN_URL_MAP:-https://api.backend.example=http://12
 listening() { (exec 3<>/dev/tcp/127.0.0.1/$BACKEND_PORT) 2>/dev/null; }
 # A backend stand-in already listening there is kept, with what it holds (start one alone: dotnet run --project stubs/Backend).
 if ! listening; then
-  dotnet stubs/Backend/bin/Debug/net10.0/Backend.dll >&2 &
+  exec 4< <(exec dotnet stubs/Backend/bin/Debug/net10.0/Backend.dll)
   backend=$!
   trap 'kill $backend 2>/dev/null' EXIT
-  for _ in $(seq 50); do listening && break; sleep 0.1; done
+  # it takes requests once it says it listens (or has ended); what it prints goes on to stderr
+  while read -r line <&4 && echo "$line" >&2 && [[ $line != *listening* ]]; do :; done
+  cat <&4 >&2 &
 fi
 dotnet host/bin/Debug/net10.0/Host.dll

@@ -459,8 +459,9 @@ namespace Host
         // ---- Profiles: list item templates (inactive, with their picture), pictures loaded from URLs, the lists'
         // grid parents, the options panels' own canvas group and background button and their buttons' labels, a
         // recommended user's follow toggle on (on: not followed), the tab toggles (named with their index; the first
-        // one selected first on a TV), the edit form's gender options, custom gender panel and picture camera, and
-        // no photo screen (nothing presents it; the edit form's options take the photo).
+        // one selected first on a TV), another user's followed users opening in that user's screen (sub-users), the edit
+        // form's gender options, custom gender panel and picture camera, and no photo screen (nothing presents it; the
+        // edit form's options take the photo).
         static void Profile(GameObject canvas)
         {
             foreach (Component c in canvas.GetComponentsInChildren<Component>(true).Where(c => c != null && c.GetType().Namespace == "Welratra.UI.Profile"))
@@ -494,6 +495,10 @@ namespace Host
                         parent.gameObject.AddComponent<GridLayoutGroup>();
                         field.SetValue(c, parent.gameObject.transform);
                     }
+                }
+                if (c is UIWelratraUserProfileView other)
+                {
+                    Wiring.Set((Component)Wiring.Get(other, "m_FollowedUsersView"), "isSubUser", true);
                 }
                 if (c is UIWelratraProfilePhotoViewController)
                 {

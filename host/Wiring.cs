@@ -114,6 +114,11 @@ namespace Host
         static UnityEngine.Object Resolve(Component owner, FieldInfo field)
         {
             Type type = field.FieldType;
+            if (owner is Framework.UI.UIViewController controller && type.IsInstanceOfType(controller.RootView))
+            {
+                // the controller's own view
+                return controller.RootView;
+            }
             List<Component> shared = Shared.FindAll(c => c != null && c != owner && type.IsInstanceOfType(c));
             if (shared.Count > 0 || typeof(Framework.UI.UIViewController).IsAssignableFrom(type))
             {

@@ -193,6 +193,7 @@ public class UserManager : Singleton<UserManager>
                     return;
                 }
 
+                m_UserModelCache?.Remove(targetUserId);
                 onAddFollow?.Invoke(true);
             });
     }
@@ -219,6 +220,7 @@ public class UserManager : Singleton<UserManager>
                     return;
                 }
 
+                m_UserModelCache?.Remove(targetUserId);
                 onRemoveFollow?.Invoke(true);
             });
     }

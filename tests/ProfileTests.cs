@@ -77,6 +77,8 @@ namespace Tests
             Commands.Tap("Tab1");
             Engine.RunFor(2f);
             Assert.Equal(3, Shown<UIWelratraVideoButtonView>());
+            // the clips last 11, 20 and 10 seconds (their lengths are kept in milliseconds)
+            Assert.Equal(new[] { "00:10", "00:11", "00:20" }, Object.FindObjectOfType<UIWelratraProfileView>().GetComponentsInChildren<UIWelratraVideoButtonView>().Select(v => v.durationText.text).OrderBy(t => t));
             Commands.Tap("Tab2");
             Engine.RunFor(2f);
             Assert.Equal(1, Shown<UIWelratraUserButtonView>());
@@ -93,9 +95,29 @@ namespace Tests
             Shows<UIWelratraProfileViewController>();
             Commands.Tap("ADD_FRIENDS");
             Shows<UIWelratraAddFriendsViewController>();
-            UIWelratraRecommendedUserButtonView ben = Object.FindObjectsOfType<UIWelratraRecommendedUserButtonView>().Single(b => b.usernameText.text == "ben");
-            Click(ben.followToggle);
+            Click(Ben().followToggle);
             Assert.Contains((200000, 200002), Backend.Follows);
+            // the toggles show who is followed (on: not followed), in the list and on his profile, as it changes
+            Commands.Tap("BACK");
+            Shows<UIWelratraProfileViewController>();
+            Commands.Tap("ADD_FRIENDS");
+            Shows<UIWelratraAddFriendsViewController>();
+            Assert.False(Ben().followToggle.isOn);
+            Click(Ben().recommendedUserButton);
+            Shows<UIWelratraUserProfileViewController>();
+            Toggle follow = (Toggle)Host.Wiring.Get(Object.FindObjectOfType<UIWelratraUserProfileView>(), "m_FollowToggle");
+            Assert.False(follow.isOn);
+            Click(follow);
+            Assert.DoesNotContain((200000, 200002), Backend.Follows);
+            Commands.Tap("BACK");
+            Shows<UIWelratraAddFriendsViewController>();
+            Click(Ben().recommendedUserButton);
+            Shows<UIWelratraUserProfileViewController>();
+            Assert.True(follow.isOn);
+            Click(follow);
+            Assert.Contains((200000, 200002), Backend.Follows);
+            Commands.Tap("BACK");
+            Shows<UIWelratraAddFriendsViewController>();
             Commands.Tap("BACK");
             Shows<UIWelratraProfileViewController>();
             Commands.Tap("Tab2");
@@ -105,6 +127,8 @@ namespace Tests
             Assert.DoesNotContain((200000, 200002), Backend.Follows);
         }
     
+        static UIWelratraRecommendedUserButtonView Ben() => Object.FindObjectsOfType<UIWelratraRecommendedUserButtonView>().Single(b => b.usernameText.text == "ben");
+
         [Fact]
         public void AnotherUsersProfileBlocksUnblocksAndShares()
         {
@@ -123,6 +147,16 @@ namespace Tests
             Assert.DoesNotContain((200000, 200002), Backend.Blocks);
             Option(view, "m_FirstButton");
             Assert.True(Engine.RunUntil(() => NativeShare.LastShare?.Contains("Ben Ortiz") == true), NativeShare.LastShare);
+
+            // a user he follows opens in the same screen, which goes back to him
+            Commands.Tap("Tab1");
+            Assert.True(Engine.RunUntil(() => view.GetComponentsInChildren<UIWelratraUserButtonView>().Any(b => b.usernameText.text == "Ada Lane")));
+            Click(view.GetComponentsInChildren<UIWelratraUserButtonView>().Single(b => b.usernameText.text == "Ada Lane").userButton);
+            Assert.Equal("ada", ((Text)Host.Wiring.Get(view, "m_Username")).text);
+            Assert.Equal("< ben", ((Text)Host.Wiring.Get(view, "m_BackButtonText")).text);
+            Commands.Tap("BACK");
+            Engine.RunFor(2f);
+            Assert.Equal("ben", ((Text)Host.Wiring.Get(view, "m_Username")).text);
         }
 
         static UIStreamItemView Item => Object.FindObjectOfType<UIStreamView>()?.CurrentItem?.View;
@@ -130,11 +164,23 @@ namespace Tests
         static string Text(string name) => Engine.AllObjects.LastOrDefault(go => go != null && go.name == name && go.activeInHierarchy)?.GetComponent<Text>()?.text;
 
         [Fact]
-        public void ALikedVideoPlaysInItsUserChannel()
+        public void ActivityAndLikedVideosPlayInTheUserChannel()
         {
             LogIn();
             Commands.Tap("OPEN_PROFILE");
             Shows<UIWelratraProfileViewController>();
+            Commands.Tap("Tab3");
+            Engine.RunFor(2f);
+            UIWelratraUserActivitiesView.Activity activity = ((List<UIWelratraUserActivitiesView.Activity>)typeof(UIWelratraUserActivitiesView).GetField("activities", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(Host.Wiring.Get(Object.FindObjectOfType<UIWelratraProfileView>(), "m_UserAcitivitiesView"))).First();
+            Click(activity.userActivityButtonView.videoButton);
+            Shows<UIWelratraMasterPlayerViewController>();
+            Assert.True(Engine.RunUntil(() => Item != null && Item.Player.IsPlaying && Item.Clip.title == activity.userActivity.action.title), Item?.Clip.title);
+
+            Commands.Tap("OPEN_PROFILE");
+            Shows<UIWelratraProfileViewController>();
+            Commands.Tap("Tab0");
+            Engine.RunFor(2f);
             UIWelratraVideoGridView.Video video = Liked().Last();
             Click(video.videoButtonView.videoButton);
             Shows<UIWelratraMasterPlayerViewController>();
@@ -145,6 +191,7 @@ namespace Tests
         [Fact]
         public void EditedNameBioGenderAndBirthdayReachTheAccountAndTheHeader()
         {
+            Setting("STANDIN_PICKED_DATE", "1990-12-18");
             LogIn(newAccount: true);
             Commands.Tap("OPEN_PROFILE");
             Shows<UIWelratraProfileViewController>();
@@ -160,9 +207,6 @@ namespace Tests
             Commands.Type("m_CustomGenderValue", "agender");
             Commands.Tap("m_CustomGenderOkButton");
             Commands.Tap("BIRTHDAY");
-            // the device's date picker answers through its Java callback, (day, month, year)
-            object picker = typeof(UINativeAndroid).GetField("datePickerCallback", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(UINativeAndroid.Instance);
-            picker.GetType().GetMethod("onDateSet").Invoke(picker, new object[] { 18, 12, 1990 });
             Account me = Me;
             Assert.True(Engine.RunUntil(() => (me.Name, me.Description, me.GenderId, me.GenderMore, me.BirthYear, me.BirthMonth, me.BirthDay) == ("Sam New", "A new bio.", 2, "agender", 1990, 12, 18)));
             Assert.Equal(new DateTime(1990, 12, 18).ToShortDateString(), Text("m_Birthday"));
@@ -194,7 +238,7 @@ namespace Tests
         }
 
         [Fact]
-        public void EmailPhoneAndPasswordChangesShowTheirErrors()
+        public void EmailPhoneAndPasswordChangesShowTheirErrorsAndTakeEffect()
         {
             LogIn(newAccount: true);
             Commands.Tap("OPEN_PROFILE");
@@ -237,6 +281,51 @@ namespace Tests
             Commands.Tap("m_Continue");
             Assert.True(Engine.RunUntil(() => Text("m_Error") == "CODE INVALID OR EXPIRED"), Text("m_Error"));
             Assert.Null(Me.PhoneNumber);
+            // back to the number, a new code, and a second change opens the code screen empty
+            Commands.Tap("BACK_PHONE");
+            Shows<UIWelratraEditPhoneNumberViewController>();
+            Commands.Tap("m_Continue");
+            Shows<UIWelratraEditPhoneConfirmationViewController>();
+            Commands.Type("m_Code", Backend.Codes["+44 " + number]);
+            Commands.Tap("m_Continue");
+            Shows<UIWelratraEditProfileViewController>();
+            Assert.Equal(number, Me.PhoneNumber);
+            Commands.Tap("EDIT_PHONE_NUMBER");
+            Shows<UIWelratraEditPhoneNumberViewController>();
+            Commands.Type("m_PhoneNumber", "7700" + new System.Random().Next(100000, 999999));
+            Commands.Tap("m_Continue");
+            Shows<UIWelratraEditPhoneConfirmationViewController>();
+            Assert.Equal("", Commands.Find("m_Code").GetComponent<InputField>().text);
+            Commands.Tap("BACK_PHONE");
+            Shows<UIWelratraEditPhoneNumberViewController>();
+            Commands.Tap("BACK_PHONE");
+            Shows<UIWelratraEditProfileViewController>();
+
+            // the new password replaces the old one, and signing out after the change goes back to the stream
+            Commands.Tap("RESET_PASSWORD");
+            Shows<UIWelratraEnterCurrentPasswordViewController>();
+            Commands.Type("m_CurrentPassword", "pass-1");
+            Commands.Tap("m_Next");
+            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<UIWelratraEnterNewPasswordView>() != null));
+            Engine.RunFor(1f);
+            Commands.Type("m_NewPassword", "pass-2");
+            Commands.Type("m_NewPasswordAgain", "pass-2");
+            Commands.Tap("m_ResetPassword");
+            Shows<UIWelratraEditProfileViewController>();
+            string username = Me.Username;
+            Commands.Tap("SIGN_OUT");
+            Shows<UIWelratraMasterPlayerViewController>();
+            Assert.True(Engine.RunUntil(() => LoginManager.Instance.isAnonymousUser));
+            Commands.Tap("OPEN_PROFILE");
+            Shows<Welratra.UI.Login.UIWelratraLoginViewController>();
+            Commands.Type("m_UserID", username);
+            Commands.Type("m_Password", "pass-1");
+            Commands.Tap("m_LoginButton");
+            Assert.True(Engine.RunUntil(() => Text("m_Error") == "INVALID PASSWORD"), Text("m_Error"));
+            Commands.Type("m_Password", "pass-2");
+            Commands.Tap("m_LoginButton");
+            Shows<UIWelratraMasterPlayerViewController>();
+            Assert.True(Engine.RunUntil(() => LoginManager.Instance.currentCredentials.username == username && !LoginManager.Instance.isAnonymousUser));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 // Stand-in for Unity's built-in components and helpers (Camera, Renderers, Canvas, CanvasGroup, RectTransformUtility, Gradient, GL, AndroidJava*), for the .NET build.
 using System;
+using System.Globalization;
 
 namespace UnityEngine
 {
@@ -107,26 +108,44 @@ namespace UnityEngine
         public static void IssuePluginEvent(IntPtr callback, int eventID) { }
     }
 
-    // Java interop exists only on an Android device; in the editor Unity throws, and so does this stand-in.
+    // Java interop reaches only the device classes the product calls, as plain stand-ins: the Unity player's current
+    // activity and the project's date picker, whose showDatePicker answers, on the frame loop, through its callback
+    // proxy's onDateSet(day, month, year) with the date in STANDIN_PICKED_DATE (yyyy-MM-dd; unset: the picker is
+    // dismissed). Any other class throws, as it does off the device.
     public class AndroidJavaObject : IDisposable
     {
-        public AndroidJavaObject(string className, params object[] args) => throw Unavailable(className);
+        static readonly string[] s_Classes = { "com.unity3d.player.UnityPlayer", "com.norvanor.welratra.DatePicker" };
+        readonly string m_ClassName;
+        public AndroidJavaObject(string className, params object[] args) => m_ClassName = Array.IndexOf(s_Classes, className) >= 0 ? className : throw Unavailable(className);
         protected AndroidJavaObject() { }
         internal static Exception Unavailable(string what) => new PlatformNotSupportedException($"AndroidJavaObject '{what}': Java is only available on an Android device");
-        public void Call(string methodName, params object[] args) => throw Unavailable(methodName);
+        public void Call(string methodName, params object[] args)
+        {
+            if (m_ClassName != "com.norvanor.welratra.DatePicker" || methodName != "showDatePicker") throw Unavailable(methodName);
+            if (DateTime.TryParseExact(StandIn.Plugins.Env("STANDIN_PICKED_DATE"), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date))
+            {
+                StandIn.Engine.Post(() => ((AndroidJavaProxy)args[1]).Invoke("onDateSet", new object[] { date.Day, date.Month, date.Year }));
+            }
+        }
         public T Call<T>(string methodName, params object[] args) => throw Unavailable(methodName);
-        public T GetStatic<T>(string fieldName) => throw Unavailable(fieldName);
+        public T GetStatic<T>(string fieldName) => m_ClassName == "com.unity3d.player.UnityPlayer" && fieldName == "currentActivity" ? (T)(object)new AndroidJavaObject() : throw Unavailable(fieldName);
         public void Dispose() { }
     }
 
     public class AndroidJavaClass : AndroidJavaObject
     {
-        public AndroidJavaClass(string className) => throw Unavailable(className);
+        public AndroidJavaClass(string className) : base(className) { }
     }
 
     public class AndroidJavaProxy
     {
         public readonly string javaInterface;
         public AndroidJavaProxy(string javaInterface) { this.javaInterface = javaInterface; }
+        // Java calling the interface: the proxy's method of that name
+        public virtual AndroidJavaObject Invoke(string methodName, object[] args)
+        {
+            GetType().GetMethod(methodName).Invoke(this, args);
+            return null;
+        }
     }
 }

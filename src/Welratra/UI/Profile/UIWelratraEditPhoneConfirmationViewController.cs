@@ -7,6 +7,7 @@ using Welratra.UI.SignUp;
 namespace Welratra.UI.Profile
 {
     public class UIWelratraEditPhoneConfirmationViewController : UIViewController
+        , IActionWithIDEventHandler
         , ISubmitHandler
     {
         [SerializeField] private UIWelratraEditProfileViewController m_EditProfileViewController = default;
@@ -36,7 +37,7 @@ namespace Welratra.UI.Profile
             SimpleSingleton<SignUpRequestModel>.Instance.EnterCode();
         }
 
-        public void OnActionWithID(string id, BaseEventData data)
+        public void OnActionWithID(string id, WDBaseEventData data)
         {
             if (id == BACK)
             {

@@ -20,7 +20,7 @@ namespace Welratra.UI.Profile
         {
             if (error == null)
             {
-                Show(m_EditProfileViewController);
+                (ParentViewController.ParentViewController as UINavigationController).PopTo(m_EditProfileViewController);
             }
         }
 

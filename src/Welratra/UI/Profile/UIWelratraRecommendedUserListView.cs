@@ -109,6 +109,7 @@ namespace Welratra.UI.Profile
                 OnRecommendedUserClickedAction(user.id);
             });
 
+            userButtonView.followToggle.isOn = user.followed == 0;
             userButtonView.followToggle.onValueChanged.AddListener((bool isOn) =>
             {
                 OnRecommendedUserAddAction(user.id, isOn);

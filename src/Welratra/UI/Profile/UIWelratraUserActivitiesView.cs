@@ -234,7 +234,7 @@ namespace Welratra.UI.Profile
                 OnUserClickedAction(userActivity.user ?? -1);
             });
 
-            activityButton.videoButton.onClick.AddListener(() => { OnVideoClickedAction(userActivity.action.type); });
+            activityButton.videoButton.onClick.AddListener(() => { OnVideoClickedAction(System.IO.Path.GetFileName(userActivity.action.url)); });
 
             activities.Add(new Activity { userActivity = userActivity, userActivityButtonView = activityButton});
         }

@@ -156,7 +156,7 @@ namespace Welratra.UI.Profile
         
         private string DurationToString(long duration)
         {
-            var time = TimeSpan.FromSeconds(duration);
+            var time = TimeSpan.FromMilliseconds(duration);
             return time.ToString(@"mm\:ss");
         }
     }

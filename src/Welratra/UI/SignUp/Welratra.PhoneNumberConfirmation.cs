@@ -26,6 +26,10 @@ namespace Welratra.UI.SignUp
             {
                 m_Error.text = error.localizedString.key;
             }
+            else
+            {
+                m_Code.text = "";
+            }
         }
         private void OnValidateCode(string code)
         {
