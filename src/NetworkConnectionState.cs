@@ -7,11 +7,5 @@ public enum NetworkConnectionState
     healthy,
     banned,
     downForMaintenance,
-    updateRequired,
-    appConfigurationError,
-    fetchAppConfiguration,
-    healthProblem,
-    connectionError,
-    serverError,
-    maintenance
+    updateRequired
 }

@@ -1,8 +1,8 @@
+/*
+ * How SaveManager writes what it saves.
+ */
 namespace EldaRix.Enums
 {
-    /*
-     * How SaveManager writes what it saves.
-     */
     public enum StorageMethod
     {
         JSON

@@ -5,8 +5,6 @@ namespace Norvanor.Player
 {
     public enum BufferReturnCode
     {
-        Ok,
-        Failed,
         NotSupported,
     }
 }

@@ -1,7 +1,7 @@
+/*
+ * A place that usage events go: Send queues or forwards one, Flush sends what is queued.
+ */
 namespace Welratra.Analytics {
-    /*
-     * A place that usage events go: Send queues or forwards one, Flush sends what is queued.
-     */
     public interface ILoggingService {
         void Init();
         void Send(LogEvent logevent);

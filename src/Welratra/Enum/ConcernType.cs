@@ -1,8 +1,8 @@
+/*
+ * What a reported concern is about, in the order the report screen lists them.
+ */
 namespace Welratra.Enum
 {
-    /*
-     * What a reported concern is about, in the order the report screen lists them.
-     */
     public enum ConcernType
     {
         Bug = 0,

@@ -1,12 +1,12 @@
+/*
+ * The build's loaded font set, as plain fonts and as SDF font assets.
+ */
 using System;
 using TMPro;
 using UnityEngine;
 
 namespace Welratra.FontData
 {
-    /*
-     * The build's loaded font set, as plain fonts and as SDF font assets.
-     */
     [Serializable]
     public class FontContainer
     {

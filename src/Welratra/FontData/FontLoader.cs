@@ -1,12 +1,12 @@
+/*
+ * Loads the build's fonts by name from Resources/Fonts ("<name>" and its SDF asset "<name> SDF"),
+ * and tells which weight a font is by its name.
+ */
 using TMPro;
 using UnityEngine;
 
 namespace Welratra.FontData
 {
-    /*
-     * Loads the build's fonts by name from Resources/Fonts ("<name>" and its SDF asset "<name> SDF"),
-     * and tells which weight a font is by its name.
-     */
     public static class FontLoader
     {
         private const string FONT_FOLDER = "Fonts/";

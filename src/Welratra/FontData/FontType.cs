@@ -1,8 +1,8 @@
+/*
+ * The three weights of the build's font set.
+ */
 namespace Welratra.FontData
 {
-    /*
-     * The three weights of the build's font set.
-     */
     public enum FontType
     {
         Light = 0,

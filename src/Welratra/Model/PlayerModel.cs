@@ -1,11 +1,11 @@
+/*
+ * The stream's player as the rest of the app sees it: the item playing now, when Escape was last pressed, and
+ * who to tell when the stream goes back to the profile it was opened from.
+ */
 using System;
 
 namespace Welratra.Model
 {
-    /*
-     * The stream's player as the rest of the app sees it: the item playing now, when Escape was last pressed, and
-     * who to tell when the stream goes back to the profile it was opened from.
-     */
     public class PlayerModel : SimpleSingleton<PlayerModel>
     {
         public float LastEscPressTime;

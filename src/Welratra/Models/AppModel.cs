@@ -1,10 +1,10 @@
+/*
+ * The app's own state on this device.
+ */
 using UnityEngine;
 
 namespace Welratra
 {
-    /*
-     * The app's own state on this device.
-     */
     public class AppModel
     {
         private const string FIRST_LAUNCH = "FIRST_LAUNCH";

@@ -1,8 +1,8 @@
+/*
+ * Plays a channel in the stream, as a deep link to it does.
+ */
 namespace Welratra
 {
-    /*
-     * Plays a channel in the stream, as a deep link to it does.
-     */
     public class ChannelModel
     {
         public void PlayChannel(string branchId)

@@ -1,8 +1,8 @@
+/*
+ * Plays a clip in the stream, as a deep link to it does.
+ */
 namespace Welratra
 {
-    /*
-     * Plays a clip in the stream, as a deep link to it does.
-     */
     public class ClipPlaybackModel
     {
         public void PlayClip(string clipId)
