@@ -97,6 +97,7 @@ public class Session
     /// <summary>
     /// Should user see explicit stuff or not
     /// </summary>
+    [JsonIgnore]
     public bool AllowExplicitContent
     {
         get { return PlayerPrefs.GetInt(PPREF_KEY_ALLOW_EXPLICIT_CONTENT, 1) == 1; }

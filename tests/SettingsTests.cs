@@ -40,6 +40,13 @@ namespace Tests
             Commands.Tap("ALLOW_MATURE_CONTENT");
             Assert.True(Engine.RunUntil(() => !Session.AllowExplicit));
             Assert.Equal(0, PlayerPrefs.GetInt("SETTINGS_ALLOW_EXPLICIT_CONTENT"));
+
+            // it stands after a restart
+            Engine.Reset();
+            OpenSettings();
+            Engine.RunFor(1f);
+            Assert.False((bool)((UIWelratraSettingsView)Current.RootView).Get(UIWelratraSettingsView.KEY_FORM_FIELD_ALLOW_MATURE_CONTENT).Value);
+            Assert.False(Session.AllowExplicit);
         }
 
         [Fact]
