@@ -111,6 +111,11 @@ namespace Host
                 DebugTools(canvas);
                 Settings();
                 Onboarding();
+                // a screen's controller is inactive until the window presents it; the window's first is presented at start
+                foreach (Transform screen in canvas.GetComponentInChildren<UIWindow>().transform.Cast<Transform>().Skip(1).ToList())
+                {
+                    screen.gameObject.SetActive(false);
+                }
             }
             return true;
         }

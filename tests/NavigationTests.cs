@@ -17,7 +17,8 @@ namespace Tests
 
         static T Controller<T>() where T : UIViewController
         {
-            return Object.FindObjectOfType<T>();
+            // a controller is inactive until it is presented
+            return Object.FindObjectOfType<UIWindow>().GetComponentInChildren<T>(true);
         }
 
         static bool Shown(UIViewController vc)

@@ -265,8 +265,20 @@ namespace Tests
             Shows<UIWelratraAndroidTVProfileViewController>();
             Assert.Null(Object.FindObjectOfType<UIWelratraProfileViewController>());
             Assert.Equal(2, Object.FindObjectOfType<UIWelratraAndroidTVProfileView>().GetComponentsInChildren<UIWelratraVideoButtonView>().Length);
-            Engine.PressKey(KeyCode.Escape);
-            Shows<UIWelratraMasterPlayerViewController>();
+            // only the shown screen takes the key: no hidden stream view or other screen's controller
+            System.IO.StringWriter log = new System.IO.StringWriter();
+            System.IO.TextWriter error = Console.Error;
+            Console.SetError(log);
+            try
+            {
+                Engine.PressKey(KeyCode.Escape);
+                Shows<UIWelratraMasterPlayerViewController>();
+            }
+            finally
+            {
+                Console.SetError(error);
+            }
+            Assert.DoesNotContain("[Exception]", log.ToString());
         }
 
         [Fact]

@@ -56,7 +56,7 @@ namespace Tests
             Commands.Tap("DEV_OPEN_TEST_CHANNEL");
             UIStreamView stream = Object.FindObjectOfType<UIStreamView>();
             Assert.True(Engine.RunUntil(() => SessionManager.Instance.CurrentSession.Stream.CurrentTunable?.branchId == "@sampleuser" && stream.CurrentItem?.View.Clip.id == "1003"));
-            Assert.False(Object.FindObjectOfType<UIWelratraSettingViewController>().RootView.gameObject.activeInHierarchy);
+            Assert.Null(Object.FindObjectOfType<UIWelratraSettingViewController>());
         }
 
         [Fact]

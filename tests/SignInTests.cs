@@ -194,6 +194,7 @@ namespace Tests
         public void FacebookLogInAndSignUp()
         {
             Launch();
+            int guest = User.id.Value;
             Commands.Tap("OPEN_PROFILE");
             Shows<UIWelratraLoginViewController>();
             Commands.Tap("SIGNIN_TO_FACEBOOK");
@@ -205,6 +206,9 @@ namespace Tests
             Commands.Tap("SIGNIN_TO_FACEBOOK");
             Shows<UIWelratraMasterPlayerViewController>();
             Assert.True(Engine.RunUntil(() => User.username == "ben"), "logged in as " + User.username);
+            // the edit-profile screen, not shown, leaves the device's guest as it was
+            Engine.RunFor(1f);
+            Assert.Null(Backend.Users.Single(u => u.Id == guest).Name);
 
             LoginManager.Instance.Logout(null);
             Assert.True(Engine.RunUntil(() => LoginManager.Instance.isAnonymousUser));

@@ -208,7 +208,7 @@ namespace Tests
             Key(KeyCode.UpArrow);
             Key(KeyCode.RightArrow);
             Plays("1002");
-            UIWelratraDialogBoxViewController dialog = UnityEngine.Object.FindObjectOfType<UIWelratraDialogBoxViewController>();
+            UIWelratraDialogBoxViewController dialog = UnityEngine.Object.FindObjectOfType<UIWindow>().GetComponentInChildren<UIWelratraDialogBoxViewController>(true);
             StringWriter output = new StringWriter();
             TextWriter console = Console.Out;
             Console.SetOut(output);
@@ -233,7 +233,7 @@ namespace Tests
             Setting("STANDIN_DEVICE", "androidtv");
             Engine.Reset();
             Launch();
-            UIWelratraModalChannelSelectViewController selection = UnityEngine.Object.FindObjectOfType<UIWelratraModalChannelSelectViewController>();
+            UIWelratraModalChannelSelectViewController selection = UnityEngine.Object.FindObjectOfType<UIWindow>().GetComponentInChildren<UIWelratraModalChannelSelectViewController>(true);
 
             Key(KeyCode.Menu);
             Assert.True(Engine.RunUntil(() => selection.RootView.gameObject.activeInHierarchy && UniversalControl.Instance.Current == (IUniversalControl)selection.RootView));

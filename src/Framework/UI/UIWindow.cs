@@ -2,7 +2,8 @@
  * The root of the responder chain. It presents its first child view controller at start, and presents, adds to
  * containers and dismisses view controllers: parents them, shows or hides their root views (at once or fading),
  * calls their appear and disappear callbacks and their parents' child callbacks, and moves the focus to the topmost
- * view. A presented controller hides the one it covers unless it is presented Partial.
+ * view. A presented controller hides the one it covers unless it is presented Partial. A controller's object is
+ * active from its presentation until its dismissal.
  */
 using System;
 using System.Collections.Generic;
@@ -85,6 +86,7 @@ namespace Framework.UI
             Fade(presented.RootView, false, transition, () =>
             {
                 presented.OnViewDidDisappear();
+                presented.gameObject.SetActive(false);
                 Refocus();
                 if (reveal && Visible(revealed.RootView))
                 {
@@ -111,6 +113,7 @@ namespace Framework.UI
             {
                 OnDismissViewController(vc, current, UITransitionStyle.DoNotAnimate);
             }
+            vc.gameObject.SetActive(true);
             if (style == UIPresentationStyle.None && vc.RootView != null)
             {
                 style = vc.RootView.Style;
@@ -170,6 +173,7 @@ namespace Framework.UI
                 {
                     Fade(child.RootView, false, UITransitionStyle.DoNotAnimate, child.OnViewDidDisappear);
                 }
+                child.gameObject.SetActive(false);
             }
             vc.SetPresentingParent(null);
             vc.SetParentWindow(this);

@@ -62,10 +62,10 @@ namespace Norvanor.UniversalControl
         // Update is called once per frame
         private void Update()
         {
-            // Keys are dispatched only while a handler is set, but CheckAnyKey still runs so
+            // Keys are dispatched only while a handler is set and shown, but CheckAnyKey still runs so
             // activity is recorded. Several keys pressed in the same frame each reach the handler,
             // in the order below.
-            if (Current != null)
+            if (Current != null && Current.gameObject.activeInHierarchy)
             {
                 // Both the Menu key and M open the menu.
                 if (UnityEngine.Input.GetKeyDown(KeyCode.Menu) || UnityEngine.Input.GetKeyDown(KeyCode.M))
