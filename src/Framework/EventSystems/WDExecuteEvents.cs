@@ -1,7 +1,9 @@
 /*
  * Sends an event up the responder chain: from the target object on to each responder's Super (an object that is no
  * responder passes it to its transform parent). Handlers on the sender's own object and on views look at the event
- * and pass it on; the first controller or window that handles it ends it. A handler's exception is logged, as Unity's ExecuteEvents does.
+ * and pass it on; the first controller or window that handles it ends it. An event sent from inside a screen ends at
+ * the screen's controller whether that handles it or not; a close, which asks for one thing to close, ends at its
+ * first handler. A handler's exception is logged, as Unity's ExecuteEvents does.
  */
 using System;
 using System.Collections.Generic;
@@ -19,6 +21,7 @@ namespace Framework.EventSystems
         public static int Execute<T>(GameObject target, WDBaseEventData data, ExecuteEvents.EventFunction<T> functor) where T : IEventSystemHandler
         {
             int count = 0;
+            bool fromScreen = data == null || data.sender == null || (data.sender.GetComponent<UIViewController>() == null && data.sender.GetComponent<UIWindow>() == null);
             for (int depth = 0; target != null && depth < MAX_DEPTH; depth++)
             {
                 List<T> handlers = Handlers<T>(target);
@@ -34,7 +37,11 @@ namespace Framework.EventSystems
                     }
                 }
                 count += handlers.Count;
-                if (handlers.Count > 0 && !PassesOn(target, data))
+                if (handlers.Count > 0 && typeof(T) == typeof(ICloseEventHandler))
+                {
+                    break;
+                }
+                if ((handlers.Count > 0 || fromScreen && target.GetComponent<UIViewController>() != null) && !PassesOn(target, data))
                 {
                     break;
                 }
