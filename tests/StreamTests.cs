@@ -33,6 +33,7 @@ namespace Tests
         static string Playing => Item != null && Item.Player.IsPlaying ? Item.Clip.id : null;
         static StreamModel Model => SessionManager.Instance.CurrentSession.Stream;
         static string Branch => Model.CurrentTunable?.branchId;
+        static bool SelectionShown => Engine.AllObjects.Any(go => go != null && go.name == "InViewChannelSelection" && go.activeInHierarchy);
         StreamSession Session => Backend.Sessions.Single(s => s.Id == SessionManager.Instance.CurrentSession.SessionID);
 
         static void Launch()
@@ -173,6 +174,14 @@ namespace Tests
         public void PickingAChannelChangesBranchPlaysItAndShowsItsIcon()
         {
             Launch();
+            // Escape opens the selection and closes it again, and the clip plays on
+            string clip = Playing;
+            Key(KeyCode.Escape);
+            Assert.True(Engine.RunUntil(() => SelectionShown));
+            Key(KeyCode.Escape);
+            Assert.True(Engine.RunUntil(() => !SelectionShown));
+            Assert.Equal(clip, Playing);
+
             Commands.Tap("OPEN_CHANNEL_SELECTION");
             Assert.True(Engine.RunUntil(() => Commands.Find("item-2") != null));
 

@@ -1,5 +1,6 @@
 /*
- * A UI animator: fades its CanvasGroup to a target alpha and reports the target when it gets there.
+ * A UI animator: fades its CanvasGroup to a target alpha and reports the target when it gets there, once, to what
+ * listened for that fade.
  */
 using DG.Tweening;
 using UnityEngine;
@@ -27,7 +28,9 @@ namespace Framework.Animate
             m_Running = DOTween.To(() => group.alpha, a => group.alpha = a, target, m_Duration).SetTarget(group).OnComplete(() =>
             {
                 m_Running = null;
-                OnComplete?.Invoke(target);
+                UnityAction<float> complete = OnComplete;
+                OnComplete = null;
+                complete?.Invoke(target);
             });
         }
     }

@@ -16,7 +16,7 @@ using Norvanor.UniversalControl;
 
 namespace Welratra.UI
 {
-    public class UIWelratraMasterPlayerView : UIView, IActionWithIDEventHandler, IUniversalControl, ISubmitHandler, IStreamItemFadeEvent
+    public class UIWelratraMasterPlayerView : UIView, IActionWithIDEventHandler, IUniversalControl, ISubmitHandler, IStreamItemFadeEvent, Framework.Responders.ICloseEventHandler
     {
         [SerializeField]
         float m_UIFadeWaitSec = 3f;
@@ -70,6 +70,13 @@ namespace Welratra.UI
                     x.OnActionWithID("DISMISS_CHANNEL_SELECTION", wddata);
                 });
             }
+        }
+
+        // the in-view channel selection asks to be closed (Escape): it is dismissed as a channel's submit dismisses it
+        public void OnClose(WDBaseEventData data)
+        {
+            var wddata = new WDBaseEventData(gameObject);
+            FireEvent<IActionWithIDEventHandler>(wddata, (x, y) => x.OnActionWithID("DISMISS_CHANNEL_SELECTION", wddata));
         }
 
         private void OnShapeChange(ScreenShape.Shape shape)
