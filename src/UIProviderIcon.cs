@@ -41,12 +41,15 @@ public class UIProviderIcon : MonoBehaviour
 
     private void OnClipChanged(Clip clip)
     {
+        currentClip = clip;
         if (clip == null || clip.providerAction == null)
+        {
+            image.GetComponent<RawImage>().enabled = false;
             return;
+        }
 
         image.OnImageReady += OnImageReady;
         image.LoadImage(clip.providerAction.imageURL, null, false);
-        currentClip = clip;
     }
 
     private void OnImageReady(Texture2D texture)

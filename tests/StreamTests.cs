@@ -234,6 +234,12 @@ namespace Tests
             }
             string url = (string)Backend.Catalogue.Clip("1002")["actions"][0]["url"];
             Assert.Equal(opens, output.ToString().Contains("[Application.OpenURL] " + url));
+
+            // the item, on to a clip without a provider, shows no provider button
+            UIStreamItemView item = Item;
+            Assert.True(Engine.RunUntil(() => { Engine.PressKey(KeyCode.RightArrow); return item.Clip.id != "1002"; }, 15f));
+            Assert.Null(item.Clip.providerAction);
+            Assert.False(item.GetComponentInChildren<UIProviderIcon>(true).GetComponent<RawImage>().enabled);
         }
 
         [Fact]
