@@ -53,6 +53,11 @@ namespace Tests
             Assert.Equal(new[] { "Tasty" }, Search("TAS"));
             Commands.Tap("Tasty");
             Assert.True(Engine.RunUntil(() => Branch == "#tasty" && Playing == "1010"), Branch + " plays " + Playing);
+
+            // a publisher is listed with the shows
+            Assert.Equal(new[] { "Northwind Studios" }, Search("northwind"));
+            Commands.Tap("Northwind Studios");
+            Assert.True(Engine.RunUntil(() => Branch == "publisher:northwind" && Playing != null), Branch + " plays " + Playing);
         }
 
         [Fact]

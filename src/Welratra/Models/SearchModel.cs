@@ -1,10 +1,11 @@
+using System.Linq;
 using UnityEngine.Events;
 
 namespace Welratra
 {
     /*
      * Searches the catalogue for clips, shows and publishers by name; a new search cancels the one under way.
-     * OnFindResponse gets the clips and the shows found.
+     * OnFindResponse gets the clips found, and the shows and publishers found (both tunables).
      */
     public class SearchModel
     {
@@ -26,7 +27,7 @@ namespace Welratra
             m_Request = null;
             if (status == GateWayRequestStatus.OK)
             {
-                OnFindResponse?.Invoke(response.clips, response.shows);
+                OnFindResponse?.Invoke(response.clips, response.shows.Concat(response.publishers).ToArray());
             }
         }
     }
