@@ -83,6 +83,15 @@ namespace Tests
             Commands.Tap("Tab3");
             Engine.RunFor(2f);
             Assert.NotEqual(0, Shown<UIWelratraUserActivityButtonView>());
+
+            // from the followed users' tab on to a user's profile
+            Commands.Tap("Tab2");
+            Engine.RunFor(2f);
+            Assert.DoesNotContain("[Exception]", Log(() =>
+            {
+                Commands.Tap("m_UserButton");
+                Shows<UIWelratraUserProfileViewController>();
+            }));
         }
     
         [Fact]
@@ -266,19 +275,28 @@ namespace Tests
             Assert.Null(Object.FindObjectOfType<UIWelratraProfileViewController>());
             Assert.Equal(2, Object.FindObjectOfType<UIWelratraAndroidTVProfileView>().GetComponentsInChildren<UIWelratraVideoButtonView>().Length);
             // only the shown screen takes the key: no hidden stream view or other screen's controller
+            Assert.DoesNotContain("[Exception]", Log(() =>
+            {
+                Engine.PressKey(KeyCode.Escape);
+                Shows<UIWelratraMasterPlayerViewController>();
+            }));
+        }
+
+        // what the product logs to the console's error output while it acts
+        static string Log(Action act)
+        {
             System.IO.StringWriter log = new System.IO.StringWriter();
             System.IO.TextWriter error = Console.Error;
             Console.SetError(log);
             try
             {
-                Engine.PressKey(KeyCode.Escape);
-                Shows<UIWelratraMasterPlayerViewController>();
+                act();
             }
             finally
             {
                 Console.SetError(error);
             }
-            Assert.DoesNotContain("[Exception]", log.ToString());
+            return log.ToString();
         }
 
         [Fact]

@@ -91,9 +91,12 @@ namespace Welratra.UI.Profile
                 // awaiting anywhere in between is necessary because active toggles are calculated by unity AFTER all the toggles that are onChanged are executed
                 await Task.Yield();
 
-                string toggleName = m_TabToggleGroup.ActiveToggles().ToArray()[0].name;
-                int.TryParse(toggleName.Substring(toggleName.Length - 1), out activeToggleIndex);
-                EnableTab(activeToggleIndex);
+                if (m_TabToggleGroup.ActiveToggles().ToArray().Any())
+                {
+                    string toggleName = m_TabToggleGroup.ActiveToggles().ToArray()[0].name;
+                    int.TryParse(toggleName.Substring(toggleName.Length - 1), out activeToggleIndex);
+                    EnableTab(activeToggleIndex);
+                }
 
             }
         }
