@@ -212,6 +212,14 @@ namespace Tests
 
             LoginManager.Instance.Logout(null);
             Assert.True(Engine.RunUntil(() => LoginManager.Instance.isAnonymousUser));
+            // the sign-up screen takes a known Facebook user back to the stream, signed in
+            OpenSignUp();
+            Commands.Tap("CONTINUE_WITH_FACEBOOK");
+            Shows<UIWelratraMasterPlayerViewController>();
+            Assert.True(Engine.RunUntil(() => User.username == "ben"), "logged in as " + User.username);
+
+            LoginManager.Instance.Logout(null);
+            Assert.True(Engine.RunUntil(() => LoginManager.Instance.isAnonymousUser));
             Setting("STANDIN_FACEBOOK_LOGIN", "fb-" + m_Suffix + ":token-" + m_Suffix);
             OpenSignUp();
             Commands.Tap("CONTINUE_WITH_FACEBOOK");

@@ -62,7 +62,7 @@ namespace Welratra.UI.SignUp
             SimpleSingleton<LoginRequestModel>.Instance.onResponseReceived -= OnResponseReceived;
             if (error == null)
             {
-                if (PlayerPrefs.HasKey("USER_ID") && _explicitAnonymousUserRequested)
+                if (PlayerPrefs.HasKey("USER_ID") && (_explicitAnonymousUserRequested || !LoginManager.Instance.isAnonymousUser))
                 {
                     Debug.Log("#OK");
                     (ParentViewController as UINavigationController).PopTo(m_StreamViewController, UITransitionStyle.DoNotAnimate);
