@@ -58,8 +58,9 @@ namespace Tests
             Engine.Reset();
             Launch();
             Assert.True(Engine.RunUntil(() => Names.Contains("clipStart")));
-            // two flushes that overlap send the same queue twice: one install event, maybe sent twice
-            Assert.Single(Events.Where(e => (string)e["event"] == "app_install").Select(e => (string)e["utc_time"]).Distinct());
+            // two flushes that overlap send the same queue twice: the backend keeps each event once
+            Assert.Single(Events, e => (string)e["event"] == "app_install");
+            Assert.Equal(Events.Length, Events.Select(e => e.ToString()).Distinct().Count());
         }
 
         [Fact]

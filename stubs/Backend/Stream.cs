@@ -215,6 +215,8 @@ public partial class Server
         var s = SessionOf(p);
         foreach (var e in (p["events"] as JArray ?? new JArray()).OfType<JObject>())
         {
+            // a send repeated while the first is still pending brings the same events again: each is kept once
+            if (m_UsageEvents.Any(kept => JToken.DeepEquals(kept, e))) continue;
             m_UsageEvents.Add(e);
             var user = UserById(NonZero(e["userid"]) ?? NonZero(p["userid"]) ?? s.UserId);
             string clipId = (string)e["clipid"];
