@@ -85,6 +85,15 @@ namespace Tests
             Commands.Tap("Tab3");
             Engine.RunFor(2f);
             Assert.NotEqual(0, Shown<UIWelratraUserActivityButtonView>());
+
+            // from the followed users' tab on to a user's profile
+            Commands.Tap("Tab2");
+            Engine.RunFor(2f);
+            Assert.DoesNotContain("[Exception]", Log(() =>
+            {
+                Commands.Tap("m_UserButton");
+                Shows<UIWelratraUserProfileViewController>();
+            }));
         }
     
         [Fact]
@@ -354,8 +363,29 @@ namespace Tests
             Shows<UIWelratraAndroidTVProfileViewController>();
             Assert.Null(Object.FindObjectOfType<UIWelratraProfileViewController>());
             Assert.Equal(2, Object.FindObjectOfType<UIWelratraAndroidTVProfileView>().GetComponentsInChildren<UIWelratraVideoButtonView>().Length);
-            Engine.PressKey(KeyCode.Escape);
-            Shows<UIWelratraMasterPlayerViewController>();
+            // only the shown screen takes the key: no hidden stream view or other screen's controller
+            Assert.DoesNotContain("[Exception]", Log(() =>
+            {
+                Engine.PressKey(KeyCode.Escape);
+                Shows<UIWelratraMasterPlayerViewController>();
+            }));
+        }
+
+        // what the product logs to the console's error output while it acts
+        static string Log(Action act)
+        {
+            System.IO.StringWriter log = new System.IO.StringWriter();
+            System.IO.TextWriter error = Console.Error;
+            Console.SetError(log);
+            try
+            {
+                act();
+            }
+            finally
+            {
+                Console.SetError(error);
+            }
+            return log.ToString();
         }
 
         [Fact]

@@ -40,6 +40,13 @@ namespace Tests
             Commands.Tap("ALLOW_MATURE_CONTENT");
             Assert.True(Engine.RunUntil(() => !Session.AllowExplicit));
             Assert.Equal(0, PlayerPrefs.GetInt("SETTINGS_ALLOW_EXPLICIT_CONTENT"));
+
+            // it stands after a restart
+            Engine.Reset();
+            OpenSettings();
+            Engine.RunFor(1f);
+            Assert.False((bool)((UIWelratraSettingsView)Current.RootView).Get(UIWelratraSettingsView.KEY_FORM_FIELD_ALLOW_MATURE_CONTENT).Value);
+            Assert.False(Session.AllowExplicit);
         }
 
         [Fact]
@@ -49,7 +56,7 @@ namespace Tests
             Commands.Tap("DEV_OPEN_TEST_CHANNEL");
             UIStreamView stream = Object.FindObjectOfType<UIStreamView>();
             Assert.True(Engine.RunUntil(() => SessionManager.Instance.CurrentSession.Stream.CurrentTunable?.branchId == "@sampleuser" && stream.CurrentItem?.View.Clip.id == "1003"));
-            Assert.False(Object.FindObjectOfType<UIWelratraSettingViewController>().RootView.gameObject.activeInHierarchy);
+            Assert.Null(Object.FindObjectOfType<UIWelratraSettingViewController>());
         }
 
         [Fact]
@@ -59,9 +66,21 @@ namespace Tests
             int from = Backend.UsageEvents.Count;
             Commands.Tap("OPEN_REPORT_CONCERN");
             Assert.True(Engine.RunUntil(() => Current is UIWelratraReportAConcernViewController));
-            Commands.Tap("CONCERN_TYPE");
-            Engine.RunFor(0.2f);
-            Commands.Tap("Item 2: Offensive");
+            // the form's changes end at its own controller
+            StringWriter log = new StringWriter();
+            TextWriter error = System.Console.Error;
+            System.Console.SetError(log);
+            try
+            {
+                Commands.Tap("CONCERN_TYPE");
+                Engine.RunFor(0.2f);
+                Commands.Tap("Item 2: Offensive");
+            }
+            finally
+            {
+                System.Console.SetError(error);
+            }
+            Assert.DoesNotContain("[Exception]", log.ToString());
             Commands.Tap("m_Submit");
             Engine.RunFor(1f);
             Assert.IsType<UIWelratraReportAConcernViewController>(Current);

@@ -33,6 +33,7 @@ namespace Tests
         static string Playing => Item != null && Item.Player.IsPlaying ? Item.Clip.id : null;
         static StreamModel Model => SessionManager.Instance.CurrentSession.Stream;
         static string Branch => Model.CurrentTunable?.branchId;
+        static bool SelectionShown => Engine.AllObjects.Any(go => go != null && go.name == "InViewChannelSelection" && go.activeInHierarchy);
         StreamSession Session => Backend.Sessions.Single(s => s.Id == SessionManager.Instance.CurrentSession.SessionID);
 
         static void Launch()
@@ -173,6 +174,14 @@ namespace Tests
         public void PickingAChannelChangesBranchPlaysItAndShowsItsIcon()
         {
             Launch();
+            // Escape opens the selection and closes it again, and the clip plays on
+            string clip = Playing;
+            Key(KeyCode.Escape);
+            Assert.True(Engine.RunUntil(() => SelectionShown));
+            Key(KeyCode.Escape);
+            Assert.True(Engine.RunUntil(() => !SelectionShown));
+            Assert.Equal(clip, Playing);
+
             Commands.Tap("OPEN_CHANNEL_SELECTION");
             Assert.True(Engine.RunUntil(() => Commands.Find("item-2") != null));
 
@@ -208,7 +217,7 @@ namespace Tests
             Key(KeyCode.UpArrow);
             Key(KeyCode.RightArrow);
             Plays("1002");
-            UIWelratraDialogBoxViewController dialog = UnityEngine.Object.FindObjectOfType<UIWelratraDialogBoxViewController>();
+            UIWelratraDialogBoxViewController dialog = UnityEngine.Object.FindObjectOfType<UIWindow>().GetComponentInChildren<UIWelratraDialogBoxViewController>(true);
             StringWriter output = new StringWriter();
             TextWriter console = Console.Out;
             Console.SetOut(output);
@@ -225,6 +234,12 @@ namespace Tests
             }
             string url = (string)Backend.Catalogue.Clip("1002")["actions"][0]["url"];
             Assert.Equal(opens, output.ToString().Contains("[Application.OpenURL] " + url));
+
+            // the item, on to a clip without a provider, shows no provider button
+            UIStreamItemView item = Item;
+            Assert.True(Engine.RunUntil(() => { Engine.PressKey(KeyCode.RightArrow); return item.Clip.id != "1002"; }, 15f));
+            Assert.Null(item.Clip.providerAction);
+            Assert.False(item.GetComponentInChildren<UIProviderIcon>(true).GetComponent<RawImage>().enabled);
         }
 
         [Fact]
@@ -233,7 +248,7 @@ namespace Tests
             Setting("STANDIN_DEVICE", "androidtv");
             Engine.Reset();
             Launch();
-            UIWelratraModalChannelSelectViewController selection = UnityEngine.Object.FindObjectOfType<UIWelratraModalChannelSelectViewController>();
+            UIWelratraModalChannelSelectViewController selection = UnityEngine.Object.FindObjectOfType<UIWindow>().GetComponentInChildren<UIWelratraModalChannelSelectViewController>(true);
 
             Key(KeyCode.Menu);
             Assert.True(Engine.RunUntil(() => selection.RootView.gameObject.activeInHierarchy && UniversalControl.Instance.Current == (IUniversalControl)selection.RootView));
