@@ -63,7 +63,7 @@ public class LoginManager : Singleton<LoginManager>
         {
             return;
         }
-        Raise(null, currentCredentials);
+        onCredentialsDidChange?.Invoke(null, currentCredentials);
         LoginService.VerifyUserToken(UserToken, (response, error) =>
         {
             if (error == null && response?.user != null)
@@ -225,23 +225,7 @@ public class LoginManager : Singleton<LoginManager>
         PlayerPrefs.SetInt(USER_ID, currentCredentials.id ?? 0);
         PlayerPrefs.SetString(USER_TOKEN, UserToken);
         PlayerPrefs.Save();
-        Raise(old, currentCredentials);
-    }
-
-    // Each listener in turn: one that fails doesn't keep the change from the others or from the caller.
-    void Raise(UserCredentials old, UserCredentials current)
-    {
-        foreach (Delegate listener in onCredentialsDidChange?.GetInvocationList() ?? new Delegate[0])
-        {
-            try
-            {
-                ((UnityAction<UserCredentials, UserCredentials>)listener)(old, current);
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
-            }
-        }
+        onCredentialsDidChange?.Invoke(old, currentCredentials);
     }
 
     static WelratraErrors.Error Wrap(Error error)

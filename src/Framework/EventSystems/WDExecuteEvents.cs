@@ -16,13 +16,11 @@ namespace Framework.EventSystems
 {
     public static class WDExecuteEvents
     {
-        private const int MAX_DEPTH = 64;
-
         public static int Execute<T>(GameObject target, WDBaseEventData data, ExecuteEvents.EventFunction<T> functor) where T : IEventSystemHandler
         {
             int count = 0;
             bool fromScreen = data == null || data.sender == null || (data.sender.GetComponent<UIViewController>() == null && data.sender.GetComponent<UIWindow>() == null);
-            for (int depth = 0; target != null && depth < MAX_DEPTH; depth++)
+            while (target != null)
             {
                 List<T> handlers = Handlers<T>(target);
                 foreach (T handler in handlers)

@@ -268,14 +268,7 @@ namespace Framework.UI
                 m_Fades.Remove(view);
                 SetVisible(view, show);
                 group.alpha = 1f;
-                try
-                {
-                    done();
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
+                done();
             });
         }
 

@@ -1,12 +1,12 @@
+/*
+ * Sends a reported concern at once, as the usage event named for its type.
+ */
 using System.Collections.Generic;
 using Welratra.Analytics;
 using Welratra.Enum;
 
 namespace Welratra.Model
 {
-    /*
-     * Sends a reported concern at once, as the usage event named for its type.
-     */
     public class ReportIssueModel : SimpleSingleton<ReportIssueModel>
     {
         private static readonly Dictionary<ConcernType, string> EVENTS = new Dictionary<ConcernType, string>

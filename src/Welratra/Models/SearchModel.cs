@@ -1,12 +1,12 @@
+/*
+ * Searches the catalogue for clips, shows and publishers by name; a new search cancels the one under way.
+ * OnFindResponse gets the clips found, and the shows and publishers found (both tunables).
+ */
 using System.Linq;
 using UnityEngine.Events;
 
 namespace Welratra
 {
-    /*
-     * Searches the catalogue for clips, shows and publishers by name; a new search cancels the one under way.
-     * OnFindResponse gets the clips found, and the shows and publishers found (both tunables).
-     */
     public class SearchModel
     {
         public UnityAction<Clip[], Tunable[]> OnFindResponse;
