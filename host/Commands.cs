@@ -31,7 +31,7 @@ namespace Host
                 case "quit":
                     return false;
                 case "wait":
-                    Program.Run(float.Parse(parts[1], CultureInfo.InvariantCulture));
+                    Program.Run(Number(parts[1]));
                     break;
                 case "screen":
                     Console.Write(Screen());
@@ -42,6 +42,13 @@ namespace Host
                 case "tap":
                     Tap(string.Join(" ", parts.Skip(1)));
                     break;
+                case "drag":
+                    string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    Drag(string.Join(" ", words.Skip(1).SkipLast(2)), new Vector2(Number(words[^2]), Number(words[^1])));
+                    break;
+                case "background":
+                    Background(Number(parts[1]));
+                    break;
                 case "type":
                     Type(parts[1], parts.Length > 2 ? parts[2] : "");
                     break;
@@ -50,6 +57,11 @@ namespace Host
                     break;
             }
             return true;
+        }
+
+        static float Number(string text)
+        {
+            return float.Parse(text, CultureInfo.InvariantCulture);
         }
 
         public static GameObject Find(string name)
@@ -62,6 +74,25 @@ namespace Host
             return found;
         }
 
+        // An object whose graphics are all hidden shows nothing, and no touch reaches it.
+        static bool Hidden(GameObject go)
+        {
+            Graphic[] graphics = go.GetComponents<Graphic>();
+            return graphics.Length > 0 && graphics.All(g => !g.enabled);
+        }
+
+        // The shown object of that name that a finger can touch.
+        static GameObject Touchable(string name)
+        {
+            GameObject target = Engine.AllObjects.LastOrDefault(go => go != null && go.name == name && go.activeInHierarchy && !Hidden(go)) ?? Find(name);
+            if (target != null && Hidden(target))
+            {
+                Console.WriteLine(name + " is hidden: no touch reaches it");
+                return null;
+            }
+            return target;
+        }
+
         public static void Tap(string name)
         {
             // no object of that name: a UI Toolkit element of that name in a shown document
@@ -70,15 +101,58 @@ namespace Host
                 element.StandInClick();
                 return;
             }
-            GameObject target = Find(name);
+            GameObject target = Touchable(name);
             if (target == null)
             {
                 return;
             }
-            PointerEventData data = new PointerEventData(EventSystem.current);
+            // a finger on the screen for the frame the tap lands on
+            Engine.Touch(target.transform.position);
+            PointerEventData data = new PointerEventData(EventSystem.current) { position = target.transform.position };
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerUpHandler);
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerClickHandler);
+        }
+
+        // A finger put down on the object, moved by the offset over a few frames and lifted: the object's drag
+        // handler (or the first above it) gets the drag, as the input module sends it; no click follows.
+        public static void Drag(string name, Vector2 offset)
+        {
+            GameObject target = Touchable(name);
+            if (target == null)
+            {
+                return;
+            }
+            const int steps = 4;
+            Vector2 start = target.transform.position;
+            PointerEventData data = new PointerEventData(EventSystem.current) { position = start, pressEventCamera = Camera.main };
+            GameObject dragged = ExecuteEvents.GetEventHandler<IDragHandler>(target);
+            Engine.Touch(start);
+            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
+            for (int i = 1; i <= steps; i++)
+            {
+                Program.Run(Program.FRAME);
+                Vector2 next = start + offset * ((float)i / steps);
+                data.delta = next - data.position;
+                data.position = next;
+                Engine.Touch(next);
+                if (i == 1)
+                {
+                    ExecuteEvents.Execute(dragged, data, ExecuteEvents.beginDragHandler);
+                }
+                ExecuteEvents.Execute(dragged, data, ExecuteEvents.dragHandler);
+            }
+            Program.Run(Program.FRAME);
+            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.Execute(dragged, data, ExecuteEvents.endDragHandler);
+        }
+
+        // The app goes to the background (no frames run there) and comes back after the given seconds.
+        public static void Background(float seconds)
+        {
+            Engine.SendApplicationPause(true);
+            System.Threading.Thread.Sleep(TimeSpan.FromSeconds(seconds));
+            Engine.SendApplicationPause(false);
         }
 
         static VisualElement Element(string name)
@@ -106,7 +180,8 @@ namespace Host
             }
         }
 
-        // The active UI: each object that shows something, indented by depth, with its texts, toggles and images.
+        // The active UI: each object that shows something, indented by depth, with its texts, toggles, buttons, action ids,
+        // images (an image with no picture too) and the selection; an object whose graphics are hidden is left out.
         public static string Screen()
         {
             StringBuilder screen = new StringBuilder("--- screen ---\n");
@@ -123,7 +198,7 @@ namespace Host
             {
                 return;
             }
-            string shown = Describe(transform.gameObject);
+            string shown = Hidden(transform.gameObject) ? null : Describe(transform.gameObject);
             if (shown != null)
             {
                 screen.Append(new string(' ', depth * 2)).Append(transform.name).Append(shown).Append('\n');
@@ -181,6 +256,10 @@ namespace Host
             {
                 shown.Append(" [dropdown ").Append(dropdown.value).Append(']');
             }
+            if (go == EventSystem.current.currentSelectedGameObject)
+            {
+                shown.Append(" [selected]");
+            }
             if (Documents(new[] { go }).Any())
             {
                 shown.Append(" [document]");
@@ -189,13 +268,17 @@ namespace Host
             {
                 shown.Append(" [button]");
             }
-            foreach (RawImage image in go.GetComponents<RawImage>().Where(i => i.enabled && i.texture != null))
+            foreach (Framework.UI.UIAction action in go.GetComponents<Framework.UI.UIAction>())
             {
-                shown.Append(" [image ").Append(image.texture.width).Append('x').Append(image.texture.height).Append(']');
+                shown.Append(" [action ").Append(action.Id).Append(']');
             }
-            foreach (Image image in go.GetComponents<Image>().Where(i => i.enabled && i.sprite != null))
+            foreach (RawImage image in go.GetComponents<RawImage>().Where(i => i.enabled))
             {
-                shown.Append(" [image ").Append(image.sprite.name).Append(']');
+                shown.Append(image.texture != null ? $" [image {image.texture.width}x{image.texture.height}]" : " [image]");
+            }
+            foreach (Image image in go.GetComponents<Image>().Where(i => i.enabled))
+            {
+                shown.Append(image.sprite != null ? $" [image {image.sprite.name}]" : " [image]");
             }
             return shown.Length > 0 ? shown.ToString() : null;
         }

@@ -9,7 +9,7 @@ namespace Host
 {
     public static class Program
     {
-        const float FRAME = 1f / 30f;
+        public const float FRAME = 1f / 30f;
 
         public static int Main(string[] args)
         {

@@ -60,7 +60,7 @@ namespace Host
             {
                 GameObject systems = Root("SystemConfigHolder", typeof(SystemConfigHolder));
                 Wiring.Set(systems.GetComponent<SystemConfigHolder>(), "m_Config", LoadConfig());
-                Root("NetworkConnection", typeof(NetworkConnection), typeof(DontDestroy));
+                Wiring.Set(Root("NetworkConnection", typeof(NetworkConnection), typeof(DontDestroy)).GetComponent<NetworkConnection>(), "m_HelloRequestTimeIntervalSec", 10);
 
                 GameObject canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
                 GameObject preloader = Wiring.Child(canvas, "Preloader", typeof(RectTransform), typeof(UIWelratraPreloaderViewController), typeof(UIWelratraPreloaderView));
@@ -98,6 +98,8 @@ namespace Host
                         Wiring.Shared.Add(Wiring.Child(services, type.Name, type).GetComponent(type));
                     }
                 }
+                // the canvas renders through the main camera, the camera of its touches
+                new GameObject("Main Camera", typeof(Camera));
                 GameObject canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
                 BuildWindow(canvas);
                 BuildStream(services, canvas);
@@ -194,7 +196,8 @@ namespace Host
             { "UIWelratraDialogBoxViewController", "UIWelratraDialogBoxView" },
         };
 
-        // A button for each action id that the handler switches on, named after the id.
+        // A button for each action id that the handler switches on, named after the id; a view's buttons stand in a row
+        // above its middle, where the remote's arrows reach them.
         static void ActionButtons(Component handler, GameObject parent)
         {
             if (!(handler is IActionWithIDEventHandler))
@@ -213,7 +216,9 @@ namespace Host
                 string id = method.Module.ResolveString(BitConverter.ToInt32(il, i + 1));
                 if (Regex.IsMatch(id, "^[A-Z][A-Z0-9_]+$") && parent.transform.Find(id) == null)
                 {
-                    Wiring.Child(parent, id, typeof(RectTransform), typeof(UIAction)).GetComponent<UIAction>().Id = id;
+                    GameObject button = Wiring.Child(parent, id, typeof(RectTransform), typeof(UIAction), typeof(Selectable));
+                    button.GetComponent<UIAction>().Id = id;
+                    ((RectTransform)button.transform).anchoredPosition = new Vector2(100 * (parent.GetComponentsInChildren<UIAction>(true).Length - 1), 100);
                 }
             }
         }
@@ -239,6 +244,11 @@ namespace Host
             GameObject selection = Wiring.Child(view, "InViewChannelSelection", typeof(RectTransform), typeof(CanvasGroup), typeof(UIWelratraChannelSelectionView), typeof(AnimateBase));
             selection.SetActive(false);
             Wiring.Set(master.RootView, "m_InViewChannelSelection", selection.GetComponent<UIWelratraChannelSelectionView>());
+            // around the selection, shown with it: a tap there dismisses it
+            GameObject dismiss = Wiring.Child(view, "ChannelSelectionDismissArea", typeof(RectTransform), typeof(UIAction));
+            dismiss.GetComponent<UIAction>().Id = "DISMISS_CHANNEL_SELECTION";
+            dismiss.SetActive(false);
+            Wiring.Set(master.RootView, "m_ChannelSelectionDismissArea", dismiss);
             GameObject toolbar = Wiring.Child(view, "ToolBar", typeof(RectTransform), typeof(CanvasGroup), typeof(UIFadeAnim));
             toolbar.GetComponent<UIFadeAnim>().UICanvas = toolbar.GetComponent<CanvasGroup>();
             Wiring.Set(master.RootView, "m_ToolBar", toolbar);
@@ -287,10 +297,15 @@ namespace Host
             publisher.GetComponent<ClickCall>().Set(publisher.GetComponent<UIPublisherButton>(), "OnClick");
             GameObject provider = Wiring.Child(controls, "provider-button", typeof(RectTransform), typeof(RawImage), typeof(UIURLImage), typeof(Button), typeof(UIProviderIcon), typeof(UIAction));
             URLImage(provider).GetComponent<UIAction>().Id = "PROVIDER_ACTION";
+            // hidden until a provider's icon arrives
+            provider.GetComponent<RawImage>().enabled = false;
             GameObject slider = Wiring.Child(controls, "time-slider", typeof(RectTransform), typeof(UIVideoTimeSlider));
             Wiring.Set(slider.GetComponent<UIVideoTimeSlider>(), "m_knob", Wiring.Child(slider, "knob", typeof(RectTransform), typeof(Image), typeof(Selectable)).GetComponent<Image>());
+            // the knob and the play toggle take Left and Right themselves (seek, next clip): the arrows leave them up and down
+            slider.transform.Find("knob").GetComponent<Selectable>().navigation = new Navigation { mode = Navigation.Mode.Vertical };
 
             UIToggleAction toggle = Wiring.Child(controls, "play-toggle", typeof(RectTransform), typeof(UIToggleAction), typeof(Selectable)).GetComponent<UIToggleAction>();
+            toggle.GetComponent<Selectable>().navigation = new Navigation { mode = Navigation.Mode.Vertical };
             toggle.IdForOnAction = "PLAY_VIDEO";
             toggle.IdForOffAction = "PAUSE_VIDEO";
             toggle.GraphicForOn = Wiring.Child(toggle.gameObject, "play", typeof(RectTransform), typeof(Image));
@@ -400,16 +415,24 @@ namespace Host
             Wiring.Child(template.transform.Find("controls").gameObject, "clip-url", typeof(RectTransform), typeof(Text), typeof(UIClipUrl));
         }
 
-        // ---- Search: the search field, a form field whose changes reach the search controller, and each result
-        // list's scroll content with a few items that a tap selects.
+        // ---- Search: the search field, a form field whose changes reach the search controller, each result list's
+        // scroll content with a few items that a tap selects, and the ways out.
         static void BuildSearch()
         {
             UIWelratraSearchView view = (UIWelratraSearchView)Wiring.Shared.OfType<UIWelratraSearchViewController>().Single().RootView;
             GameObject form = Wiring.Child(view.gameObject, "search", typeof(RectTransform), typeof(Framework.UI.Form.UIFormView));
-            FormField(form, "search-field", typeof(InputField), "text");
+            GameObject field = FormField(form, "search-field", typeof(InputField), "text");
             view.m_UIClipResults = Results<UIWelratraSearchClipView, UIWelratraSearchClipItem>(view.gameObject, "clips");
             view.m_UIShowsResults = Results<UIWelratraSearchTunableView, UIWelratraSearchTunableItem>(view.gameObject, "shows");
             Wiring.Wire(view.gameObject);
+            // the form's Done button closes the screen, and so does the back key (a cancel on the screen or its field)
+            ((Button)Wiring.Get(form.GetComponent<Framework.UI.Form.UIFormView>(), "m_Done")).onClick.AddListener(view.Close);
+            foreach (GameObject go in new[] { view.gameObject, field })
+            {
+                UnityEngine.EventSystems.EventTrigger.Entry back = new UnityEngine.EventSystems.EventTrigger.Entry { eventID = UnityEngine.EventSystems.EventTriggerType.Cancel };
+                back.callback.AddListener(_ => view.Close());
+                go.AddComponent<UnityEngine.EventSystems.EventTrigger>().triggers.Add(back);
+            }
         }
 
         static TList Results<TList, TItem>(GameObject parent, string name) where TList : Component where TItem : Component
@@ -458,7 +481,7 @@ namespace Host
 
         // ---- Profiles: list item templates (inactive, with their picture), pictures loaded from URLs, the lists'
         // grid parents, the options panels' own canvas group and background button and their buttons' labels, a
-        // recommended user's follow toggle on (on: not followed), the tab toggles (named with their index; the first
+        // recommended user's follow toggle on (on: not followed), the tab toggles (named with their index, in a row; the first
         // one selected first on a TV), the edit form's gender options, custom gender panel and picture camera, and
         // no photo screen (nothing presents it; the edit form's options take the photo).
         static void Profile(GameObject canvas)
@@ -530,6 +553,7 @@ namespace Host
                     Wiring.Set(c, "m_TabToggles", Enumerable.Range(0, 4).Select(i =>
                     {
                         Toggle toggle = Wiring.Child(group.gameObject, "Tab" + i, typeof(RectTransform), typeof(Toggle)).GetComponent<Toggle>();
+                        ((RectTransform)toggle.transform).anchoredPosition = new Vector2(100 * i, 0);
                         toggle.group = group;
                         toggle.onValueChanged.AddListener(on => changed.Invoke(c, new[] { changed.GetParameters()[0].ParameterType == typeof(bool) ? on : (object)toggle }));
                         return toggle;
@@ -602,7 +626,10 @@ namespace Host
             }
             foreach (InputField field in canvas.GetComponentsInChildren<InputField>(true).Where(f => f.GetComponent<UIWelratraInputFieldView>() == null))
             {
-                Wiring.Set(field.gameObject.AddComponent<UIWelratraInputFieldView>(), "m_Cross", Wiring.Child(field.gameObject, "m_Cross", typeof(RectTransform), typeof(Image)));
+                // the invalid-input mark, shown when the input is refused
+                GameObject cross = Wiring.Child(field.gameObject, "m_Cross", typeof(RectTransform), typeof(Image));
+                cross.GetComponent<Image>().enabled = false;
+                Wiring.Set(field.gameObject.AddComponent<UIWelratraInputFieldView>(), "m_Cross", cross);
             }
             foreach (Selectable selectable in canvas.GetComponentsInChildren<Selectable>(true).Where(s => (s is Button || s is InputField) && s.GetComponent<CanvasGroup>() == null))
             {

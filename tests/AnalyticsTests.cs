@@ -44,12 +44,14 @@ namespace Tests
         {
             Launch();
             Assert.True(Engine.RunUntil(() => Names.Contains("clipEnd"), 15f));
-            Engine.SendApplicationPause(true);
-            Engine.SendApplicationPause(false);
+            Commands.Background(0.5f);
             Assert.True(Engine.RunUntil(() => Names.Contains("foreground")));
+            // on quit every object is destroyed: the loggers' own OnDestroy sends the exit event
+            Application.Quit();
+            Assert.True(Engine.RunUntil(() => Names.Contains("exit")));
 
             string[] names = Names;
-            int[] at = new[] { "app_install", "launch", "tuned", "clipStart", "clipEnd", "background", "foreground" }.Select(n => Array.IndexOf(names, n)).ToArray();
+            int[] at = new[] { "app_install", "launch", "tuned", "clipStart", "clipEnd", "background", "foreground", "exit" }.Select(n => Array.IndexOf(names, n)).ToArray();
             Assert.DoesNotContain(-1, at);
             Assert.Equal(at.OrderBy(i => i), at);
             JObject end = Events.First(e => (string)e["event"] == "clipEnd");
@@ -105,6 +107,9 @@ namespace Tests
         [Fact]
         public void ThePushTokenReachesTheSessionAndAnOpenedNotificationIsLogged()
         {
+            Launch();
+            // the next start has a token: Firebase hands it once registered, after the session is back
+            Engine.Reset();
             Setting("STANDIN_PUSH_TOKEN", "push-token-1");
             Setting("STANDIN_PUSH_OPENED", "title=Hello");
             Launch();

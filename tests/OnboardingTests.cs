@@ -41,6 +41,9 @@ namespace Tests
         {
             Assert.Equal(3, Pages(OpenSignUp()));
             Assert.Equal(1, PlayerPrefs.GetInt("SIGN_UP_SCREEN_SEEN"));
+            // a swipe to the left turns to the next page, which is logged
+            Commands.Drag("m_Mood", new Vector2(-400f, 0f));
+            Assert.Contains("nux_boostStep_view", PlayerPrefs.GetString(Welratra.Analytics.WelratraInternalLoggingService.PPREF_KEY_CACHE));
 
             Engine.Reset();
             Assert.Equal(1, Pages(OpenSignUp()));

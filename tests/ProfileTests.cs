@@ -255,16 +255,37 @@ namespace Tests
             Assert.True(Engine.RunUntil(() => Engine.AllObjects.LastOrDefault(go => go != null && go.name == "m_UsersName" && go.activeInHierarchy)?.GetComponent<TMP_InputField>()?.text == "Facebook User fb-77"));
         }
 
+        static GameObject Selected => UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
+
+        static void Remote(KeyCode key)
+        {
+            Engine.PressKey(key);
+            Engine.RunFor(0.3f);
+        }
+
         [Fact]
-        public void OnATvTheTvProfileShowsAndEscapeGoesBack()
+        public void OnATvTheRemoteReachesTheTvProfileItsTabsAndEscapeGoesBack()
         {
             Setting("STANDIN_DEVICE", "androidtv");
             Engine.Reset();
             LogIn();
-            Commands.Tap("OPEN_PROFILE");
+            // up from the stream's controls to the action buttons, along them to the profile's, and the centre
+            for (int i = 0; i < 3 && Selected?.GetComponent<UIAction>() == null; i++)
+            {
+                Remote(KeyCode.UpArrow);
+            }
+            for (int i = 0; i < 6 && Selected?.name != "OPEN_PROFILE"; i++)
+            {
+                Remote(KeyCode.RightArrow);
+            }
+            Remote(KeyCode.JoystickButton0);
             Shows<UIWelratraAndroidTVProfileViewController>();
             Assert.Null(Object.FindObjectOfType<UIWelratraProfileViewController>());
             Assert.Equal(2, Object.FindObjectOfType<UIWelratraAndroidTVProfileView>().GetComponentsInChildren<UIWelratraVideoButtonView>().Length);
+
+            Remote(KeyCode.RightArrow);
+            Remote(KeyCode.Return);
+            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<UIWelratraUserChannelVideosListView>() != null));
             Engine.PressKey(KeyCode.Escape);
             Shows<UIWelratraMasterPlayerViewController>();
         }

@@ -53,6 +53,15 @@ namespace Tests
             Assert.Equal(new[] { "Tasty" }, Search("TAS"));
             Commands.Tap("Tasty");
             Assert.True(Engine.RunUntil(() => Branch == "#tasty" && Playing == "1010"), Branch + " plays " + Playing);
+
+            // the Done button and the back key leave the search screen
+            UIView search = UnityEngine.Object.FindObjectOfType<UIWelratraSearchViewController>().RootView;
+            Search("la");
+            Commands.Tap("m_Done");
+            Assert.True(Engine.RunUntil(() => !search.gameObject.activeInHierarchy));
+            Search("la");
+            Engine.PressKey(KeyCode.Escape);
+            Assert.True(Engine.RunUntil(() => !search.gameObject.activeInHierarchy));
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Linq;
 using Host;
 using StandIn;
 using UnityEngine;
@@ -50,6 +51,7 @@ namespace Tests
         public void AnUnhealthyHelloKeepsThePreloader(string mode, NetworkConnectionState state, bool technicalError)
         {
             Backend.Mode = mode;
+            string[] before = Backend.Signatures.ToArray();
             Start();
             Engine.RunFor(2f);
 
@@ -57,6 +59,8 @@ namespace Tests
             Assert.False(NetworkConnection.Instance.IsReady);
             Assert.Null(m_RequestedScene);
             Assert.Equal(technicalError, InfoText().enabled);
+            // the hello is asked again after the scene's interval, not on every frame
+            Assert.True(Backend.Signatures.Except(before).Count() <= 1);
         }
 
         static Text InfoText()

@@ -62,15 +62,7 @@ namespace Tests
             Engine.RunFor(0.2f);
         }
 
-        // A quick swipe over the video (dx < 0: to the left).
-        static void Flick(float dx)
-        {
-            GameObject surface = Item.transform.Find("ui-canvas-welratra-player").gameObject;
-            PointerEventData data = new PointerEventData(EventSystem.current) { position = new Vector2(500, 0), delta = new Vector2(dx, 0) };
-            ExecuteEvents.Execute(surface, data, ExecuteEvents.beginDragHandler);
-            data.position = new Vector2(500 + dx, 0);
-            ExecuteEvents.Execute(surface, data, ExecuteEvents.endDragHandler);
-        }
+        static GameObject Selected => EventSystem.current.currentSelectedGameObject;
 
         string FirstClipOf(string branch) => (string)Backend.Catalogue.Clips.First(c => (string)c["branchID"] == branch)["id"];
 
@@ -126,7 +118,7 @@ namespace Tests
             Plays("1002");
             Key(KeyCode.LeftArrow);
             Plays("1001");
-            Flick(-400f);
+            Commands.Drag("ui-canvas-welratra-player", new Vector2(-400f, 0f));
             Plays("1002");
         }
 
@@ -167,6 +159,13 @@ namespace Tests
             Key(KeyCode.RightArrow);
             Assert.True(Engine.RunUntil(() => Item.Player.CurrentPosition >= before + 8000));
             Assert.Equal("1001", Item.Clip.id);
+
+            // a tap is a touch: once it ends the controls fade and the play toggle takes the focus, so arrows switch clips
+            Engine.RunFor(3.5f);
+            Commands.Tap("knob");
+            Assert.True(Engine.RunUntil(() => Selected == Item.transform.Find("controls/play-toggle").gameObject));
+            Key(KeyCode.RightArrow);
+            Plays("1002");
         }
 
         [Fact]
@@ -183,6 +182,12 @@ namespace Tests
             Welratra.UI.UICurrentBranchIcon icon = UnityEngine.Object.FindObjectOfType<Welratra.UI.UICurrentBranchIcon>();
             Assert.True(Engine.RunUntil(() => icon.GetComponent<RawImage>().enabled));
             Assert.Equal((string)Backend.Catalogue.Channel("#wow")["assets"]["other"]["icon"], typeof(UIURLImage).GetField("m_ImageUrl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(icon));
+
+            // a tap around the selection dismisses it
+            Commands.Tap("OPEN_CHANNEL_SELECTION");
+            Assert.True(Engine.RunUntil(() => Commands.Find("item-2") != null));
+            Commands.Tap("ChannelSelectionDismissArea");
+            Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIWelratraChannelSelectionView>() == null));
         }
 
         [Fact]
@@ -228,12 +233,19 @@ namespace Tests
         }
 
         [Fact]
-        public void OnATvMenuOpensTheChannelSelectionArrowsTuneAndEscapeQuits()
+        public void OnATvTheCentrePausesMenuOpensTheChannelSelectionArrowsTuneAndEscapeQuits()
         {
             Setting("STANDIN_DEVICE", "androidtv");
             Engine.Reset();
             Launch();
             UIWelratraModalChannelSelectViewController selection = UnityEngine.Object.FindObjectOfType<UIWelratraModalChannelSelectViewController>();
+
+            // the remote's centre submits to the selected play toggle (the first key wakes the controls)
+            Key(KeyCode.UpArrow);
+            Key(KeyCode.JoystickButton0);
+            Assert.True(Engine.RunUntil(() => !Item.Player.IsPlaying));
+            Key(KeyCode.Return);
+            Assert.True(Engine.RunUntil(() => Item.Player.IsPlaying));
 
             Key(KeyCode.Menu);
             Assert.True(Engine.RunUntil(() => selection.RootView.gameObject.activeInHierarchy && UniversalControl.Instance.Current == (IUniversalControl)selection.RootView));
@@ -242,6 +254,20 @@ namespace Tests
             Key(KeyCode.Escape);
 
             Assert.True(Engine.QuitRequested);
+        }
+
+        [Fact]
+        public void TheScreenListsTheActionButtonsAndNoHiddenButton()
+        {
+            Launch();
+            string screen = Commands.Screen();
+
+            Assert.Contains("OPEN_PROFILE [action OPEN_PROFILE]", screen);
+            // clip 1001 has no provider: its button's picture is hidden, and no touch reaches it
+            Assert.DoesNotContain("provider-button", screen);
+            Commands.Tap("provider-button");
+            Engine.RunFor(0.5f);
+            Assert.False(UnityEngine.Object.FindObjectOfType<UIWelratraDialogBoxViewController>().RootView.gameObject.activeInHierarchy);
         }
 
         [Fact]

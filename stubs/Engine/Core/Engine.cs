@@ -11,6 +11,7 @@ namespace StandIn
     public static class Engine
     {
         static readonly FrameContext s_Context = new FrameContext();
+        static bool s_InFrame;
 
         public static Func<string, bool> SceneBuilder;
         public static bool QuitRequested { get; internal set; }
@@ -36,6 +37,7 @@ namespace StandIn
         public static void Tick(float deltaTime)
         {
             EnsureContext();
+            s_InFrame = true;
             Time.Advance(deltaTime);
             Input.NextFrame();
             Runtime.RunStarts();
@@ -44,6 +46,8 @@ namespace StandIn
             Scheduler.Resume(false);
             Scheduler.Resume(true);
             Runtime.EndOfFrame();
+            s_InFrame = false;
+            if (QuitRequested) Runtime.DestroyAll();
         }
 
         public static void RunFor(float seconds, float frame = 1f / 30f, bool realTime = true)
@@ -99,6 +103,7 @@ namespace StandIn
         public static GameObject CreatePrefab(string name) => new GameObject(name) { m_IsAsset = true };
 
         public static void PressKey(KeyCode key) => Input.Press(key);
+        public static void Touch(Vector2 position) => Input.Touch(position);
 
         public static void SendApplicationPause(bool paused)
         {
@@ -107,11 +112,13 @@ namespace StandIn
             if (!paused) Runtime.Broadcast("OnApplicationFocus", true);
         }
 
+        // OnApplicationQuit, then every object is disabled and destroyed (at the end of the frame when asked during one).
         internal static void Quit()
         {
             if (QuitRequested) return;
             QuitRequested = true;
             Runtime.Broadcast("OnApplicationQuit");
+            if (!s_InFrame) Runtime.DestroyAll();
         }
 
         // Runs an action on the frame loop (next Tick); safe from any thread.

@@ -27,25 +27,42 @@ namespace UnityEngine
     public static class Input
     {
         static HashSet<KeyCode> s_Queued = new HashSet<KeyCode>(), s_Down = new HashSet<KeyCode>(), s_Up = new HashSet<KeyCode>();
+        static Vector2? s_QueuedTouch;
+        static bool s_Touching, s_TouchBegan;
+        static Vector2 s_TouchPosition;
 
         public static bool GetKey(KeyCode key) => s_Down.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
-        public static bool anyKey => s_Down.Count > 0;
-        public static bool anyKeyDown => s_Down.Count > 0;
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static Vector3 mousePosition => Vector3.zero;
-        public static int touchCount => 0;
+        public static bool anyKey => s_Down.Count > 0 || s_Touching;
+        public static bool anyKeyDown => s_Down.Count > 0 || s_TouchBegan;
+        // In the editor a touch is the left mouse button.
+        public static bool GetMouseButton(int button) => button == 0 && s_Touching;
+        public static bool GetMouseButtonDown(int button) => button == 0 && s_TouchBegan;
+        public static Vector3 mousePosition => s_TouchPosition;
+        public static int touchCount => s_Touching ? 1 : 0;
 
         internal static void Press(KeyCode key) { lock (s_Queued) s_Queued.Add(key); }
+        // A finger on the screen at that point for the next frame.
+        internal static void Touch(Vector2 position) { lock (s_Queued) s_QueuedTouch = position; }
         // A pressed key is down (and held) for one frame and up the frame after.
         internal static void NextFrame()
         {
             s_Up = s_Down;
-            lock (s_Queued) { s_Down = s_Queued; s_Queued = new HashSet<KeyCode>(); }
+            lock (s_Queued)
+            {
+                s_Down = s_Queued; s_Queued = new HashSet<KeyCode>();
+                s_TouchBegan = s_QueuedTouch.HasValue && !s_Touching;
+                s_Touching = s_QueuedTouch.HasValue;
+                s_TouchPosition = s_QueuedTouch ?? s_TouchPosition;
+                s_QueuedTouch = null;
+            }
         }
-        internal static void Reset() { lock (s_Queued) s_Queued.Clear(); s_Down.Clear(); s_Up.Clear(); }
+        internal static void Reset()
+        {
+            lock (s_Queued) { s_Queued.Clear(); s_QueuedTouch = null; }
+            s_Down.Clear(); s_Up.Clear(); s_Touching = s_TouchBegan = false; s_TouchPosition = Vector2.zero;
+        }
     }
 
     public interface ILogger

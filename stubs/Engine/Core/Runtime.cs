@@ -231,10 +231,21 @@ namespace StandIn
                 return;
             }
             if (!(obj is GameObject go)) { obj.m_Destroyed = true; return; }
-            var tree = go.Hierarchy().ToList();
+            DestroyTrees(new[] { go });
+        }
+
+        // Quit: every live object goes, each still there while the others' OnDisable and OnDestroy run.
+        internal static void DestroyAll() => DestroyTrees(LiveObjects().Where(g => g.transform.parent == null).ToList());
+
+        static void DestroyTrees(IList<GameObject> roots)
+        {
+            var tree = roots.SelectMany(r => r.Hierarchy()).ToList();
             foreach (var c in tree.SelectMany(g => g.m_Components).OfType<MonoBehaviour>().ToList()) Retire(c);
-            go.transform.m_Parent?.m_Children.Remove(go.transform);
-            go.transform.m_Parent = null;
+            foreach (var go in roots)
+            {
+                go.transform.m_Parent?.m_Children.Remove(go.transform);
+                go.transform.m_Parent = null;
+            }
             foreach (var g in tree)
             {
                 foreach (var c in g.m_Components) c.m_Destroyed = true;

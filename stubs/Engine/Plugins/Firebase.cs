@@ -27,16 +27,26 @@ namespace Firebase.Messaging
         public string Token { get; }
     }
 
-    // A new subscriber gets, on the frame loop, the token in STANDIN_PUSH_TOKEN and the opened message in
-    // STANDIN_PUSH_OPENED (its data as `key=value&...`), when they are set.
+    // A new subscriber gets, on the frame loop, the token in STANDIN_PUSH_TOKEN once the registration completes (a
+    // moment after it subscribes) and the opened message in STANDIN_PUSH_OPENED (its data as `key=value&...`) at
+    // once, when they are set.
     public static class FirebaseMessaging
     {
+        const float RegistrationSeconds = 2f;
+
         public static event EventHandler<TokenReceivedEventArgs> TokenReceived
         {
             add
             {
                 var token = Plugins.Env("STANDIN_PUSH_TOKEN");
-                if (token != null) Engine.Post(() => value(null, new TokenReceivedEventArgs(token)));
+                if (token == null) return;
+                float at = UnityEngine.Time.realtimeSinceStartup + RegistrationSeconds;
+                PluginRunner.Every(() =>
+                {
+                    if (UnityEngine.Time.realtimeSinceStartup < at) return true;
+                    value(null, new TokenReceivedEventArgs(token));
+                    return false;
+                });
             }
             remove { }
         }

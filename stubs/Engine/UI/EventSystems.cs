@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.EventSystems (EventSystem, event data, handler interfaces, ExecuteEvents, EventTrigger), for the .NET build.
+// Stand-in for Unity's UnityEngine.EventSystems (EventSystem, its standalone input module, event data, handler interfaces, ExecuteEvents, EventTrigger), for the .NET build.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -79,7 +79,7 @@ namespace UnityEngine.EventSystems
                     s_Current = FindObjectOfType<EventSystem>();
                     if (s_Current == null)
                     {
-                        s_Current = new GameObject("EventSystem").AddComponent<EventSystem>();
+                        s_Current = new GameObject("EventSystem", typeof(StandaloneInputModule)).AddComponent<EventSystem>();
                         s_Current.m_OnDemand = true;
                     }
                 }
@@ -111,6 +111,45 @@ namespace UnityEngine.EventSystems
 
         void OnEnable() { if (s_Current == null || s_Current.m_OnDemand) s_Current = this; }
         void OnDisable() { if (ReferenceEquals(s_Current, this)) s_Current = null; }
+
+        // Each frame the input module beside it turns the input into events.
+        void Update()
+        {
+            var module = GetComponent<BaseInputModule>();
+            if (module != null && module.isActiveAndEnabled && ReferenceEquals(s_Current, this)) module.Process();
+        }
+    }
+
+    public abstract class BaseInputModule : UIBehaviour
+    {
+        protected EventSystem eventSystem => GetComponent<EventSystem>();
+        public abstract void Process();
+    }
+
+    // As Unity's standalone input module with the Input Manager's default axes: the arrows move the selection
+    // (a move to the selected object), Submit (Return, joystick button 0) and Cancel (Escape, joystick button 1)
+    // go to the selected object.
+    public class StandaloneInputModule : BaseInputModule
+    {
+        public override void Process()
+        {
+            var selected = eventSystem.currentSelectedGameObject;
+            if (selected == null) return;
+            var move = new Vector2((Input.GetKeyDown(KeyCode.RightArrow) ? 1 : 0) - (Input.GetKeyDown(KeyCode.LeftArrow) ? 1 : 0),
+                (Input.GetKeyDown(KeyCode.UpArrow) ? 1 : 0) - (Input.GetKeyDown(KeyCode.DownArrow) ? 1 : 0));
+            if (move.x != 0 || move.y != 0)
+            {
+                var axis = new AxisEventData(eventSystem) { moveVector = move };
+                axis.moveDir = Mathf.Abs(move.x) > Mathf.Abs(move.y) ? (move.x > 0 ? MoveDirection.Right : MoveDirection.Left)
+                    : (move.y > 0 ? MoveDirection.Up : MoveDirection.Down);
+                ExecuteEvents.Execute(selected, axis, ExecuteEvents.moveHandler);
+            }
+            var data = new BaseEventData(eventSystem);
+            if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.JoystickButton0))
+                ExecuteEvents.Execute(eventSystem.currentSelectedGameObject, data, ExecuteEvents.submitHandler);
+            if (Input.GetKeyDown(KeyCode.Escape) || Input.GetKeyDown(KeyCode.JoystickButton1))
+                ExecuteEvents.Execute(eventSystem.currentSelectedGameObject, data, ExecuteEvents.cancelHandler);
+        }
     }
 
     public static class ExecuteEvents

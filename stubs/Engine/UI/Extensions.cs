@@ -1,11 +1,13 @@
 // Stand-in for the Unity UI Extensions scroll snap (UnityEngine.UI.Extensions) and the UIWidgets namespace, for the .NET build.
 using System;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI.Extensions
 {
-    // Pages are the children of the ScrollRect's content (or of this object); one page is current.
-    public class ScrollSnapBase : MonoBehaviour
+    // Pages are the children of the ScrollRect's content (or of this object); one page is current, and a swipe of
+    // at least FastSwipeThreshold turns to the next page (to the left) or the previous one.
+    public class ScrollSnapBase : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
         [Serializable] public class SelectionPageChangedEvent : UnityEvent<int> { }
 
@@ -13,7 +15,9 @@ namespace UnityEngine.UI.Extensions
         public GameObject Pagination;
         public GameObject[] ChildObjects = new GameObject[0];
         [SerializeField] SelectionPageChangedEvent m_OnSelectionPageChangedEvent = new SelectionPageChangedEvent();
+        public int FastSwipeThreshold = 100;
         protected int _currentPage;
+        Vector2 m_DragStart;
 
         public SelectionPageChangedEvent OnSelectionPageChangedEvent
         {
@@ -44,6 +48,14 @@ namespace UnityEngine.UI.Extensions
         }
 
         void Start() => _currentPage = Mathf.Clamp(StartingScreen, 0, Math.Max(0, ChildObjects.Length - 1));
+
+        public void OnBeginDrag(PointerEventData eventData) => m_DragStart = eventData.position;
+        public void OnDrag(PointerEventData eventData) { }
+        public void OnEndDrag(PointerEventData eventData)
+        {
+            float dx = eventData.position.x - m_DragStart.x;
+            if (Math.Abs(dx) >= FastSwipeThreshold) GoToScreen(_currentPage + (dx < 0 ? 1 : -1));
+        }
 
         public void GoToScreen(int screenIndex)
         {

@@ -56,12 +56,80 @@ namespace UnityEngine.UI
         }
     }
 
+    // Where the arrows lead from a selectable: Automatic finds the nearest enabled selectable in that direction on
+    // screen (Horizontal/Vertical only along that axis), Explicit the ones set here.
+    [Serializable]
+    public struct Navigation
+    {
+        [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+
+        public Mode mode;
+        public Selectable selectOnUp, selectOnDown, selectOnLeft, selectOnRight;
+
+        public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
+    }
+
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler,
-        ISelectHandler, IDeselectHandler
+        ISelectHandler, IDeselectHandler, IMoveHandler
     {
         [SerializeField] bool m_Interactable = true;
+        [SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
+        public Navigation navigation { get => m_Navigation; set => m_Navigation = value; }
+
+        public virtual Selectable FindSelectableOnLeft() => Find(Navigation.Mode.Horizontal, m_Navigation.selectOnLeft, new Vector3(-1, 0, 0));
+        public virtual Selectable FindSelectableOnRight() => Find(Navigation.Mode.Horizontal, m_Navigation.selectOnRight, new Vector3(1, 0, 0));
+        public virtual Selectable FindSelectableOnUp() => Find(Navigation.Mode.Vertical, m_Navigation.selectOnUp, new Vector3(0, 1, 0));
+        public virtual Selectable FindSelectableOnDown() => Find(Navigation.Mode.Vertical, m_Navigation.selectOnDown, new Vector3(0, -1, 0));
+
+        Selectable Find(Navigation.Mode axis, Selectable explicitOne, Vector3 localDir)
+        {
+            if (m_Navigation.mode == Navigation.Mode.Explicit) return explicitOne;
+            return (m_Navigation.mode & axis) != 0 ? FindSelectable(transform.rotation * localDir) : null;
+        }
+
+        // As Unity: from the edge of this rect in that direction, the selectable whose centre scores best
+        // (along the direction, over the square of the distance).
+        public Selectable FindSelectable(Vector3 dir)
+        {
+            Vector3 pos = transform.TransformPoint(EdgePoint(Quaternion.Inverse(transform.rotation) * dir));
+            Selectable best = null;
+            float bestScore = float.NegativeInfinity;
+            foreach (var sel in FindObjectsOfType<Selectable>())
+            {
+                if (sel == this || !sel.isActiveAndEnabled || !sel.IsInteractable() || sel.m_Navigation.mode == Navigation.Mode.None) continue;
+                var r = sel.transform is RectTransform rt ? rt.rect : default;
+                Vector3 to = sel.transform.TransformPoint(new Vector3(r.x + r.width * 0.5f, r.y + r.height * 0.5f)) - pos;
+                float dot = dir.x * to.x + dir.y * to.y + dir.z * to.z;
+                if (dot <= 0) continue;
+                float score = dot / to.sqrMagnitude;
+                if (score > bestScore) { bestScore = score; best = sel; }
+            }
+            return best;
+        }
+
+        Vector3 EdgePoint(Vector3 dir)
+        {
+            if (!(transform is RectTransform rt)) return Vector3.zero;
+            var r = rt.rect;
+            float m = MathF.Max(MathF.Abs(dir.x), MathF.Abs(dir.y));
+            if (m > 0) dir = dir / m;
+            return new Vector3(r.x + r.width * 0.5f * (1 + dir.x), r.y + r.height * 0.5f * (1 + dir.y));
+        }
+
+        public virtual void OnMove(AxisEventData eventData)
+        {
+            Selectable next = eventData.moveDir switch
+            {
+                MoveDirection.Left => FindSelectableOnLeft(),
+                MoveDirection.Right => FindSelectableOnRight(),
+                MoveDirection.Up => FindSelectableOnUp(),
+                MoveDirection.Down => FindSelectableOnDown(),
+                _ => null
+            };
+            if (next != null && next.IsActive()) eventData.selectedObject = next.gameObject;
+        }
 
         // As Unity: also false when an enabled CanvasGroup above (up to one that ignores its parents) is not interactable.
         public virtual bool IsInteractable()
