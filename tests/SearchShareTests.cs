@@ -58,6 +58,15 @@ namespace Tests
             Assert.Equal(new[] { "Northwind Studios" }, Search("northwind"));
             Commands.Tap("Northwind Studios");
             Assert.True(Engine.RunUntil(() => Branch == "publisher:northwind" && Playing != null), Branch + " plays " + Playing);
+
+            // the Done button and the back key leave the search screen
+            Search("la");
+            UIView search = UnityEngine.Object.FindObjectOfType<UIWelratraSearchViewController>().RootView;
+            Commands.Tap("m_Done");
+            Assert.True(Engine.RunUntil(() => !search.gameObject.activeInHierarchy));
+            Search("la");
+            Engine.PressKey(KeyCode.Escape);
+            Assert.True(Engine.RunUntil(() => !search.gameObject.activeInHierarchy));
         }
 
         [Fact]
