@@ -241,6 +241,8 @@ namespace Host
 
             UIWelratraMasterPlayerViewController master = Wiring.Shared.OfType<UIWelratraMasterPlayerViewController>().Single();
             GameObject view = master.RootView.gameObject;
+            // the provider's action comes from the provider button of each stream item, not from one on the stream's view
+            UnityEngine.Object.DestroyImmediate(view.transform.Find("PROVIDER_ACTION").gameObject);
             // the item pool first, so that it has its items when the stream view wakes to a session
             GameObject stream = Wiring.Child(view, "UIStreamView", typeof(RectTransform), typeof(UIStreamItemPool), typeof(UIStreamView));
             stream.GetComponent<UIStreamItemPool>().PrefabItem = StreamItemTemplate();

@@ -26,7 +26,7 @@ public class UIVideoTimeSlider : MonoBehaviour, IClipLogModelHolder
 
         /* Drag event. */
         m_knob.gameObject.AttachAction(UnityEngine.EventSystems.EventTriggerType.BeginDrag, OnKnobBeginDrag);
-        m_knob.gameObject.AttachAction(UnityEngine.EventSystems.EventTriggerType.Drag, OnKnobDrag);
+        m_knob.gameObject.AttachAction(UnityEngine.EventSystems.EventTriggerType.Drag, OnKnobDrag, null, true);
         m_knob.gameObject.AttachAction(UnityEngine.EventSystems.EventTriggerType.EndDrag, OnKnobEndDrag);
     }
 
