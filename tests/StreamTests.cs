@@ -160,6 +160,10 @@ namespace Tests
             Key(KeyCode.RightArrow);
             Assert.True(Engine.RunUntil(() => Item.Player.CurrentPosition >= before + 8000));
             Assert.Equal("1001", Item.Clip.id);
+            // a drag of the knob seeks to where it is let go
+            before = Item.Player.CurrentPosition;
+            Commands.Drag("knob", new Vector2(-300, 0));
+            Assert.True(Engine.RunUntil(() => Item.Player.CurrentPosition < before - 5000), "at " + Item.Player.CurrentPosition);
 
             // a tap is a touch: once it ends the controls fade and the play toggle takes the focus, so arrows switch clips
             Engine.RunFor(3.5f);
