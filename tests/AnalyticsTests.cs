@@ -16,28 +16,18 @@ namespace Tests
     // Usage events to the backend, likes from the stream, the push token and opened notifications.
     public class AnalyticsTests : HostTest
     {
-        public AnalyticsTests(BackendFixture fixture) : base(fixture)
+        public AnalyticsTests(BackendFixture fixture) : base(fixture, "3")
         {
-            Setting("STANDIN_VIDEO_SECONDS", "3");
-            File.Delete(Path.Combine(Application.persistentDataPath, "Session.json"));
+            // what an earlier test's end still sends (its loggers' exit) arrives before this test counts
+            System.Threading.Thread.Sleep(500);
             m_From = Backend.UsageEvents.Count;
         }
 
-        static UIStreamItemView Item => UnityEngine.Object.FindObjectOfType<UIStreamView>()?.CurrentItem?.View;
         static string Session => SessionManager.Instance?.CurrentSession?.SessionID;
         readonly int m_From;
         JObject[] Events => Backend.UsageEvents.Skip(m_From).ToArray();
         string[] Names => Events.Select(e => (string)e["event"]).ToArray();
         static string Cache => PlayerPrefs.GetString(WelratraInternalLoggingService.PPREF_KEY_CACHE);
-
-        // a launch is a new process: the internal logging service starts afresh from its cache
-        static void Launch()
-        {
-            typeof(WelratraInternalLoggingService).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            Engine.SceneBuilder = Scenes.Build;
-            Scenes.BuildPreloader();
-            Assert.True(Engine.RunUntil(() => Item != null && Item.Player.IsPlaying, 15f), "no clip plays");
-        }
 
         [Fact]
         public void UsageEventsReachTheBackendInOrder()
@@ -81,28 +71,6 @@ namespace Tests
             Engine.RunFor(0.5f);
             Assert.Equal(new[] { "background", "foreground" }, Names.Where(n => n.EndsWith("ground")).TakeLast(2));
             Assert.DoesNotContain("\"background\"", Cache);
-        }
-
-        [Fact]
-        public void ALikeInTheStreamAndItsUndoReachTheLikedTab()
-        {
-            Launch();
-            Toggle boost = Item.GetComponentInChildren<UIBoostToggle>(true).GetComponent<Toggle>();
-            string clip = Item.Clip.id;
-            var user = Backend.Users.Single(u => u.Id == LoginManager.Instance.currentCredentials.id);
-
-            boost.isOn = true;
-            Assert.True(Engine.RunUntil(() => user.Likes.Contains(clip)));
-            Clip[] liked = null;
-            UserManager.Instance.FetchLikedVideos(c => liked = c);
-            Assert.True(Engine.RunUntil(() => liked != null && liked.Any(c => c.id == clip)));
-
-            boost.isOn = false;
-            Assert.True(Engine.RunUntil(() => !user.Likes.Contains(clip)));
-            liked = null;
-            UserManager.Instance.FetchLikedVideos(c => liked = c);
-            Engine.RunFor(1f);
-            Assert.DoesNotContain(UserManager.Instance.LikedVideos ?? new Clip[0], c => c.id == clip);
         }
 
         [Fact]

@@ -2,8 +2,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Backend;
+using Host;
 using StandIn;
+using Welratra.Analytics;
+using Welratra.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -46,6 +50,43 @@ namespace Tests
             Backend.Mode = "normal";
             Engine.Reset();
             UnityEngine.PlayerPrefs.DeleteAll();
+        }
+
+        // A test of the stream: its videos last that long, and no session is left from an earlier test.
+        protected HostTest(BackendFixture fixture, string videoSeconds) : this(fixture)
+        {
+            Setting("STANDIN_VIDEO_SECONDS", videoSeconds);
+            File.Delete(Path.Combine(UnityEngine.Application.persistentDataPath, "Session.json"));
+        }
+
+        protected static UIStreamItemView Item => UnityEngine.Object.FindObjectOfType<UIStreamView>()?.CurrentItem?.View;
+        protected static string Playing => Item != null && Item.Player.IsPlaying ? Item.Clip.id : null;
+
+        // The app starts as a new process would (the internal logging service afresh from its cache) and plays a clip.
+        protected static void Launch()
+        {
+            typeof(WelratraInternalLoggingService).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Engine.SceneBuilder = Scenes.Build;
+            Scenes.BuildPreloader();
+            Assert.True(Engine.RunUntil(() => Playing != null, 15f), "no clip plays");
+            Engine.RunFor(0.5f);
+        }
+
+        // What the product logs to the console's error output while it acts.
+        protected static string Log(Action act)
+        {
+            StringWriter log = new StringWriter();
+            TextWriter error = Console.Error;
+            Console.SetError(log);
+            try
+            {
+                act();
+            }
+            finally
+            {
+                Console.SetError(error);
+            }
+            return log.ToString();
         }
 
         // A setting (environment variable) for this test alone: cleared when the test ends.

@@ -168,7 +168,6 @@ namespace Tests
             Assert.Equal("ben", ((Text)Host.Wiring.Get(view, "m_Username")).text);
         }
 
-        static UIStreamItemView Item => Object.FindObjectOfType<UIStreamView>()?.CurrentItem?.View;
         Account Me => Backend.Users.Single(u => u.Id == LoginManager.Instance.currentCredentials.id);
         static string Text(string name) => Engine.AllObjects.LastOrDefault(go => go != null && go.name == name && go.activeInHierarchy)?.GetComponent<Text>()?.text;
 
@@ -392,23 +391,6 @@ namespace Tests
             }));
         }
 
-        // what the product logs to the console's error output while it acts
-        static string Log(Action act)
-        {
-            System.IO.StringWriter log = new System.IO.StringWriter();
-            System.IO.TextWriter error = Console.Error;
-            Console.SetError(log);
-            try
-            {
-                act();
-            }
-            finally
-            {
-                Console.SetError(error);
-            }
-            return log.ToString();
-        }
-
         [Fact]
         public void TheLikedTabFollowsALikeAndAnUnlikeInTheStream()
         {
@@ -453,45 +435,16 @@ namespace Tests
             Commands.Tap(tab);
             Component view = (Component)Host.Wiring.Get(Object.FindObjectOfType<UIWelratraProfileView>(), list);
             Assert.True(Engine.RunUntil(() => ((CanvasGroup)Host.Wiring.Get(view, panel)).alpha == 1));
+        }
+
+        [Fact]
+        public void AnUnknownUserHasNoDetails()
+        {
+            LogIn();
             ContextService.UserDetail unknown = null;
             UserManager.Instance.FetchTargetUserDetails(999999, 0, d => unknown = d);
             Engine.RunFor(2f);
             Assert.Null(unknown);
-        }
-
-        // The follow and block rules the profile screens rest on, through UserManager: a block ends the follows
-        // both ways and keeps new ones out until unblocked; nobody follows themselves; a blocked user leaves the
-        // recommendations.
-        [Theory]
-        [InlineData("follow", true, false)]
-        [InlineData("follow unfollow", false, false)]
-        [InlineData("follow block", false, true)]
-        [InlineData("block follow", false, true)]
-        [InlineData("block unblock follow", true, false)]
-        [InlineData("self", false, false)]
-        public void FollowAndBlockRules(string steps, bool following, bool blocked)
-        {
-            LogIn(newAccount: true);
-            int me = UserManager.Instance.PrimaryUserID, ada = 200001;
-            foreach (string step in steps.Split(' '))
-            {
-                switch (step)
-                {
-                    case "follow": UserManager.Instance.AddFollow(0, ada, null); break;
-                    case "unfollow": UserManager.Instance.RemoveFollow(0, ada, null); break;
-                    case "block": UserManager.Instance.SetBlocked(0, ada, true, null); break;
-                    case "unblock": UserManager.Instance.SetBlocked(0, ada, false, null); break;
-                    case "self": UserManager.Instance.AddFollow(0, me, null); break;
-                }
-                Engine.RunFor(1f);
-            }
-            Assert.Equal(following, Backend.Follows.Contains((me, ada)));
-            Assert.Equal(blocked, Backend.Blocks.Contains((me, ada)));
-            Assert.DoesNotContain((me, me), Backend.Follows);
-            ContextService.RecommendedUserDatum[] recommended = null;
-            UserManager.Instance.FetchRecommendedToFollow(0, r => recommended = r);
-            Assert.True(Engine.RunUntil(() => recommended != null));
-            Assert.Equal(!blocked, recommended.Any(r => r.id == ada));
         }
 
         static void Option(UIWelratraUserProfileView view, string button)

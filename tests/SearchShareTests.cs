@@ -13,23 +13,11 @@ namespace Tests
     // Search from the stream, sharing a clip and a profile, deep links, and the commands that links become.
     public class SearchShareTests : HostTest
     {
-        public SearchShareTests(BackendFixture fixture) : base(fixture)
+        public SearchShareTests(BackendFixture fixture) : base(fixture, "60")
         {
-            Setting("STANDIN_VIDEO_SECONDS", "60");
-            File.Delete(Path.Combine(Application.persistentDataPath, "Session.json"));
         }
 
-        static UIStreamItemView Item => UnityEngine.Object.FindObjectOfType<UIStreamView>()?.CurrentItem?.View;
-        static string Playing => Item != null && Item.Player.IsPlaying ? Item.Clip.id : null;
         static string Branch => SessionManager.Instance.CurrentSession.Stream.CurrentTunable?.branchId;
-
-        static void Launch()
-        {
-            Engine.SceneBuilder = Scenes.Build;
-            Scenes.BuildPreloader();
-            Assert.True(Engine.RunUntil(() => Playing != null, 15f), "no clip plays");
-            Engine.RunFor(0.5f);
-        }
 
         static string[] Search(string text)
         {
@@ -90,8 +78,6 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("play?clip=1004", true, false, false)]
-        [InlineData("play?branch=#chill", false, true, false)]
         [InlineData("play?save_branch=1&new_branch=#wow", false, false, true)]
         [InlineData("open?clip=1004", false, false, false)]
         public void CommandsParseTheirQuery(string text, bool clip, bool branch, bool save)

@@ -67,20 +67,12 @@ namespace Tests
             Commands.Tap("OPEN_REPORT_CONCERN");
             Assert.True(Engine.RunUntil(() => Current is UIWelratraReportAConcernViewController));
             // the form's changes end at its own controller
-            StringWriter log = new StringWriter();
-            TextWriter error = System.Console.Error;
-            System.Console.SetError(log);
-            try
+            Assert.DoesNotContain("[Exception]", Log(() =>
             {
                 Commands.Tap("CONCERN_TYPE");
                 Engine.RunFor(0.2f);
                 Commands.Tap("Item 2: Offensive");
-            }
-            finally
-            {
-                System.Console.SetError(error);
-            }
-            Assert.DoesNotContain("[Exception]", log.ToString());
+            }));
             Commands.Tap("m_Submit");
             Engine.RunFor(1f);
             Assert.IsType<UIWelratraReportAConcernViewController>(Current);

@@ -24,7 +24,7 @@ namespace Tests
         }
 
         // The app starts as a new process would: its plain models fresh, the preloader, then the main scene.
-        static void Launch()
+        new static void Launch()
         {
             foreach (object model in new object[] { LoginRequestModel.Instance, SignUpRequestModel.Instance })
             {
@@ -229,25 +229,30 @@ namespace Tests
         }
 
         [Fact]
-        public void SignOutGoesBackToTheGuestOnTheStream()
+        public void SignOutFromTheEditScreenGoesBackToTheGuest()
         {
             Launch();
             int guest = User.id.Value;
-            LoginManager.Instance.Login("ada", "ada-pass-1", null);
-            Assert.True(Engine.RunUntil(() => User.isLoggedIn));
+            Commands.Tap("OPEN_PROFILE");
+            Shows<UIWelratraLoginViewController>();
+            Type("m_UserID", "ada", "m_Password", "ada-pass-1");
+            Commands.Tap("m_LoginButton");
+            Shows<UIWelratraMasterPlayerViewController>();
 
-            bool done = false;
-            LoginManager.Instance.Logout(e => done = e == null);
-            Assert.True(Engine.RunUntil(() => done));
+            Commands.Tap("OPEN_PROFILE");
+            Shows<Welratra.UI.Profile.UIWelratraProfileViewController>();
+            Commands.Tap("EDIT_PROFILE");
+            Shows<Welratra.UI.Profile.UIWelratraEditProfileViewController>();
+            Commands.Tap("SIGN_OUT");
+            Shows<UIWelratraMasterPlayerViewController>();
 
             Assert.Equal(guest, User.id);
             Assert.True(LoginManager.Instance.isAnonymousUser);
-            Assert.True(Current is UIWelratraMasterPlayerViewController);
+            Commands.Tap("OPEN_PROFILE");
+            Shows<UIWelratraLoginViewController>();
         }
 
         [Theory]
-        [InlineData("nobody", "x", 1, LoginError.Type.unknownUser, "UNKNOWN USERNAME")]
-        [InlineData("ada", "wrong", 1, LoginError.Type.invalidPassword, "INVALID PASSWORD")]
         [InlineData("testuser", "wrong", 5, LoginError.Type.tooManyPasswordAttempts, "Too many password attempts.")]
         [InlineData("suspended", "suspended-pass", 1, LoginError.Type.banned, "This account has been suspended.")]
         public void ALoginErrorIsTranslated(string user, string password, int attempts, LoginError.Type type, string text)

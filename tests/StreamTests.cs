@@ -22,27 +22,14 @@ namespace Tests
     // The session, the clip stream, its player and controls, and changing channel, on the backend stand-in.
     public class StreamTests : HostTest
     {
-        public StreamTests(BackendFixture fixture) : base(fixture)
+        public StreamTests(BackendFixture fixture) : base(fixture, "60")
         {
-            Setting("STANDIN_VIDEO_SECONDS", "60");
-            File.Delete(Path.Combine(Application.persistentDataPath, "Session.json"));
         }
 
-        static UIStreamView Stream => UnityEngine.Object.FindObjectOfType<UIStreamView>();
-        static UIStreamItemView Item => Stream?.CurrentItem?.View;
-        static string Playing => Item != null && Item.Player.IsPlaying ? Item.Clip.id : null;
         static StreamModel Model => SessionManager.Instance.CurrentSession.Stream;
         static string Branch => Model.CurrentTunable?.branchId;
         static bool SelectionShown => Engine.AllObjects.Any(go => go != null && go.name == "InViewChannelSelection" && go.activeInHierarchy);
         StreamSession Session => Backend.Sessions.Single(s => s.Id == SessionManager.Instance.CurrentSession.SessionID);
-
-        static void Launch()
-        {
-            Engine.SceneBuilder = Scenes.Build;
-            Scenes.BuildPreloader();
-            Assert.True(Engine.RunUntil(() => Playing != null, 15f), "no clip plays");
-            Engine.RunFor(0.5f);
-        }
 
         static void Restart()
         {
@@ -290,16 +277,21 @@ namespace Tests
         }
 
         [Fact]
-        public void WhenTheAnswerMovesToAnotherChannelTheStreamSwitchesThereAtItsEnd()
+        public void TheDebugComponentsSearchByNameAndCycleTheirPanels()
         {
+            Setting("STANDIN_DEBUG", "1");
+            Setting("STANDIN_LOG", "1");
             Launch();
-            ClipModel clips = Model.GetClipModel;
-            Assert.True(Engine.RunUntil(() => clips.GetNextBranch("#laughs") != null));
+            Assert.Contains("Glass Bridge", Log(() =>
+            {
+                Commands.Type("search-by-name", "glass");
+                Engine.RunFor(1f);
+            }));
 
-            Assert.Equal("#chill", clips.GetNextBranch("#laughs"));
-            Assert.False(clips.CanRequestClip("#laughs"));
-            Assert.True(Model.ChangeBranchOnEndStream());
-            Assert.Equal("#chill", Branch);
+            Assert.NotNull(Commands.Find("fps"));
+            Key(KeyCode.Menu);
+            Assert.Null(Commands.Find("fps"));
+            Assert.Equal(LoginManager.Instance.currentCredentials.id.ToString(), Commands.Find("user-id").GetComponent<Text>().text);
         }
     }
 }

@@ -58,7 +58,6 @@ namespace LightJson
 
         public bool IsNumber => this.type == JsonValueType.Number;
 
-        public bool IsString => this.type == JsonValueType.String;
 
         public bool IsJsonObject => this.type == JsonValueType.Object;
 
@@ -71,7 +70,6 @@ namespace LightJson
         /// <summary>
         /// Gets the number truncated toward zero (0 when this is not a number).
         /// </summary>
-        public int AsInteger => (int)this.AsNumber;
 
         public string AsString => this.reference as string;
 

@@ -64,9 +64,6 @@ namespace UnityEngine
             remove { m_Completed -= value; }
         }
 
-        // For stand-ins (web requests): completes the operation on the frame loop; safe from any thread.
-        public void StandInComplete() => Engine.Post(Finish);
-
         internal void Finish()
         {
             if (m_IsDone) return;

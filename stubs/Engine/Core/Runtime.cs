@@ -21,7 +21,6 @@ namespace StandIn
         internal static void Register(GameObject go) => s_Objects.Add(go);
         internal static bool IsAsset(GameObject go) => go.transform.root.gameObject.m_IsAsset;
         internal static IEnumerable<GameObject> LiveObjects() => s_Objects.Where(g => !g.m_Destroyed && !IsAsset(g));
-        internal static int RootIndex(Transform t) => LiveObjects().Where(g => g.transform.parent == null).ToList().IndexOf(t.gameObject);
 
         internal static IEnumerable<Object> FindObjects(Type type)
         {

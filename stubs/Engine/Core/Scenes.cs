@@ -16,7 +16,6 @@ namespace UnityEngine.Android
     public struct Permission
     {
         public const string ExternalStorageRead = "android.permission.READ_EXTERNAL_STORAGE";
-        public const string ExternalStorageWrite = "android.permission.WRITE_EXTERNAL_STORAGE";
         public const string Camera = "android.permission.CAMERA";
 
         // Off-device, as in the editor: every permission counts as granted.

@@ -59,7 +59,6 @@ namespace UnityEngine
             if (worldPositionStays) { rotation = rot; position = pos; }
         }
 
-        public int GetSiblingIndex() => m_Parent != null ? m_Parent.m_Children.IndexOf(this) : Runtime.RootIndex(this);
         public void SetSiblingIndex(int index)
         {
             if (m_Parent == null) return;

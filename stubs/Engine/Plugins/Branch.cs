@@ -24,7 +24,6 @@ public class BranchContentMetadata
 public class BranchUniversalObject
 {
     public string canonicalIdentifier = "";
-    public string canonicalUrl = "";
     public string title = "";
     public string contentDescription = "";
     public string imageUrl = "";

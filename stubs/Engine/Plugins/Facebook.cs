@@ -48,10 +48,7 @@ namespace Facebook.Unity
     // STANDIN_FACEBOOK_LOGIN: `cancel` (default) or `<userId>:<token>`; STANDIN_FACEBOOK_NAME / STANDIN_FACEBOOK_EMAIL answer "/me".
     public sealed class FB
     {
-        public struct AppEvent { public string Name; public float? ValueToSum; public Dictionary<string, object> Parameters; }
-        public static readonly List<AppEvent> LoggedEvents = new List<AppEvent>();
-
-        static FB() => Plugins.OnReset += () => { IsInitialized = false; AccessToken.CurrentAccessToken = null; LoggedEvents.Clear(); };
+        static FB() => Plugins.OnReset += () => { IsInitialized = false; AccessToken.CurrentAccessToken = null; };
 
         public static bool IsInitialized { get; private set; }
         public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;
@@ -66,9 +63,6 @@ namespace Facebook.Unity
         public static void ActivateApp() => Plugins.Log("[Facebook] activate app");
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null) =>
-            LogIn(permissions, callback);
-
-        public static void LogInWithPublishPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null) =>
             LogIn(permissions, callback);
 
         static void LogIn(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
@@ -127,7 +121,6 @@ namespace Facebook.Unity
 
         public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
         {
-            LoggedEvents.Add(new AppEvent { Name = logEvent, ValueToSum = valueToSum, Parameters = parameters });
             Plugins.Log($"[Facebook] event {logEvent} {valueToSum} {(parameters == null ? "" : string.Join(" ", parameters.Select(p => p.Key + "=" + p.Value)))}");
         }
     }

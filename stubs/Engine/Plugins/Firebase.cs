@@ -9,7 +9,6 @@ namespace Firebase.Messaging
     public sealed class FirebaseMessage
     {
         public string From { get; internal set; }
-        public string MessageId { get; internal set; }
         public IDictionary<string, string> Data { get; internal set; } = new Dictionary<string, string>();
         public byte[] RawData { get; internal set; }
         public bool NotificationOpened { get; internal set; }
@@ -57,7 +56,7 @@ namespace Firebase.Messaging
             {
                 var opened = Plugins.Env("STANDIN_PUSH_OPENED");
                 if (opened == null) return;
-                var msg = new FirebaseMessage { From = "standin-sender", MessageId = "standin-1", RawData = Encoding.UTF8.GetBytes(opened), NotificationOpened = true };
+                var msg = new FirebaseMessage { From = "standin-sender", RawData = Encoding.UTF8.GetBytes(opened), NotificationOpened = true };
                 foreach (var pair in opened.Split('&', StringSplitOptions.RemoveEmptyEntries))
                 {
                     int eq = pair.IndexOf('=');

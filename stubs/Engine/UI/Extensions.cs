@@ -24,7 +24,6 @@ namespace UnityEngine.UI.Extensions
             get => m_OnSelectionPageChangedEvent;
             set => m_OnSelectionPageChangedEvent = value;
         }
-        public int CurrentPage => _currentPage;
 
         protected Transform Container
         {

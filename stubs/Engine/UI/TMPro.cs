@@ -1,7 +1,5 @@
 // Stand-in for TextMesh Pro (TMPro): TMP_Text/TextMeshProUGUI, TMP_FontAsset and TMP_InputField, for the .NET build.
-using System;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace TMPro
@@ -18,17 +16,5 @@ namespace TMPro
 
     public class TextMeshProUGUI : TMP_Text { }
 
-    public class TMP_InputField : StandInTextInput
-    {
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-
-        [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
-
-        public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
-        protected override UnityEvent<string> ChangedEvent => m_OnValueChanged;
-        protected override UnityEvent<string> EndEditEvent => m_OnEndEdit;
-    }
+    public class TMP_InputField : StandInTextInput { }
 }

@@ -270,22 +270,27 @@ namespace UnityEngine.UI
     // leaving it (deselect, or submit while focused) ends the edit and sends onEndEdit.
     public abstract class StandInTextInput : Selectable, IPointerClickHandler, ISubmitHandler
     {
+        [Serializable] public class SubmitEvent : UnityEvent<string> { }
+        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
+
         [SerializeField] string m_Text = "";
+        [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+        [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
         bool m_Focused;
 
-        protected abstract UnityEvent<string> ChangedEvent { get; }
-        protected abstract UnityEvent<string> EndEditEvent { get; }
+        public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
 
-        public virtual string text { get => m_Text; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string value) => SetText(value, false);
-        public bool isFocused => m_Focused;
-
-        void SetText(string value, bool sendCallback)
+        public virtual string text
         {
-            value ??= "";
-            if (m_Text == value) return;
-            m_Text = value;
-            if (sendCallback) ChangedEvent.Invoke(m_Text);
+            get => m_Text;
+            set
+            {
+                value ??= "";
+                if (m_Text == value) return;
+                m_Text = value;
+                m_OnValueChanged.Invoke(m_Text);
+            }
         }
 
         public void ActivateInputField()
@@ -296,7 +301,7 @@ namespace UnityEngine.UI
         {
             if (!m_Focused) return;
             m_Focused = false;
-            EndEditEvent.Invoke(m_Text);
+            m_OnEndEdit.Invoke(m_Text);
         }
 
         // Host input: the user selects the field, enters the whole text and closes the keyboard
@@ -326,19 +331,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class InputField : StandInTextInput
-    {
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-
-        [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
-
-        public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
-        protected override UnityEvent<string> ChangedEvent => m_OnValueChanged;
-        protected override UnityEvent<string> EndEditEvent => m_OnEndEdit;
-    }
+    public class InputField : StandInTextInput { }
 
     public class Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
     {
@@ -377,15 +370,16 @@ namespace UnityEngine.UI
         }
         public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public int value { get => m_Value; set => Set(value, true); }
-        public void SetValueWithoutNotify(int input) => Set(input, false);
-
-        void Set(int input, bool sendCallback)
+        public int value
         {
-            if (input == m_Value || m_Options.Count == 0) return;
-            m_Value = Mathf.Clamp(input, 0, m_Options.Count - 1);
-            RefreshShownValue();
-            if (sendCallback) m_OnValueChanged.Invoke(m_Value);
+            get => m_Value;
+            set
+            {
+                if (value == m_Value || m_Options.Count == 0) return;
+                m_Value = Mathf.Clamp(value, 0, m_Options.Count - 1);
+                RefreshShownValue();
+                m_OnValueChanged.Invoke(m_Value);
+            }
         }
 
         public void RefreshShownValue()
@@ -397,12 +391,6 @@ namespace UnityEngine.UI
         public void AddOptions(List<string> options)
         {
             m_Options.AddRange(options.Select(o => new OptionData(o)));
-            RefreshShownValue();
-        }
-        public void ClearOptions()
-        {
-            m_Options.Clear();
-            m_Value = 0;
             RefreshShownValue();
         }
 
@@ -469,7 +457,6 @@ namespace UnityEngine.UI
                 m_OnValueChanged.Invoke(m_Position);
             }
         }
-        public float horizontalNormalizedPosition { get => m_Position.x; set => normalizedPosition = new Vector2(value, m_Position.y); }
         public float verticalNormalizedPosition { get => m_Position.y; set => normalizedPosition = new Vector2(m_Position.x, value); }
 
         RectTransform View => m_Content.parent as RectTransform ?? transform as RectTransform;
