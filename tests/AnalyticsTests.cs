@@ -18,14 +18,15 @@ namespace Tests
     {
         public AnalyticsTests(BackendFixture fixture) : base(fixture, "3")
         {
-            // what an earlier test's end still sends (its loggers' exit) arrives before this test counts
-            System.Threading.Thread.Sleep(500);
             m_From = Backend.UsageEvents.Count;
+            m_EarlierSessions = Backend.Sessions.Select(session => session.Id).ToArray();
         }
 
         static string Session => SessionManager.Instance?.CurrentSession?.SessionID;
         readonly int m_From;
-        JObject[] Events => Backend.UsageEvents.Skip(m_From).ToArray();
+        readonly string[] m_EarlierSessions;
+        // this test's events: what an earlier test's end still sends carries that test's session
+        JObject[] Events => Backend.UsageEvents.Skip(m_From).Where(e => !m_EarlierSessions.Contains((string)e["session"])).ToArray();
         string[] Names => Events.Select(e => (string)e["event"]).ToArray();
         static string Cache => PlayerPrefs.GetString(WelratraInternalLoggingService.PPREF_KEY_CACHE);
 

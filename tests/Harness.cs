@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Backend;
 using Host;
@@ -50,6 +51,23 @@ namespace Tests
             Backend.Mode = "normal";
             Engine.Reset();
             UnityEngine.PlayerPrefs.DeleteAll();
+            NewProcess();
+        }
+
+        // As in a new process, the plain models (SimpleSingleton) and the internal logging service start afresh: no
+        // handlers of an earlier scene's controllers, no events queued by an earlier run.
+        protected static void NewProcess()
+        {
+            foreach (Type type in typeof(LoginManager).Assembly.GetTypes().Where(t => t.BaseType is { IsGenericType: true } b && b.GetGenericTypeDefinition() == typeof(SimpleSingleton<>)))
+            {
+                object model = type.BaseType.GetProperty("Instance").GetValue(null);
+                object fresh = Activator.CreateInstance(type);
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    field.SetValue(model, field.GetValue(fresh));
+                }
+            }
+            typeof(WelratraInternalLoggingService).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         // A test of the stream: its videos last that long, and no session is left from an earlier test.
@@ -62,10 +80,10 @@ namespace Tests
         protected static UIStreamItemView Item => UnityEngine.Object.FindObjectOfType<UIStreamView>()?.CurrentItem?.View;
         protected static string Playing => Item != null && Item.Player.IsPlaying ? Item.Clip.id : null;
 
-        // The app starts as a new process would (the internal logging service afresh from its cache) and plays a clip.
+        // The app starts as a new process would and plays a clip.
         protected static void Launch()
         {
-            typeof(WelratraInternalLoggingService).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            NewProcess();
             Engine.SceneBuilder = Scenes.Build;
             Scenes.BuildPreloader();
             Assert.True(Engine.RunUntil(() => Playing != null, 15f), "no clip plays");

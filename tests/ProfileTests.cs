@@ -27,15 +27,6 @@ namespace Tests
         // sampleuser, or a new account of its own for a test that changes it
         static void LogIn(bool newAccount = false)
         {
-            // the plain models fresh, as in a new process: no handlers of an earlier scene's controllers
-            foreach (object model in new object[] { SimpleSingleton<EditProfileModel>.Instance, Welratra.UI.SignUp.SignUpRequestModel.Instance })
-            {
-                object fresh = Activator.CreateInstance(model.GetType());
-                foreach (var field in model.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
-                {
-                    field.SetValue(model, field.GetValue(fresh));
-                }
-            }
             Engine.SceneBuilder = Scenes.Build;
             Scenes.BuildPreloader();
             Assert.True(Engine.RunUntil(() => LoginManager.hasInstance && LoginManager.Instance.currentCredentials?.id != null, 15f));

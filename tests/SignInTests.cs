@@ -26,14 +26,7 @@ namespace Tests
         // The app starts as a new process would: its plain models fresh, the preloader, then the main scene.
         new static void Launch()
         {
-            foreach (object model in new object[] { LoginRequestModel.Instance, SignUpRequestModel.Instance })
-            {
-                object fresh = Activator.CreateInstance(model.GetType());
-                foreach (FieldInfo field in model.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                {
-                    field.SetValue(model, field.GetValue(fresh));
-                }
-            }
+            NewProcess();
             Engine.SceneBuilder = Scenes.Build;
             Scenes.BuildPreloader();
             Assert.True(Engine.RunUntil(() => Current is UIWelratraMasterPlayerViewController && LoginManager.hasInstance && LoginManager.Instance.currentCredentials?.id != null));
