@@ -24,7 +24,7 @@ namespace Tests
             Server = new Server();
             Server.Start();
             string local = "http://127.0.0.1:" + Server.Port;
-            Environment.SetEnvironmentVariable("STANDIN_URL_MAP", $"https://api.backend.example={local},https://media.backend.example={local}/media,https://upload.backend.example={local}/upload");
+            Environment.SetEnvironmentVariable("STANDIN_URL_MAP", $"https://api.backend.example={local},https://media.backend.example={local}/media,https://upload.backend.example={local}/upload,https://assets.example={local}/media");
             Environment.SetEnvironmentVariable("STANDIN_DATA_DIR", Path.Combine(Path.GetTempPath(), "welratra-tests-" + Environment.ProcessId));
         }
 
