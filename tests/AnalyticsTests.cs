@@ -1,14 +1,10 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using Host;
 using Newtonsoft.Json.Linq;
 using StandIn;
 using UnityEngine;
-using UnityEngine.UI;
 using Welratra.Analytics;
-using Welratra.UI;
 using Xunit;
 
 namespace Tests

@@ -114,23 +114,19 @@ namespace UnityEngine.EventSystems
         // Each frame the input module beside it turns the input into events.
         void Update()
         {
-            var module = GetComponent<BaseInputModule>();
+            var module = GetComponent<StandaloneInputModule>();
             if (module != null && module.isActiveAndEnabled && ReferenceEquals(s_Current, this)) module.Process();
         }
-    }
-
-    public abstract class BaseInputModule : UIBehaviour
-    {
-        protected EventSystem eventSystem => GetComponent<EventSystem>();
-        public abstract void Process();
     }
 
     // As Unity's standalone input module with the Input Manager's default axes: the arrows move the selection
     // (a move to the selected object), Submit (Return, joystick button 0) and Cancel (Escape, joystick button 1)
     // go to the selected object.
-    public class StandaloneInputModule : BaseInputModule
+    public class StandaloneInputModule : UIBehaviour
     {
-        public override void Process()
+        EventSystem eventSystem => GetComponent<EventSystem>();
+
+        public void Process()
         {
             var selected = eventSystem.currentSelectedGameObject;
             if (selected == null) return;

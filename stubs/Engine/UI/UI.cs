@@ -57,14 +57,13 @@ namespace UnityEngine.UI
     }
 
     // Where the arrows lead from a selectable: Automatic finds the nearest enabled selectable in that direction on
-    // screen (Horizontal/Vertical only along that axis), Explicit the ones set here.
+    // screen, Horizontal and Vertical only along that axis.
     [Serializable]
     public struct Navigation
     {
-        [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+        [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3 }
 
         public Mode mode;
-        public Selectable selectOnUp, selectOnDown, selectOnLeft, selectOnRight;
 
         public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
     }
@@ -78,20 +77,12 @@ namespace UnityEngine.UI
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public Navigation navigation { get => m_Navigation; set => m_Navigation = value; }
 
-        public virtual Selectable FindSelectableOnLeft() => Find(Navigation.Mode.Horizontal, m_Navigation.selectOnLeft, new Vector3(-1, 0, 0));
-        public virtual Selectable FindSelectableOnRight() => Find(Navigation.Mode.Horizontal, m_Navigation.selectOnRight, new Vector3(1, 0, 0));
-        public virtual Selectable FindSelectableOnUp() => Find(Navigation.Mode.Vertical, m_Navigation.selectOnUp, new Vector3(0, 1, 0));
-        public virtual Selectable FindSelectableOnDown() => Find(Navigation.Mode.Vertical, m_Navigation.selectOnDown, new Vector3(0, -1, 0));
-
-        Selectable Find(Navigation.Mode axis, Selectable explicitOne, Vector3 localDir)
-        {
-            if (m_Navigation.mode == Navigation.Mode.Explicit) return explicitOne;
-            return (m_Navigation.mode & axis) != 0 ? FindSelectable(transform.rotation * localDir) : null;
-        }
+        Selectable Find(Navigation.Mode axis, Vector3 localDir) =>
+            (m_Navigation.mode & axis) != 0 ? FindSelectable(transform.rotation * localDir) : null;
 
         // As Unity: from the edge of this rect in that direction, the selectable whose centre scores best
         // (along the direction, over the square of the distance).
-        public Selectable FindSelectable(Vector3 dir)
+        Selectable FindSelectable(Vector3 dir)
         {
             Vector3 pos = transform.TransformPoint(EdgePoint(Quaternion.Inverse(transform.rotation) * dir));
             Selectable best = null;
@@ -122,10 +113,10 @@ namespace UnityEngine.UI
         {
             Selectable next = eventData.moveDir switch
             {
-                MoveDirection.Left => FindSelectableOnLeft(),
-                MoveDirection.Right => FindSelectableOnRight(),
-                MoveDirection.Up => FindSelectableOnUp(),
-                MoveDirection.Down => FindSelectableOnDown(),
+                MoveDirection.Left => Find(Navigation.Mode.Horizontal, new Vector3(-1, 0, 0)),
+                MoveDirection.Right => Find(Navigation.Mode.Horizontal, new Vector3(1, 0, 0)),
+                MoveDirection.Up => Find(Navigation.Mode.Vertical, new Vector3(0, 1, 0)),
+                MoveDirection.Down => Find(Navigation.Mode.Vertical, new Vector3(0, -1, 0)),
                 _ => null
             };
             if (next != null && next.IsActive()) eventData.selectedObject = next.gameObject;
