@@ -106,12 +106,17 @@ namespace Host
             {
                 return;
             }
-            // a finger on the screen for the frame the tap lands on
+            // a finger down on the screen for a frame, lifted in the next: pointer up and click come in that frame
             Engine.Touch(target.transform.position);
             PointerEventData data = new PointerEventData(EventSystem.current) { position = target.transform.position };
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
-            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerUpHandler);
-            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerClickHandler);
+            Program.Run(0f);
+            Engine.Post(() =>
+            {
+                ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerUpHandler);
+                ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerClickHandler);
+            });
+            Program.Run(0f);
         }
 
         // A finger put down on the object, moved by the offset over a few frames and lifted: the object's drag

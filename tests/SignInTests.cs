@@ -83,6 +83,8 @@ namespace Tests
             Shows<UIWelratraNotificationViewController>();
             Commands.Tap("CONTINUE");
             Shows<UIWelratraMasterPlayerViewController>();
+            // back on the stream, the clip plays on
+            Assert.True(Engine.RunUntil(() => Playing != null));
             Assert.True(User.isLoggedIn);
             Assert.Equal("new-" + m_Suffix, User.username);
         }
@@ -243,6 +245,11 @@ namespace Tests
             Assert.True(LoginManager.Instance.isAnonymousUser);
             Commands.Tap("OPEN_PROFILE");
             Shows<UIWelratraLoginViewController>();
+            // the edit screen, shown once, leaves a Facebook sign-in from another screen to that screen
+            Setting("STANDIN_FACEBOOK_LOGIN", "fb-" + m_Suffix + ":token-" + m_Suffix);
+            Commands.Tap("SIGNIN_TO_FACEBOOK");
+            Shows<UIWelratraCreateUsernameViewController>();
+            Assert.Null(Backend.Users.Single(u => u.Id == guest).Name);
         }
 
         [Theory]

@@ -3,6 +3,7 @@ using Host;
 using StandIn;
 using UnityEngine;
 using UnityEngine.UI;
+using Welratra.UI.BackendError;
 using Welratra.UI.Preloader;
 using Xunit;
 
@@ -61,6 +62,22 @@ namespace Tests
             Assert.Equal(technicalError, InfoText().enabled);
             // the hello is asked again after the scene's interval, not on every frame
             Assert.True(Backend.Signatures.Except(before).Count() <= 1);
+        }
+
+        [Fact]
+        public void TheMainSceneShowsTheErrorScreenWhenTheHelloTurnsUnhealthyBeforeIt()
+        {
+            Engine.SceneBuilder = Scenes.Build;
+            Scenes.BuildPreloader();
+            Assert.True(Engine.RunUntil(() => NetworkConnection.Instance.IsReady));
+            // the hello is answered again while the preloader shows: the backend is down for maintenance now
+            Backend.Mode = "maintenance";
+            new HelloWebRequest().SendRequest();
+            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<UIWelratraErrorView>() != null, 15f));
+
+            UIWelratraErrorView view = Object.FindObjectOfType<UIWelratraErrorView>();
+            Assert.Equal("Down for Maintenance", ((Text)Wiring.Get(view, "m_Title")).text);
+            Assert.StartsWith("We're updating", ((Text)Wiring.Get(view, "m_Description")).text);
         }
 
         static Text InfoText()

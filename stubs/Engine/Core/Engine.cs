@@ -122,7 +122,7 @@ namespace StandIn
         }
 
         // Runs an action on the frame loop (next Tick); safe from any thread.
-        internal static void Post(Action action) => s_Context.Post(_ => action(), null);
+        public static void Post(Action action) => s_Context.Post(_ => action(), null);
 
         internal static void EnsureContext()
         {

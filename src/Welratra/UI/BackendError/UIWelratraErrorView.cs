@@ -13,8 +13,9 @@ namespace Welratra.UI.BackendError
         [SerializeField] Text m_Title;
         [SerializeField] Text m_Description;
 
-        void Start()
+        public override void Awake()
         {
+            base.Awake();
             SimpleSingleton<BackendErrorModel>.Instance.onErrorStateChanged += OnErrorStateChanged;
         }
 

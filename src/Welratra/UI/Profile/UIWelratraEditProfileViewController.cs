@@ -50,6 +50,7 @@ namespace Welratra.UI.Profile
 
         private void OnLogin(bool isLoggedIn)
         {
+            if (ParentViewController == null) return; // not shown: a Facebook sign-in from another screen
             if(isLoggedIn)
             {
                 Debug.LogFormat("Success, LoggedIn to facebook with user id {0}, app id {1}, email ID {2}"
