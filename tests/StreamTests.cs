@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Backend;
 using Framework.UI;
 using Host;
@@ -12,6 +13,7 @@ using StandIn;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Welratra.Analytics;
 using Welratra.Model.Stream;
 using Welratra.UI;
 using Welratra.UI.Native;
@@ -51,6 +53,7 @@ namespace Tests
         }
 
         static GameObject Selected => EventSystem.current.currentSelectedGameObject;
+        static int Errors => Regex.Matches(PlayerPrefs.GetString(WelratraInternalLoggingService.PPREF_KEY_CACHE), "clientError").Count;
 
         string FirstClipOf(string branch) => (string)Backend.Catalogue.Clips.First(c => (string)c["branchID"] == branch)["id"];
 
@@ -202,6 +205,27 @@ namespace Tests
             Assert.True(Engine.RunUntil(() => Branch == channel));
             Plays(clip);
             Assert.Contains(Model.AllTunables, t => t?.branchId == channel);
+        }
+
+        [Fact]
+        public void WhileTheBackendFailsTheStreamAsksAgainAfterAPause()
+        {
+            Launch();
+            Commands.Tap("OPEN_SEARCH");
+            Engine.RunFor(0.5f);
+            Commands.Type("search-field", "glass");
+            Engine.RunFor(1f);
+            Backend.Mode = "banned";
+            int errors = Errors;
+
+            // a clip picked in the search and the channels' clips, fetched as at the start, fail: each is asked for again after a pause
+            Commands.Tap("Glass Bridge");
+            Model.FetchAllBranches();
+            Engine.RunFor(1.5f);
+            Assert.InRange(Errors - errors, 2, 4);
+
+            Backend.Mode = "normal";
+            Plays("1008");
         }
 
         [Theory]

@@ -217,7 +217,10 @@ namespace Welratra.Model.Stream
                     else if (error != null)
                     {
                         SendError(error.RawError, fetchStreamClips);
-                        HandleCommand(command);
+                        UniversalMonoBehaviour.Instance.StartCoroutine(WaitAndDo(2, delegate
+                        {
+                            HandleCommand(command);
+                        }));
                     }
                 });
             }
@@ -447,7 +450,10 @@ namespace Welratra.Model.Stream
 
                     if (!m_ClipModel.HasClipsForBranch(requestBranchID) && CurrentTunable?.branchId == requestBranchID)
                     {
-                        RequestMoreClips(sessionID);
+                        UniversalMonoBehaviour.Instance.StartCoroutine(WaitAndDo(1, delegate
+                        {
+                            RequestMoreClips(sessionID);
+                        }));
                     }
                     else
                     {
@@ -492,7 +498,10 @@ namespace Welratra.Model.Stream
                 else
                 {
                     SendError(error.RawError, fetchBranchClips);
-                    RequestMoreClips(sessionID, branchIDs);
+                    UniversalMonoBehaviour.Instance.StartCoroutine(WaitAndDo(2, delegate
+                    {
+                        RequestMoreClips(sessionID, branchIDs);
+                    }));
                 }
             });
         }
