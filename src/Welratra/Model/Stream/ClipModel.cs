@@ -111,7 +111,7 @@ namespace Welratra.Model.Stream
 
         public Clip[] ClipsForBranch(string branch)
         {
-            if (branches.ContainsKey(branch))
+            if (branch != null && branches.ContainsKey(branch))
             {
                 return branches[branch].clips.ToArray();
             }
@@ -136,12 +136,15 @@ namespace Welratra.Model.Stream
 
         public void SetPlaylistIndexForCurrentBranch(int index)
         {
-            branches[Singleton<SessionManager>.Instance.CurrentSession.Stream.CurrentTunable?.branchId ?? null].index = index;
+            if (HasClipsForBranch(Singleton<SessionManager>.Instance.CurrentSession.Stream.CurrentTunable?.branchId ?? null))
+            {
+                branches[Singleton<SessionManager>.Instance.CurrentSession.Stream.CurrentTunable?.branchId ?? null].index = index;
+            }
         }
 
         public int GetPlaylistIndexForCurrentBranch()
         {
-            if (!branches.ContainsKey(Singleton<SessionManager>.Instance.CurrentSession.Stream.CurrentTunable?.branchId ?? null))
+            if (!HasClipsForBranch(Singleton<SessionManager>.Instance.CurrentSession.Stream.CurrentTunable?.branchId ?? null))
             {
                 return 0;
             }
@@ -152,7 +155,7 @@ namespace Welratra.Model.Stream
         public Clip GetCurrentClip()
         {
             string branchID = Singleton<SessionManager>.Instance.CurrentSession.Stream.CurrentTunable?.branchId ?? null;
-            if (!branches.ContainsKey(branchID))
+            if (!HasClipsForBranch(branchID))
             {
                 return null;
             }

@@ -197,7 +197,7 @@ namespace Welratra.Model.Stream
             if (command.IsPlayClip)
             {
                 IGateWayRequest fetchStreamClips = null;
-                fetchStreamClips = ContextService.FetchStreamClips<ContextService.FetchStreamClipsResponse, Error>(SessionManager.Instance.CurrentSession.SessionID, AppEnvironment.GetDeviceID, this.CurrentTunable.Value.branchId, new string[] { command.ClipID }, null, true, (status, response, error) =>
+                fetchStreamClips = ContextService.FetchStreamClips<ContextService.FetchStreamClipsResponse, Error>(SessionManager.Instance.CurrentSession.SessionID, AppEnvironment.GetDeviceID, this.CurrentTunable?.branchId, new string[] { command.ClipID }, null, true, (status, response, error) =>
                 {
                     if (status == GateWayRequestStatus.OK)
                     {
@@ -301,11 +301,11 @@ namespace Welratra.Model.Stream
 
         public void Activate()
         {
-            if (allTunables.ToList().FindIndex(x => x.Value.branchId == CurrentTunable.Value.branchId) == -1)
+            if (allTunables.ToList().FindIndex(x => x?.branchId == CurrentTunable?.branchId) == -1)
             {
                 if (allTunables.Length != 0)
                 {
-                    Debug.Log(" Changing to default tunable " + allTunables[0].Value.branchId + " : " + CurrentTunable?.branchId);
+                    Debug.Log(" Changing to default tunable " + allTunables[0]?.branchId + " : " + CurrentTunable?.branchId);
                     m_CurrentTunable = allTunables[0];
                 }
             }
@@ -352,7 +352,7 @@ namespace Welratra.Model.Stream
 
             if (clips == null)
             {
-                if (branchClips.ContainsKey(CurrentTunable?.branchId))
+                if (CurrentTunable?.branchId != null && branchClips.ContainsKey(CurrentTunable?.branchId))
                 {
                     if (OnClipsReady != null)
                     {
