@@ -191,6 +191,12 @@ namespace Tests
             Assert.True(Engine.RunUntil(() => Commands.Find("item-2") != null));
             Commands.Tap("ChannelSelectionDismissArea");
             Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIWelratraChannelSelectionView>() == null));
+
+            // the in-view selection is the tall screen's: turned wide, the phone closes it
+            Commands.Tap("OPEN_CHANNEL_SELECTION");
+            Assert.True(Engine.RunUntil(() => SelectionShown));
+            Screen.orientation = ScreenOrientation.LandscapeLeft;
+            Assert.True(Engine.RunUntil(() => !SelectionShown));
         }
 
         [Fact]

@@ -81,7 +81,7 @@ namespace Welratra.UI
 
         private void OnShapeChange(ScreenShape.Shape shape)
         {
-            if (shape == ScreenShape.Shape.Tall && IsInViewChannelSelectionInProgess)
+            if (shape != ScreenShape.Shape.Tall && IsInViewChannelSelectionInProgess)
             {
                 ShowInViewChannelSelectionUI(false);
             }
