@@ -17,9 +17,9 @@ public class UIBoostToggle : MonoBehaviour, IClipLogModelHolder
     void OnEnable()
     {
         _currentClip = _item.Clip;
+        _item.OnClipChanged.AddListener(OnClipChanged);
         if(_currentClip == null)
         {
-            _item.OnClipChanged.AddListener(OnClipChanged);
             return;
         }
         OnClipChanged(_currentClip);

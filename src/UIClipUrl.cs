@@ -7,9 +7,19 @@ public class UIClipUrl : MonoBehaviour
   {
     var parent = GetComponentInParent<UIStreamItemView>();
 
-    parent.OnClipChanged.AddListener((Clip c) => { Set(c.clip); });
+    parent.OnClipChanged.AddListener(OnClipChanged);
 
     Set(parent.Clip.clip);
+  }
+
+  private void OnDisable()
+  {
+    GetComponentInParent<UIStreamItemView>()?.OnClipChanged.RemoveListener(OnClipChanged);
+  }
+
+  private void OnClipChanged(Clip c)
+  {
+    Set(c.clip);
   }
 
   private void Set(string title)
