@@ -11,7 +11,7 @@ public class UIStreamItemHandle : IPoolHandle
     public int ID { get { return m_view_id; } }
     public bool IsReady { get { return m_view_context != null; } }
     public bool ViewAvailable { get { return m_view != null; } }
-    public Clip Clip { get { return m_view_context.clip; } }
+    public Clip Clip { get { return m_view_context?.clip; } }
     public bool CanSwitch { get { return m_view == null ? false : m_view.CanSwitch; } }
     public UIStreamItemView View { get { return m_view; } }
 
@@ -64,7 +64,7 @@ public class UIStreamItemHandle : IPoolHandle
     {
         if(IsReady == false) 
         {
-            UnityEngine.Debug.LogError($"UIStreamItemHandle: ignored prepare, handler not ready {Clip.title}");
+            UnityEngine.Debug.LogError($"UIStreamItemHandle: ignored prepare, handler not ready {Clip?.title}");
             return false;
         }
 

@@ -270,7 +270,7 @@ namespace Welratra.UI
                 {
                     m_current_item = initialStartPosition;
 
-                    PrepareView(m_current_item, LoadViewAhead, LoadViewAhead);//update all in front and back
+                    PrepareView(m_current_item, LoadViewAhead, LoadViewBehind);//update all in front and back
                     PrepareVideo(m_current_item, PreloadVideo);//prepare - this is just to skip the broadcast
                     
                     m_item_handlers[m_current_item].SetTransitValue(0f);// reset - no tween
@@ -362,7 +362,7 @@ namespace Welratra.UI
 
                 if (!m_item_handlers[_index].Prepare())
                 {
-                    Debug.LogError("UIStreamView: Failed to prepare view, " + m_item_handlers[_index].Clip.title);
+                    Debug.LogError("UIStreamView: Failed to prepare view, " + m_item_handlers[_index].Clip?.title);
                 }
                 else
                 {
