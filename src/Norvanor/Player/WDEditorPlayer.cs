@@ -1,11 +1,11 @@
 /*
  * Wraps a UniversalMediaPlayer component on the same GameObject behind the IPlayer contract for
- * editor playback. Awake caches the component and subscribes to its end-reached, buffering and
- * prepared events, so Awake must run before any other member is used. Those handlers record flags
- * that the State getter reads. Prepare sets the path and starts the plugin's preparation, and
- * OnPrepare applies the stored start position once the plugin reports the video prepared. Pause
- * and Stop set sticky flags read by Playback, and Reset clears those flags along with the error
- * text.
+ * editor playback. Awake caches the component and subscribes to its end-reached, buffering,
+ * prepared and error events, so Awake must run before any other member is used. Those handlers
+ * record flags that the State getter reads, and the error text. Prepare sets the path and starts the
+ * plugin's preparation, and OnPrepare applies the stored start position once the plugin reports the
+ * video prepared. Pause and Stop set sticky flags read by Playback (Stop clears the pause), and
+ * Reset clears those flags along with the error text.
  */
 using UMP;
 using UnityEngine;
@@ -85,7 +85,8 @@ namespace Norvanor.Player
         }
         /// <summary>
         /// IsPlaying is checked before the flags, so a paused or stopped video that plays again
-        /// reports Playing even though _paused or _stopped stays set until Reset.
+        /// reports Playing even though _paused stays set until Stop or Reset, and _stopped until
+        /// Reset.
         /// </summary>
         public override PlaybackState Playback
         {
@@ -166,6 +167,7 @@ namespace Norvanor.Player
         public override void Stop()
         {
             _universalMediaPlayer.Stop();
+            _paused = false;
             _stopped = true;
         }
 
@@ -184,6 +186,10 @@ namespace Norvanor.Player
                 _bufferAmount = x;
             });
             _universalMediaPlayer.AddPreparedEvent(OnPrepare);
+            _universalMediaPlayer.AddEncounteredErrorEvent(() =>
+            {
+                OnError("Error playing " + _universalMediaPlayer.Path);
+            });
         }
 
         /// <summary>
@@ -248,7 +254,7 @@ namespace Norvanor.Player
 
         public override void SetRepeatMode(RepeatMode mode)
         {
-            _universalMediaPlayer.Loop = true;
+            _universalMediaPlayer.Loop = mode != RepeatMode.Off;
         }
 
         #endregion IPlayer Implementation

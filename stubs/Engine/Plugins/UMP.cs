@@ -19,7 +19,7 @@ namespace UMP
     }
 
     // Prepare parses on the next frame (prepared event with the video size), then Time runs in ms while playing, up to
-    // STANDIN_VIDEO_SECONDS; at the end it raises EndReached (or wraps with Loop).
+    // STANDIN_VIDEO_SECONDS; at the end it raises EndReached (or wraps with Loop). It plays every path: no error is raised.
     public class UniversalMediaPlayer : MonoBehaviour
     {
         enum State { Empty, Parsing, Ready, Playing, Paused, Ended }
@@ -33,6 +33,7 @@ namespace UMP
         UnityAction<int, int> m_Prepared;
         UnityAction m_EndReached;
         UnityAction<float> m_Buffering;
+        UnityAction m_EncounteredError;
 
         public string Path { get; set; }
         public bool Loop { get; set; }
@@ -65,6 +66,7 @@ namespace UMP
         public void AddPreparedEvent(UnityAction<int, int> action) => m_Prepared += action;
         public void AddEndReachedEvent(UnityAction action) => m_EndReached += action;
         public void AddBufferingEvent(UnityAction<float> action) => m_Buffering += action;
+        public void AddEncounteredErrorEvent(UnityAction action) => m_EncounteredError += action;
 
         public void Prepare()
         {
