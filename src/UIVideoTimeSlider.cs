@@ -90,6 +90,11 @@ public class UIVideoTimeSlider : MonoBehaviour, IClipLogModelHolder
 		}
 		m_Label.text 	= ReadableTime(remaining);
 
+        if (m_VideoPlayerHandler.VideoDuration == 0)
+        {
+            return;
+        }
+
         var rect            = (m_knob.transform.parent as RectTransform).rect;
         float knobWidth     = rect.width - m_knob.rectTransform.sizeDelta.x * 0.9f;
 
