@@ -43,6 +43,7 @@ public class VideoPlayerHandler : MonoBehaviour, IPoolHandle, IClipLogModelHolde
 
     private VideoServices _videoServices;
     private Coroutine m_IdleTimer;
+    private Coroutine m_YoutubeLookup;
 
     private bool _isParsing;
     private bool _hasURL;
@@ -405,7 +406,7 @@ public class VideoPlayerHandler : MonoBehaviour, IPoolHandle, IClipLogModelHolde
         {
             //wait until data is parsed     
             _hasURL = false;
-            UniversalMonoBehaviour.Instance.StartCoroutine(GetYoutubeURL(m_url, m_clipID));
+            m_YoutubeLookup = UniversalMonoBehaviour.Instance.StartCoroutine(GetYoutubeURL(m_url, m_clipID));
         }
         else
         {
@@ -526,6 +527,10 @@ public class VideoPlayerHandler : MonoBehaviour, IPoolHandle, IClipLogModelHolde
         sw.Start();
 
         StopAllCoroutines();
+        if (m_YoutubeLookup != null)
+        {
+            UniversalMonoBehaviour.Instance.StopCoroutine(m_YoutubeLookup);
+        }
 
         m_seek_position = 0;
         _lastSeekUpdateTime = 0;
