@@ -601,8 +601,9 @@ namespace Norvanor.Player
 
             // Rebinds the texture on any material that shows another texture or none, and sets the
             // video matrix every time because it can change from frame to frame. This relies on
-            // the materials cached by the VideoRenderingObjects setter.
-            if (videoRenderingObjects != null)
+            // the materials cached by the VideoRenderingObjects setter, which caches none for an
+            // empty array.
+            if (videoRenderingObjects != null && materials != null)
             {
                 foreach (Material material in materials)
                 {
