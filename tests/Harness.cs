@@ -54,8 +54,8 @@ namespace Tests
             NewProcess();
         }
 
-        // As in a new process, the plain models (SimpleSingleton) and the internal logging service start afresh: no
-        // handlers of an earlier scene's controllers, no events queued by an earlier run.
+        // As in a new process, the plain models (SimpleSingleton), the internal logging service and the images' shared
+        // texture cache start afresh: no handlers of an earlier scene's controllers, no events queued by an earlier run.
         protected static void NewProcess()
         {
             foreach (Type type in typeof(LoginManager).Assembly.GetTypes().Where(t => t.BaseType is { IsGenericType: true } b && b.GetGenericTypeDefinition() == typeof(SimpleSingleton<>)))
@@ -68,6 +68,7 @@ namespace Tests
                 }
             }
             typeof(WelratraInternalLoggingService).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(Norvanor.UI.UIURLImage).GetField("m_runtime_texture_cache", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new Dictionary<string, UnityEngine.Texture2D>());
         }
 
         // A test of the stream: its videos last that long, and no session is left from an earlier test.

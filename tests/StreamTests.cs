@@ -115,9 +115,13 @@ namespace Tests
         {
             Setting("STANDIN_VIDEO_SECONDS", "1");
             Launch();
+            RawImage icon = UnityEngine.Object.FindObjectOfType<Welratra.UI.UICurrentBranchIcon>().GetComponent<RawImage>();
+            Texture first = icon.texture;
 
             Plays("1002");
             Assert.True(Engine.RunUntil(() => Branch == "#chill" && Item.Clip.branchID == "#chill" && Playing != null, 20f), "still on " + Branch);
+            // the first channel's icon is freed once the next channel's is loaded
+            Assert.True(Engine.RunUntil(() => first == null && icon.texture != null));
         }
 
         [Fact]
@@ -164,6 +168,9 @@ namespace Tests
         public void PickingAChannelChangesBranchPlaysItAndShowsItsIcon()
         {
             Launch();
+            Welratra.UI.UICurrentBranchIcon icon = UnityEngine.Object.FindObjectOfType<Welratra.UI.UICurrentBranchIcon>();
+            // the icon keeps its pictures in the cache shared by every image
+            Wiring.Set(icon, "m_KeepRuntimeTextureCache", true);
             // Escape opens the selection and closes it again, and the clip plays on
             string clip = Playing;
             Key(KeyCode.Escape);
@@ -179,7 +186,6 @@ namespace Tests
 
             Assert.True(Engine.RunUntil(() => Branch == "#wow"));
             Plays(FirstClipOf("#wow"));
-            Welratra.UI.UICurrentBranchIcon icon = UnityEngine.Object.FindObjectOfType<Welratra.UI.UICurrentBranchIcon>();
             Assert.True(Engine.RunUntil(() => icon.GetComponent<RawImage>().enabled));
             Assert.Equal((string)Backend.Catalogue.Channel("#wow")["assets"]["other"]["icon"], typeof(UIURLImage).GetField("m_ImageUrl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(icon));
 
@@ -188,6 +194,10 @@ namespace Tests
             Assert.True(Engine.RunUntil(() => Commands.Find("item-2") != null));
             Commands.Tap("ChannelSelectionDismissArea");
             Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIWelratraChannelSelectionView>() == null));
+            // the selection's icons, made anew when it opens again, leave the cached picture the branch icon shows
+            Key(KeyCode.Escape);
+            Assert.True(Engine.RunUntil(() => SelectionShown));
+            Assert.True(icon.GetComponent<RawImage>().texture != null);
         }
 
         [Fact]

@@ -188,6 +188,10 @@ namespace Norvanor.UI
         public void Reset()
         {
             AssignDefaultImage();
+            if (m_URLImage != null && !m_KeepRuntimeTextureCache && !m_runtime_texture_cache.ContainsValue(m_URLImage))
+            {
+                Destroy(m_URLImage);
+            }
             m_URLImage = null;
         }
         #endregion
@@ -259,10 +263,12 @@ namespace Norvanor.UI
                 {
                     m_Error = _request.error;
                     Debug.LogWarning("UIURLImage: Error in fetching image from url :" + _request.error + " \nURL : " + _request.url);
+                    _request.Dispose();
                     yield break;
                 }
 
                 _texture = ((DownloadHandlerTexture)_request.downloadHandler).texture;
+                _request.Dispose();
 
                 if (m_KeepRuntimeTextureCache)
                 {
@@ -289,9 +295,10 @@ namespace Norvanor.UI
                 }
             }
 
-            // Only the newest request may change the picture. An older download that finishes
-            // after a later LoadImage is not shown, but it is still cached and written below.
-            if (url == m_ImageUrl)
+            // Only the newest request of a component still alive may change the picture. An older
+            // download that finishes after a later LoadImage is not shown, but it is still cached
+            // and written below, and then freed unless the cache keeps it.
+            if (url == m_ImageUrl && this != null)
             {
                 m_URLImage = _texture;
                 SetRawImage(URLImage);
@@ -304,6 +311,11 @@ namespace Norvanor.UI
             {
                 CreateDirectories(filepath);
                 File.WriteAllBytes(GetFilePath(cacheLocation), _texture.EncodeToPNG());
+            }
+
+            if (_texture != m_URLImage && !m_KeepRuntimeTextureCache)
+            {
+                Destroy(_texture);
             }
 
             yield return null;
@@ -373,9 +385,9 @@ namespace Norvanor.UI
 
         private void OnDestroy()
         {
-            // Instances that keep the runtime cache leave the texture alive, since the shared
-            // dictionary still refers to it.
-            if (m_URLImage != null && !m_KeepRuntimeTextureCache)
+            // A texture the shared dictionary refers to stays alive: every texture of an instance
+            // that keeps the runtime cache, and a cache hit shown by any instance.
+            if (m_URLImage != null && !m_KeepRuntimeTextureCache && !m_runtime_texture_cache.ContainsValue(m_URLImage))
             {
                 Destroy(m_URLImage);
             }
