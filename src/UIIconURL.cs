@@ -5,8 +5,11 @@ using Norvanor.UI;
 [RequireComponent(typeof(RawImage))]
 public class UIIconURL : UIURLImage
 {
+    private Vector2 m_Size;
+
     private void Awake()
     {
+        m_Size = GetComponent<RectTransform>().sizeDelta;
         OnImageReady += OnGetImage;
     }
 
@@ -31,7 +34,7 @@ public class UIIconURL : UIURLImage
 
     private void OnClipChange(Clip c)
     {
-        LoadImage(c.overlay?.infobar?.icon, "icons/" + c.id, false);
+        LoadImage(c?.overlay?.infobar?.icon, "icons/" + c?.id, false);
     }
 
     private void OnGetImage(Texture2D texture)
@@ -48,7 +51,7 @@ public class UIIconURL : UIURLImage
         }
 
         float ratio = (float) GetComponent<RawImage>().texture.width / (float) GetComponent<RawImage>().texture.height;
-        var tmp = GetComponent<RectTransform>().sizeDelta;
+        var tmp = m_Size;
         if (ratio > 1f)
         {
             tmp = new Vector2(tmp.x, tmp.y / ratio);
