@@ -24,7 +24,7 @@ public class InView : MonoBehaviour
     {
         RectTransform rt = GetComponent<RectTransform>();
         Vector2 screen_dim = new Vector2(Screen.width, Screen.height);
-        Vector2 screen_pos = new Vector2 (0, screen_dim.y);
+        Vector2 screen_pos = Vector2.zero;
         Vector2 pos = RectTransformUtility.WorldToScreenPoint(Camera.main, rt.position);
         return doOverlap(screen_pos, screen_dim, pos, rt.sizeDelta);
     }
