@@ -87,17 +87,19 @@ public class UIVivaHomeView : UIView
     
     private IEnumerator GetTexture(VisualElement imageVE, string url)
     {
+        imageVE.userData = url;
         UnityWebRequest www = UnityWebRequestTexture.GetTexture(url);
         yield return www.SendWebRequest();
  
         if(www.isNetworkError || www.isHttpError) {
             Debug.Log(www.error);
         }
-        else {
+        else if ((string)imageVE.userData == url) {
             // The cast works because UnityWebRequestTexture created the request with a texture
             // download handler. On an error, the code only logs it and the image is left
             // unchanged.
             imageVE.style.backgroundImage = ((DownloadHandlerTexture) www.downloadHandler).texture;
         }
+        www.Dispose();
     }
 }
