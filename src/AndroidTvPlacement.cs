@@ -27,6 +27,6 @@ public class AndroidTvPlacement : MonoBehaviour
   {
     child.SetParent(parentTransform, false);
     child.anchoredPosition = Vector2.zero;
-    child.localScale = Vector2.one;
+    child.localScale = Vector3.one;
   }
 }

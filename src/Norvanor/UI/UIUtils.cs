@@ -154,7 +154,7 @@ namespace Norvanor.UI
 				_targetWidth *= _ratio;
 				_targetHeight = minHeight;
 			}
-			else if (_targetWidth < minWidth)
+			if (_targetWidth < minWidth)
 			{
 				var _ratio = minWidth / _targetWidth;
 				_targetWidth = minWidth;
