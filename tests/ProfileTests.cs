@@ -73,9 +73,16 @@ namespace Tests
             Commands.Tap("Tab2");
             Engine.RunFor(2f);
             Assert.Equal(1, Shown<UIWelratraUserButtonView>());
+            // the activities come a page at a time, the last page a partial one
+            UIWelratraUserActivitiesView activities = (UIWelratraUserActivitiesView)Host.Wiring.Get(Object.FindObjectOfType<UIWelratraProfileView>(), "m_UserAcitivitiesView");
+            Host.Wiring.Set(activities, "numberOfItemsToLoad", 5);
             Commands.Tap("Tab3");
             Engine.RunFor(2f);
-            Assert.NotEqual(0, Shown<UIWelratraUserActivityButtonView>());
+            Assert.Equal(5, Shown<UIWelratraUserActivityButtonView>());
+            // a scroll to the end, past the view's pause between loads
+            Engine.RunFor(4f);
+            ((ScrollRect)Host.Wiring.Get(activities, "m_UserActivityScrollRect")).verticalNormalizedPosition = 0f;
+            Assert.True(Engine.RunUntil(() => Shown<UIWelratraUserActivityButtonView>() > 5));
 
             // from the followed users' tab on to a user's profile
             Commands.Tap("Tab2");
@@ -198,6 +205,10 @@ namespace Tests
             Assert.Equal(LoginManager.Instance.currentCredentials.username, ((Text)Host.Wiring.Get(profile, "m_Username")).text);
             Commands.Tap("EDIT_PROFILE");
             Shows<UIWelratraEditProfileViewController>();
+            // the e-mail, verified meanwhile, shows as verified with the next change of the account
+            GameObject verify = (GameObject)Host.Wiring.Get(Object.FindObjectOfType<UIWelratraEditProfileView>(), "m_VerifyEmail");
+            Assert.True(verify.activeSelf);
+            Me.EmailValidated = true;
             Commands.Type("m_UsersName", "Sam New");
             Commands.Type("m_Description", "A new bio.");
             Commands.Tap("m_Gender");
@@ -209,6 +220,7 @@ namespace Tests
             Account me = Me;
             Assert.True(Engine.RunUntil(() => (me.Name, me.Description, me.GenderId, me.GenderMore, me.BirthYear, me.BirthMonth, me.BirthDay) == ("Sam New", "A new bio.", 2, "agender", 1990, 12, 18)));
             Assert.Equal(new DateTime(1990, 12, 18).ToShortDateString(), Text("m_Birthday"));
+            Assert.False(verify.activeSelf);
             Commands.Tap("DONE");
             Shows<UIWelratraProfileViewController>();
             Assert.Equal("Sam New", ((TMP_Text)Host.Wiring.Get(profile, "m_UsersName")).text);
@@ -309,6 +321,13 @@ namespace Tests
             Engine.RunFor(1f);
             Commands.Type("m_NewPassword", "pass-2");
             Commands.Type("m_NewPasswordAgain", "pass-2");
+            // the first field changed after both matched: checked again, no reset with a password not confirmed
+            Commands.Type("m_NewPassword", "pass-3");
+            Commands.Tap("m_ResetPassword");
+            Engine.RunFor(1f);
+            Assert.Equal("BOTH PASSWORD FIELD SHOULD BE SAME", Text("m_Error"));
+            Assert.Equal("pass-1", Me.Password);
+            Commands.Type("m_NewPassword", "pass-2");
             Commands.Tap("m_ResetPassword");
             Shows<UIWelratraEditProfileViewController>();
             string username = Me.Username;

@@ -148,6 +148,11 @@ namespace Welratra.UI.Profile
             m_FacebookButton.interactable = !user.isConnectedToFacebook;
             m_FacebookButtonText.text = user.isConnectedToFacebook ? "Signed in with Facebook" : "Sign in with Facebook";
 
+            bool isEmailValidated = user.emailValidated || string.IsNullOrEmpty(user.email);
+
+            m_VerifyEmail.SetActive(!isEmailValidated);
+            m_EmailVerifiedExclaimation.SetActive(!isEmailValidated);
+
             if (!string.IsNullOrEmpty(user.avatar))
             {
                 if (!string.IsNullOrEmpty(_oldAvatar) && _oldAvatar == user.avatar) return;
@@ -166,11 +171,6 @@ namespace Welratra.UI.Profile
             }
 
             else m_ProfilePicture.texture = m_ProfilePicturePlaceholder;
-
-            bool isEmailValidated = user.emailValidated || string.IsNullOrEmpty(user.email);
-
-            m_VerifyEmail.SetActive(!isEmailValidated);
-            m_EmailVerifiedExclaimation.SetActive(!isEmailValidated);
         }
 
         IEnumerator SetGenderCaptionAfterAWhile(string caption)

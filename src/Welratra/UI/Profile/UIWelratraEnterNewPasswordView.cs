@@ -39,6 +39,10 @@ namespace Welratra.UI.Profile
         void OnValidatePassword(string password)
         {
             _password = password;
+            if (!string.IsNullOrEmpty(m_NewPasswordAgain.text))
+            {
+                OnValidatePasswordAgain(m_NewPasswordAgain.text);
+            }
         }
 
         void OnValidatePasswordAgain(string password)

@@ -70,7 +70,7 @@ namespace Welratra.UI.Profile
             {
                 return;
             }
-            if(loadedUserActivities.Count < 1 || loadedUserActivities.Count < readIndices + numberOfItemsToLoad || Time.time < lastLoadTime + delayBetweenLoads)
+            if(loadedUserActivities.Count <= readIndices || Time.time < lastLoadTime + delayBetweenLoads)
             {
                 return;
             }
@@ -170,6 +170,7 @@ namespace Welratra.UI.Profile
             {
                 UserManager.Instance.FetchTargetUserDetails(userId, 0, userDetail =>
                 {
+                    isUserLoaded = true;
                     if (activityButton == null)
                     {
                         return;
@@ -194,7 +195,6 @@ namespace Welratra.UI.Profile
                         });
                         var user = userDetail.users.First().Value;
                         avatarUrlImage.LoadImage(user.avatar, $"users/{user.id}");
-                        isUserLoaded = true;
                     }
                 });
             }
@@ -206,6 +206,10 @@ namespace Welratra.UI.Profile
             while (!isUserLoaded)
             {
                 await Task.Yield();
+            }
+            if (activityButton == null)
+            {
+                return;
             }
             
             activityButton.videoThumbnail.color = Color.clear;
