@@ -163,7 +163,16 @@ namespace Tests
             Commands.Tap("SIGNUP");
             Commands.Tap("SIGNUP_PHONE");
             Shows<UIWelratraSignupPhoneViewController>();
-            Commands.Tap("SIGNUP_COUNTRY_CODE");
+            // the list of countries, refused, is asked again after a while, not at once and over again
+            Setting("STANDIN_LOG", "1");
+            Backend.Mode = "banned";
+            string log = Log(() =>
+            {
+                Commands.Tap("SIGNUP_COUNTRY_CODE");
+                Engine.RunFor(1f);
+            });
+            Backend.Mode = "normal";
+            Assert.Single(log.Split('\n'), line => line.Contains("CommService getSupportedCountries"));
             Assert.True(Engine.RunUntil(() => Engine.AllObjects.Any(go => go != null && go.name == "United Kingdom" && go.activeInHierarchy)));
             Engine.RunFor(0.5f);
             Commands.Tap("United Kingdom");

@@ -1,7 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using Framework.Global;
 
 namespace Welratra.UI.SignUp
 {
@@ -169,7 +171,7 @@ namespace Welratra.UI.SignUp
                     }
                     else
                     {
-                        FetchSupportedCountryCodes();
+                        UniversalMonoBehaviour.Instance.StartCoroutine(WaitAndDo(2, FetchSupportedCountryCodes));
                     }
                 });
             }
@@ -177,6 +179,12 @@ namespace Welratra.UI.SignUp
             {
                 onCountryCodesFetched?.Invoke(supportedCountryCodes);
             }
+        }
+
+        private IEnumerator WaitAndDo(float sec, Action callback)
+        {
+            yield return new WaitForSeconds(sec);
+            callback?.Invoke();
         }
     }
 }
