@@ -26,7 +26,7 @@ namespace Welratra.UI.Login
 
         public override void OnViewDidAppear()
         {
-            base.OnViewWillAppear();
+            base.OnViewDidAppear();
 
             // Set orientation to portrait
             if (!AndroidTvChecker.IsAndroidOrFireTv())

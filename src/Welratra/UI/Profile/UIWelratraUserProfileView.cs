@@ -125,7 +125,7 @@ namespace Welratra.UI.Profile
 
                         SimpleSingleton<EditProfileModel>.Instance.TargetUser = targetUser;
 
-                        SimpleSingleton<EditProfileModel>.Instance.TargetUsers.Push(targetUser);
+                        SimpleSingleton<EditProfileModel>.Instance.TargetUsers?.Push(targetUser);
                         Singleton<UserManager>.Instance.ChannelVideos = userDetail.clips.Values.ToArray();
                         channelVideoId = Singleton<UserManager>.Instance.ChannelVideos.FirstOrDefault()?.id;
 
