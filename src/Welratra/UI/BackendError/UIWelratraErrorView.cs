@@ -19,6 +19,11 @@ namespace Welratra.UI.BackendError
             SimpleSingleton<BackendErrorModel>.Instance.onErrorStateChanged += OnErrorStateChanged;
         }
 
+        void OnDestroy()
+        {
+            SimpleSingleton<BackendErrorModel>.Instance.onErrorStateChanged -= OnErrorStateChanged;
+        }
+
         void OnErrorStateChanged(BackendErrorModel.ErrorString error)
         {
             m_Title.text = error.title;

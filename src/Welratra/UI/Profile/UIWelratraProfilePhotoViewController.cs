@@ -16,10 +16,17 @@ namespace Welratra.UI.Profile
 
         private void Start()
         {
-            SimpleSingleton<EditProfileModel>.Instance.onPictureTaken += (texture) =>
-            {
-                (this.ParentViewController as Framework.UI.UINavigationController).Pop();
-            };
+            SimpleSingleton<EditProfileModel>.Instance.onPictureTaken += OnPictureTaken;
+        }
+
+        private void OnDestroy()
+        {
+            SimpleSingleton<EditProfileModel>.Instance.onPictureTaken -= OnPictureTaken;
+        }
+
+        void OnPictureTaken(Texture2D texture)
+        {
+            (this.ParentViewController as Framework.UI.UINavigationController).Pop();
         }
 
         void OnCamera()

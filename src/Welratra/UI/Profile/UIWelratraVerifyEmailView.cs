@@ -14,6 +14,11 @@ namespace Welratra.UI.Profile
             SimpleSingleton<EditProfileModel>.Instance.onEmailSet += OnEmailSet;
         }
 
+        private void OnDestroy()
+        {
+            SimpleSingleton<EditProfileModel>.Instance.onEmailSet -= OnEmailSet;
+        }
+
         private void OnEmailSet(string email)
         {
             m_Email.text = email;

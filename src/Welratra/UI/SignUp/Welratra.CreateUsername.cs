@@ -23,6 +23,13 @@ namespace Welratra.UI.SignUp
             SimpleSingleton<SignUpRequestModel>.Instance.onPasswordFieldToggleVisibility += OnPasswordFieldToggleVisibility;
         }
 
+        private void OnDestroy()
+        {
+            SimpleSingleton<SignUpRequestModel>.Instance.onSignUpResponseReceived -= OnResponseReceived;
+            SimpleSingleton<SignUpRequestModel>.Instance.onUsernameAvailableResponseReceived -= OnUsernameAvailableResponseReceived;
+            SimpleSingleton<SignUpRequestModel>.Instance.onPasswordFieldToggleVisibility -= OnPasswordFieldToggleVisibility;
+        }
+
         private void OnPasswordFieldToggleVisibility(bool isEnabled)
         {
             m_Password.GetComponent<CanvasGroup>().alpha = isEnabled ? 1 : 0;

@@ -29,6 +29,12 @@ namespace Welratra.UI.SignUp
             SimpleSingleton<SignUpRequestModel>.Instance.onCheckEmailResponseReceived += OnCheckEmailResponseReceived;
         }
 
+        private void OnDestroy()
+        {
+            SimpleSingleton<SignUpRequestModel>.Instance.onSignUpUI -= OnSwitchToEmailOrPhoneNumberFieldToggleVisibility;
+            SimpleSingleton<SignUpRequestModel>.Instance.onCheckEmailResponseReceived -= OnCheckEmailResponseReceived;
+        }
+
         private void OnSwitchToEmailOrPhoneNumberFieldToggleVisibility(bool visibility)
         {
             m_UsePhoneInstead.GetComponent<CanvasGroup>().alpha = visibility ? 1 : 0;

@@ -31,6 +31,13 @@ namespace Welratra.UI.SignUp
 
         }
 
+        private void OnDestroy()
+        {
+            SimpleSingleton<SignUpRequestModel>.Instance.onSignUpUI -= OnSignUpUI;
+            SimpleSingleton<SignUpRequestModel>.Instance.onPhoneNumberSMSSent -= OnPhoneNumberSMSSent;
+            SimpleSingleton<SignUpRequestModel>.Instance.onCountryCodeSet -= OnCountryCodeSet;
+        }
+
         private void OnSignUpUI(bool visibility)
         {
             m_UseEmailInstead.GetComponent<CanvasGroup>().alpha = visibility ? 1 : 0;
