@@ -38,7 +38,7 @@ public class CountryCodeDropDown : MonoBehaviour
     [ContextMenu("Next")]
     void GotoNext()
     {
-        next++;
+        next = (next + 1) % countryDatas.Length;
         Debug.Log(countryDatas[next].name);
         SetFlag(countryDatas[next].flag);
     }

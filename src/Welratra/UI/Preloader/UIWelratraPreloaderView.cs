@@ -67,7 +67,7 @@ namespace Welratra.UI.Preloader
         private Vector2 SizeToParent(RawImage image, float padding = 0f)
         {
             float w = 0f, h = 0f;
-            RectTransform componentInParent = image.GetComponentInParent<RectTransform>();
+            RectTransform componentInParent = image.transform.parent?.GetComponent<RectTransform>();
             RectTransform rectTransform = image.GetComponent<RectTransform>();
             if (image.texture != null)
             {

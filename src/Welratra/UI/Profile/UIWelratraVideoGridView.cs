@@ -121,8 +121,8 @@ namespace Welratra.UI.Profile
 
         private void OnVideoOptionsAction(string id)
         {
-            m_VideoOptionsPanel.Show("Remove",
-                                     "Share",
+            m_VideoOptionsPanel.Show(option1ButtonName,
+                                     option2ButtonName,
                                      () => RemoveVideo(id),
                                      () => ShareVideo(id));
         }

@@ -157,7 +157,7 @@ namespace Welratra.UI.Profile
         private string DurationToString(long duration)
         {
             var time = TimeSpan.FromMilliseconds(duration);
-            return time.ToString(@"mm\:ss");
+            return time.ToString(time.TotalHours >= 1 ? @"h\:mm\:ss" : @"mm\:ss");
         }
     }
 }
