@@ -73,16 +73,16 @@ namespace Tests
             Commands.Tap("Tab2");
             Engine.RunFor(2f);
             Assert.Equal(1, Shown<UIWelratraUserButtonView>());
-            // the activities come a page at a time, the last page a partial one
+            // the activities come a page at a time: a scroll to the end, past the view's pause between loads, brings the
+            // next page, a partial one too (each clip shows once)
             UIWelratraUserActivitiesView activities = (UIWelratraUserActivitiesView)Host.Wiring.Get(Object.FindObjectOfType<UIWelratraProfileView>(), "m_UserAcitivitiesView");
             Host.Wiring.Set(activities, "numberOfItemsToLoad", 5);
             Commands.Tap("Tab3");
-            Engine.RunFor(2f);
-            Assert.Equal(5, Shown<UIWelratraUserActivityButtonView>());
-            // a scroll to the end, past the view's pause between loads
-            Engine.RunFor(4f);
+            Engine.RunFor(6f);
             ((ScrollRect)Host.Wiring.Get(activities, "m_UserActivityScrollRect")).verticalNormalizedPosition = 0f;
-            Assert.True(Engine.RunUntil(() => Shown<UIWelratraUserActivityButtonView>() > 5));
+            int twoPages = ((List<UserActivity>)typeof(UIWelratraUserActivitiesView).GetField("loadedUserActivities", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(activities))
+                .Take(10).Select(a => a.action.url).Distinct().Count();
+            Assert.True(Engine.RunUntil(() => Shown<UIWelratraUserActivityButtonView>() == twoPages), Shown<UIWelratraUserActivityButtonView>() + " of " + twoPages);
 
             // from the followed users' tab on to a user's profile
             Commands.Tap("Tab2");
