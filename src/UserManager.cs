@@ -104,7 +104,7 @@ public class UserManager : Singleton<UserManager>
                 var allclips = (LikedVideos ?? new Clip[0]).ToList();
                 allclips.AddRange(response.detail.boosts);
                 var newClipCount = allclips.GroupBy(x => x.id).Select(g => g.First()).ToArray().Length;
-                if (newClipCount != LikedVideos?.Length || response.detail.boosts.Length != LikedVideos?.Length)
+                if (newClipCount != LikedVideos?.Length || response.detail.boosts.Length != LikedVideos?.Length || LikedVideos.Length == 0)
                 {
                     onFetchLikedVideos?.Invoke(response.detail.boosts);
                     if (userDetail != null)

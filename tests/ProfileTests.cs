@@ -416,6 +416,7 @@ namespace Tests
         // userDetail's answers as the client shows them: an account's empty lists show their empty panels, and an
         // unknown user brings no detail.
         [Theory]
+        [InlineData("Tab0", "m_LikedVideosView", "m_NoVideoPanel")]
         [InlineData("Tab1", "m_ChannelVideosView", "m_NoVideoPanel")]
         [InlineData("Tab2", "m_FollowedUsersView", "m_NoUserPanel")]
         public void EmptyListsShowTheirEmptyPanel(string tab, string list, string panel)
