@@ -47,7 +47,7 @@ namespace Tests
             Engine.Reset();
             Launch();
             Assert.True(Engine.RunUntil(() => Names.Contains("clipStart")));
-            // two flushes that overlap send the same queue twice: the backend keeps each event once
+            // a report whose answer the quit cut off is sent again: the backend keeps each event once
             Assert.Single(Events, e => (string)e["event"] == "app_install");
             Assert.Equal(Events.Length, Events.Select(e => e.ToString()).Distinct().Count());
         }
@@ -85,10 +85,12 @@ namespace Tests
             Assert.True(Engine.RunUntil(() => Names.Contains("notificationOpened")));
         }
 
-        // The queue's rules: nine events wait, the tenth sends them all; sendNow sends at once.
+        // The queue's rules: nine events wait, the tenth sends them all, the eleventh only itself while they are sent;
+        // sendNow sends at once.
         [Theory]
         [InlineData(9, false, false)]
         [InlineData(10, false, true)]
+        [InlineData(11, false, true)]
         [InlineData(1, true, true)]
         public void TheQueueSendsAtItsThresholdOrOnSendNow(int count, bool sendNow, bool sent)
         {
@@ -101,7 +103,7 @@ namespace Tests
                 Engine.RunFor(0.5f);
             }
             // the service outlives a test as it would a scene: what an earlier test left queued is sent by now
-            int from = Backend.UsageEvents.Count;
+            int from = Backend.UsageEvents.Count, repeated = Backend.RepeatedUsageEvents;
             for (int i = 0; i < count; i++)
             {
                 logger.Log("queued", i == count - 1 && sendNow);
@@ -109,6 +111,7 @@ namespace Tests
             Engine.RunFor(1f);
             Assert.Equal(sent ? count : 0, Backend.UsageEvents.Skip(from).Count(e => (string)e["event"] == "queued"));
             Assert.Equal(sent, Cache == "{}");
+            Assert.Equal(repeated, Backend.RepeatedUsageEvents);
         }
     }
 }

@@ -18,6 +18,7 @@ public partial class Server
     readonly List<(int Follower, int Followed)> m_Follows = new();
     readonly List<(int Blocker, int Blocked)> m_Blocks = new();
     readonly List<JObject> m_UsageEvents = new();
+    int m_RepeatedUsageEvents;
     readonly List<byte[]> m_Uploads = new();
     readonly List<Activity> m_Activities = new();
     readonly Dictionary<string, string> m_Codes = new();   // "+cc number" or e-mail address -> code
@@ -34,6 +35,7 @@ public partial class Server
     public IReadOnlyList<(int Follower, int Followed)> Follows { get { lock (m_Lock) return m_Follows.ToList(); } }
     public IReadOnlyList<(int Blocker, int Blocked)> Blocks { get { lock (m_Lock) return m_Blocks.ToList(); } }
     public IReadOnlyList<JObject> UsageEvents { get { lock (m_Lock) return m_UsageEvents.ToList(); } }
+    public int RepeatedUsageEvents { get { lock (m_Lock) return m_RepeatedUsageEvents; } }
     public IReadOnlyList<byte[]> Uploads { get { lock (m_Lock) return m_Uploads.ToList(); } }
     public IReadOnlyDictionary<string, string> Codes { get { lock (m_Lock) return new Dictionary<string, string>(m_Codes); } }
 

@@ -215,8 +215,12 @@ public partial class Server
         var s = SessionOf(p);
         foreach (var e in (p["events"] as JArray ?? new JArray()).OfType<JObject>())
         {
-            // a send repeated while the first is still pending brings the same events again: each is kept once
-            if (m_UsageEvents.Any(kept => JToken.DeepEquals(kept, e))) continue;
+            // a send repeated after its answer was lost brings the same events again: each is kept once, and counted
+            if (m_UsageEvents.Any(kept => JToken.DeepEquals(kept, e)))
+            {
+                m_RepeatedUsageEvents++;
+                continue;
+            }
             m_UsageEvents.Add(e);
             var user = UserById(NonZero(e["userid"]) ?? NonZero(p["userid"]) ?? s.UserId);
             string clipId = (string)e["clipid"];

@@ -1,10 +1,10 @@
 /*
  * Queues every event locally, keyed by its UUID, mirrors the queue to PlayerPrefs after each
- * change, and sends the whole queue to the backend through ContextService.ReportUsage. A send is
- * tried every 300 seconds, whenever ten or more events are queued, on SendError, and when a
- * session appears after a send was held back for lack of one. Only events confirmed by a
- * successful report are removed, so failed batches stay queued and survive restarts through the
- * cache.
+ * change, and sends the queued events that no report is already carrying to the backend through
+ * ContextService.ReportUsage. A send is tried every 300 seconds, whenever ten or more events are
+ * queued, on SendError, and when a session appears after a send was held back for lack of one.
+ * Only events confirmed by a successful report are removed, so failed batches stay queued and
+ * survive restarts through the cache.
  */
 using Framework.Common.Util;
 using Framework.Global;
@@ -38,6 +38,7 @@ namespace Welratra.Analytics {
         /// so later changes to a LogEvent do not reach the queue.
         /// </summary>
         private Dictionary<string, Dictionary<string, object>> m_Queue = new Dictionary<string, Dictionary<string, object>>();
+        private List<string> m_InFlight = new List<string>();
         private bool m_WaitingForSession;
         private bool m_Initiated;
 
@@ -107,13 +108,16 @@ namespace Welratra.Analytics {
             }
             m_WaitingForSession = false;
             // The keys are captured now so that only these events are removed on success. Events
-            // queued while the report is in flight stay for the next flush.
-            List<string> _dispatched_events = m_Queue.Keys.ToList();
-            Dictionary<string, object>[] _batch = m_Queue.Values.ToArray();
+            // that an earlier report still carries are left out, and events queued while the report
+            // is in flight stay for the next flush.
+            List<string> _dispatched_events = m_Queue.Keys.Except(m_InFlight).ToList();
+            Dictionary<string, object>[] _batch = _dispatched_events.Select(key => m_Queue[key]).ToArray();
 
             if (_batch.Count() > 0) {
+                m_InFlight.AddRange(_dispatched_events);
                 int _userid = LoginManager.Instance.currentCredentials.id.HasValue ? LoginManager.Instance.currentCredentials.id.Value : 0;
                 ContextService.ReportUsage(SessionManager.Instance.CurrentSession?.SessionID, _userid, _batch, (success) => {
+                    m_InFlight.RemoveAll(_dispatched_events.Contains);
                     if (success) {
                         RemoveEventsFromQueue(_dispatched_events.ToArray());
                     }
