@@ -44,12 +44,12 @@ public class HelloWebRequest : GatewayWebRequest
             }
             m_actionOnFail?.Invoke();
         }
-        else if (!string.IsNullOrEmpty(response.maintenanceScheduled))
+        else if (!string.IsNullOrEmpty(response?.maintenanceScheduled))
         {
             NetworkConnection.Instance.state = NetworkConnectionState.downForMaintenance;
             m_actionOnFail?.Invoke();
         }
-        else if (!string.IsNullOrEmpty(response.updateRequired))
+        else if (!string.IsNullOrEmpty(response?.updateRequired))
         {
             NetworkConnection.Instance.state = NetworkConnectionState.updateRequired;
             m_actionOnFail?.Invoke();

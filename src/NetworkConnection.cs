@@ -86,6 +86,11 @@ public class NetworkConnection : Singleton<NetworkConnection>
             OnReady?.Invoke(helloResponse.appConfig);
         }
 
+        if (helloResponse == null)
+        {
+            return;
+        }
+
         m_helloResponse = helloResponse;
         imageUploadURL = "https://" + helloResponse.imageUpload;
         accountRecoveryURL = "https://" + helloResponse.accountRecoveryWebViewURL;

@@ -49,12 +49,16 @@ namespace Tests
         [InlineData("update", NetworkConnectionState.updateRequired, true)]
         [InlineData("banned", NetworkConnectionState.banned, true)]
         [InlineData("garbage", NetworkConnectionState.unreachable, false)]
+        [InlineData("empty", NetworkConnectionState.healthy, false)]
         public void AnUnhealthyHelloKeepsThePreloader(string mode, NetworkConnectionState state, bool technicalError)
         {
             Backend.Mode = mode;
             string[] before = Backend.Signatures.ToArray();
-            Start();
-            Engine.RunFor(2f);
+            Assert.DoesNotContain("[Exception]", Log(() =>
+            {
+                Start();
+                Engine.RunFor(2f);
+            }));
 
             Assert.Equal(state, NetworkConnection.Instance.state);
             Assert.False(NetworkConnection.Instance.IsReady);

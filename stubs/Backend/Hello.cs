@@ -28,6 +28,11 @@ public partial class Server
             Reply(ctx, 200, "text/html", Encoding.UTF8.GetBytes("<html><body>502 upstream hiccup</body></html>"));
             return;
         }
+        if (Mode == "empty")
+        {
+            Reply(ctx, 200, new JObject { ["result"] = "OK" });
+            return;
+        }
 
         string signature = RandomHex(12);
         string client = ctx.Request.UserAgent ?? "";
