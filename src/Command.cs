@@ -9,10 +9,13 @@ public class Command
 
         string[] splitCommand = strCommand.Split('?');
         command = splitCommand[0];
+        if (splitCommand.Length < 2) {
+            return;
+        }
         string[] parameterArray = splitCommand[1].Split('&');
         foreach(string val in parameterArray) {
             string[] splitVal = val.Split('=');
-            parameters.Add(splitVal[0], splitVal[1]);
+            parameters[splitVal[0]] = splitVal.Length > 1 ? splitVal[1] : "";
         }
     }
 

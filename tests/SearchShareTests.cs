@@ -77,13 +77,14 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("play?save_branch=1&new_branch=#wow", false, false, true)]
-        [InlineData("open?clip=1004", false, false, false)]
-        public void CommandsParseTheirQuery(string text, bool clip, bool branch, bool save)
+        [InlineData("play?save_branch=1&new_branch=#wow", false, false, true, "1")]
+        [InlineData("open?clip=1004", false, false, false, "1004")]
+        [InlineData("play", false, false, false, null)]
+        public void CommandsParseTheirQuery(string text, bool clip, bool branch, bool save, string first)
         {
             Command command = new Command(text);
             Assert.Equal((clip, branch, save), (command.IsPlayClip, command.IsPlayBranch, command.ShouldSaveBranch));
-            Assert.Equal(text.Split('?')[1].Split('&')[0].Split('=')[1], command.parameters.Values.First());
+            Assert.Equal(first, command.parameters.Values.FirstOrDefault());
         }
     }
 }
