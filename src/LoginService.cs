@@ -28,7 +28,7 @@ public class LoginService
             type = Type.none;
         }
 
-        public LoginError(string error)
+        public LoginError(string error) : base(error)
         {
             type = TranslateError(error);
             localizedString = GetMessage(type);
@@ -43,7 +43,7 @@ public class LoginService
                 case Type.emailTaken:
                     return new LocalizedString("EMAIL IS ALREADY IN USE", "Change email error message");
                 case Type.expiredUserToken:
-                    return new LocalizedString("PHONE NUMBER IS ALREADY IN USE", "Change phone number error message");
+                    return new LocalizedString("SESSION EXPIRED, PLEASE LOG IN AGAIN", "Expired user token error message");
                 case Type.invalidVerificationCode:
                     return new LocalizedString("CODE INVALID OR EXPIRED", "Change Phone confirmation error");
                 case Type.unknownUser:

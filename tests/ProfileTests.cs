@@ -309,6 +309,13 @@ namespace Tests
             Engine.RunFor(1f);
             Commands.Type("m_NewPassword", "pass-2");
             Commands.Type("m_NewPasswordAgain", "pass-2");
+            // a token the backend no longer knows is told as an expired session
+            Account me = Me;
+            string token = me.Token;
+            me.Token = "t-forgotten";
+            Commands.Tap("m_ResetPassword");
+            Assert.True(Engine.RunUntil(() => Text("m_Error") == "SESSION EXPIRED, PLEASE LOG IN AGAIN"), Text("m_Error"));
+            me.Token = token;
             Commands.Tap("m_ResetPassword");
             Shows<UIWelratraEditProfileViewController>();
             string username = Me.Username;
