@@ -58,8 +58,11 @@ public class WebRequest
             m_unityWebRequest.SetRequestHeader(header.Key, header.Value);
         }
 
-        byte[] body = System.Text.Encoding.UTF8.GetBytes(m_requestParams.body);
-        m_unityWebRequest.uploadHandler = new UploadHandlerRaw(body);
+        if (m_requestParams.body != null)
+        {
+            byte[] body = System.Text.Encoding.UTF8.GetBytes(m_requestParams.body);
+            m_unityWebRequest.uploadHandler = new UploadHandlerRaw(body);
+        }
         m_unityWebRequest.downloadHandler = new DownloadHandlerBuffer();
         m_unityWebRequest.SendWebRequest().completed += OnComplete;
     }
