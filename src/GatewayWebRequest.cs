@@ -64,9 +64,9 @@ public class GatewayWebRequest : JsonWebRequest, IGateWayRequest
                 bool response = false;
                 if (status == GateWayRequestStatus.OK)
                 {
-                    if (!bool.TryParse(jObject["data"].ToString(), out response))
+                    if (!bool.TryParse(jObject["data"]?.ToString(), out response))
                     {
-                        response = bool.Parse(jObject["data"]["data"].ToString());
+                        bool.TryParse((jObject["data"] as JObject)?["data"]?.ToString(), out response);
                     }
                 }
                 else
