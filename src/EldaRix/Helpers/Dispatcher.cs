@@ -60,8 +60,9 @@ namespace EldaRix.Helpers
         {
             lock(pending)
             {
+                var count = pending.Count;
                 // Walks backwards, so the most recently queued callback runs first.
-                for (var i = pending.Count - 1; i >= 0; i--)
+                for (var i = count - 1; i >= 0; i--)
                 {
                     var action = pending[i].Action;
                     try
@@ -75,12 +76,13 @@ namespace EldaRix.Helpers
                         pending[i].FailAction?.Invoke();
 
                         pending.RemoveAt(i);
+                        count--;
                         Debug.LogWarning("SyncRun Error:" + ex.Message);
                     }
                 }
-                // The whole queue is emptied whether each callback failed or succeeded, so every
-                // queued SyncRun runs once.
-                pending.Clear();
+                // The callbacks run here are removed whether each failed or succeeded, so every
+                // queued SyncRun runs once; one queued while they ran waits for the next frame.
+                pending.RemoveRange(0, count);
             }
         }
 
