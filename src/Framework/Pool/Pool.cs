@@ -77,7 +77,10 @@ namespace Framework.Pool
             GetItem(id).gameObject.name = "pool-item-"+id;
             // The id goes back to the end of the available list, so the next Get hands it out
             // again first.
-            m_availabe_items.Add(id);
+            if (!m_availabe_items.Contains(id))
+            {
+                m_availabe_items.Add(id);
+            }
             if (m_owners.ContainsKey(id))
             {
                 m_owners.Remove(id);
