@@ -280,7 +280,7 @@ public class UserManager : Singleton<UserManager>
 
                 onFetchFollowingUsers?.Invoke(response.detail.users.Select((KeyValuePair<string, User> user) => user.Value).Where(user => user.id != response.detail.user)
                     .ToArray());
-                if (userDetail != null)
+                if (userDetail != null && targetUserId == PrimaryUserNotNullable)
                 {
                     userDetail.following = response.detail.following;
                 }
