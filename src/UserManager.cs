@@ -395,7 +395,10 @@ public class UserManager : Singleton<UserManager>
             if (status == GateWayRequestStatus.OK && response.rslt == "ok")
             {
                 Debug.Log("Started folloing "+targetUserID);
-                Singleton<SessionManager>.Instance.CurrentSession.Stream.CurrentTunable = userAlan.tunable;
+                if (userAlan != null)
+                {
+                    Singleton<SessionManager>.Instance.CurrentSession.Stream.CurrentTunable = userAlan.tunable;
+                }
             }
         });
     }
