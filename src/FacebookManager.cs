@@ -84,6 +84,7 @@ public class FacebookManager : Singleton<FacebookManager>
         else
         {
             FB.ActivateApp();
+            callback?.Invoke(true);
         }
     }
 
