@@ -1,3 +1,6 @@
+using System;
+using System.Collections;
+using Framework.Global;
 using Newtonsoft.Json;
 using Welratra.Analytics;
 using Welratra.Model.Stream;
@@ -179,7 +182,7 @@ public class Session
         if (NetworkConnection.Instance.IsReady) {
             ContextService.GetTunableConfig<ContextService.GetTunableConfigResponse, Error>(UserManager.Instance.PrimaryUserID, (status, response, error) => {
                 if (status != GateWayRequestStatus.OK) {
-                    UpdateTunables(appConfig);
+                    UniversalMonoBehaviour.Instance.StartCoroutine(WaitAndDo(2, () => UpdateTunables(appConfig)));
                 } else {
                     Tunable?[] newTunable;
                     if (SystemConfigHolder.config.buildConfig.appID == "journey8") {
@@ -206,12 +209,18 @@ public class Session
         {
             if (!success)
             {
-                SetSessionValue(key, value);
+                UniversalMonoBehaviour.Instance.StartCoroutine(WaitAndDo(2, () => SetSessionValue(key, value)));
                 Debug.LogError("Session: Will Retry. Failed to set session value, " + key + ",\n value: " + value);
                 return;
             }
             Debug.Log("Session: Session value set successfully, " + key + ",\n value: " + value);
         });
+    }
+
+    private IEnumerator WaitAndDo(float sec, Action callback)
+    {
+        yield return new WaitForSeconds(sec);
+        callback?.Invoke();
     }
 
   

@@ -305,7 +305,7 @@ public class SessionManager : Singleton<SessionManager>
                     else
                     {
                         Debug.Log("Error Getting new session : " + error.RawError);
-                        RequestNewSession();
+                        StartCoroutine(WaitAndDo(2f, RequestNewSession));
                     }
                 });
         }));
