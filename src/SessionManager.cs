@@ -49,6 +49,10 @@ public class SessionManager : Singleton<SessionManager>
                     LogFormattedMessage("Current session is set to null");
                 }
                 
+                if (m_Session != null)
+                {
+                    FCMManager.Instance.TokenReceiveEvent -= m_Session.UpdateToken;
+                }
                 m_Session = value;
                 
                 SessionUpdated();
