@@ -70,6 +70,7 @@ public class UploadWebRequest
             }
 
             onComplete?.Invoke(uploadResp, error);
+            m_unityWebRequest.Dispose();
         };
     }
 }

@@ -69,8 +69,8 @@ public class WebRequest
 
     public void CancelRequest()
     {
-        m_unityWebRequest.Abort();
-        m_unityWebRequest.Dispose();
+        m_unityWebRequest?.Abort();
+        m_unityWebRequest?.Dispose();
         m_unityWebRequest = null;
     }
 
@@ -94,5 +94,7 @@ public class WebRequest
         {
             m_action(result, m_unityWebRequest.downloadHandler.text, m_unityWebRequest.responseCode, m_unityWebRequest.error);
         }
+        m_unityWebRequest?.Dispose();
+        m_unityWebRequest = null;
     }
 }
