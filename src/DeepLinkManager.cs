@@ -63,7 +63,7 @@ public class DeepLinkManager : Singleton<DeepLinkManager>
     {
         if (error != null)
         {
-            LogFormattedMessage("Branch Error: " + error);
+            LogFormattedMessage("Branch Error: {0}", error);
             // On error, falls back to the last referring object; if it has an identifier,
             // re-enters with no link properties and no error.
             var latestObject = Branch.getLatestReferringBranchUniversalObject();
