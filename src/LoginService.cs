@@ -166,7 +166,7 @@ public class LoginService
 
     public static void CreateUser(Dictionary<string, object> userInfo, long? previousAnonID, string facebookID = "", UnityAction<LoginResponse, LoginError> onCompletion = null)
     {
-        previousAnonID = Singleton<UserManager>.Instance.PrimaryUserID;
+        previousAnonID = previousAnonID ?? Singleton<UserManager>.Instance.PrimaryUserID;
         JArray paramsArray = new JArray();
         paramsArray.Add(JToken.FromObject(userInfo));
         paramsArray.Add(previousAnonID);
