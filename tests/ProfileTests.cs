@@ -428,6 +428,8 @@ namespace Tests
         [InlineData("Tab2", "m_FollowedUsersView", "m_NoUserPanel")]
         public void EmptyListsShowTheirEmptyPanel(string tab, string list, string panel)
         {
+            // a device of its own: the account takes over what the device's guest liked and followed
+            Setting("STANDIN_DEVICE_ID", Guid.NewGuid().ToString());
             LogIn(newAccount: true);
             Commands.Tap("OPEN_PROFILE");
             Shows<UIWelratraProfileViewController>();
