@@ -104,7 +104,7 @@ public class UserManager : Singleton<UserManager>
                 var allclips = (LikedVideos ?? new Clip[0]).ToList();
                 allclips.AddRange(response.detail.boosts);
                 var newClipCount = allclips.GroupBy(x => x.id).Select(g => g.First()).ToArray().Length;
-                if (newClipCount != LikedVideos?.Length || response.detail.boosts.Length != LikedVideos?.Length)
+                if (newClipCount != LikedVideos?.Length || response.detail.boosts.Length != LikedVideos?.Length || LikedVideos.Length == 0)
                 {
                     onFetchLikedVideos?.Invoke(response.detail.boosts);
                     if (userDetail != null)
@@ -280,7 +280,7 @@ public class UserManager : Singleton<UserManager>
 
                 onFetchFollowingUsers?.Invoke(response.detail.users.Select((KeyValuePair<string, User> user) => user.Value).Where(user => user.id != response.detail.user)
                     .ToArray());
-                if (userDetail != null)
+                if (userDetail != null && targetUserId == PrimaryUserNotNullable)
                 {
                     userDetail.following = response.detail.following;
                 }
@@ -395,7 +395,10 @@ public class UserManager : Singleton<UserManager>
             if (status == GateWayRequestStatus.OK && response.rslt == "ok")
             {
                 Debug.Log("Started folloing "+targetUserID);
-                Singleton<SessionManager>.Instance.CurrentSession.Stream.CurrentTunable = userAlan.tunable;
+                if (userAlan != null)
+                {
+                    Singleton<SessionManager>.Instance.CurrentSession.Stream.CurrentTunable = userAlan.tunable;
+                }
             }
         });
     }

@@ -58,16 +58,19 @@ public class WebRequest
             m_unityWebRequest.SetRequestHeader(header.Key, header.Value);
         }
 
-        byte[] body = System.Text.Encoding.UTF8.GetBytes(m_requestParams.body);
-        m_unityWebRequest.uploadHandler = new UploadHandlerRaw(body);
+        if (m_requestParams.body != null)
+        {
+            byte[] body = System.Text.Encoding.UTF8.GetBytes(m_requestParams.body);
+            m_unityWebRequest.uploadHandler = new UploadHandlerRaw(body);
+        }
         m_unityWebRequest.downloadHandler = new DownloadHandlerBuffer();
         m_unityWebRequest.SendWebRequest().completed += OnComplete;
     }
 
     public void CancelRequest()
     {
-        m_unityWebRequest.Abort();
-        m_unityWebRequest.Dispose();
+        m_unityWebRequest?.Abort();
+        m_unityWebRequest?.Dispose();
         m_unityWebRequest = null;
     }
 
@@ -91,5 +94,7 @@ public class WebRequest
         {
             m_action(result, m_unityWebRequest.downloadHandler.text, m_unityWebRequest.responseCode, m_unityWebRequest.error);
         }
+        m_unityWebRequest?.Dispose();
+        m_unityWebRequest = null;
     }
 }

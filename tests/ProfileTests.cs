@@ -328,6 +328,13 @@ namespace Tests
             Assert.Equal("BOTH PASSWORD FIELD SHOULD BE SAME", Text("m_Error"));
             Assert.Equal("pass-1", Me.Password);
             Commands.Type("m_NewPassword", "pass-2");
+            // a token the backend no longer knows is told as an expired session
+            Account me = Me;
+            string token = me.Token;
+            me.Token = "t-forgotten";
+            Commands.Tap("m_ResetPassword");
+            Assert.True(Engine.RunUntil(() => Text("m_Error") == "SESSION EXPIRED, PLEASE LOG IN AGAIN"), Text("m_Error"));
+            me.Token = token;
             Commands.Tap("m_ResetPassword");
             Shows<UIWelratraEditProfileViewController>();
             string username = Me.Username;
@@ -435,10 +442,13 @@ namespace Tests
         // userDetail's answers as the client shows them: an account's empty lists show their empty panels, and an
         // unknown user brings no detail.
         [Theory]
+        [InlineData("Tab0", "m_LikedVideosView", "m_NoVideoPanel")]
         [InlineData("Tab1", "m_ChannelVideosView", "m_NoVideoPanel")]
         [InlineData("Tab2", "m_FollowedUsersView", "m_NoUserPanel")]
         public void EmptyListsShowTheirEmptyPanel(string tab, string list, string panel)
         {
+            // a device of its own: the account takes over what the device's guest liked and followed
+            Setting("STANDIN_DEVICE_ID", Guid.NewGuid().ToString());
             LogIn(newAccount: true);
             Commands.Tap("OPEN_PROFILE");
             Shows<UIWelratraProfileViewController>();
