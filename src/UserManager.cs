@@ -318,11 +318,16 @@ public class UserManager : Singleton<UserManager>
                     {
                         FetchTargetUserDetails(targetUserId, ++retryCount, onFetchTargetUserDetails);
                     }
+                    else
+                    {
+                        onFetchTargetUserDetails?.Invoke(null);
+                    }
                     return;
                 }
 
                 if (error != null)
                 {
+                    onFetchTargetUserDetails?.Invoke(null);
                     return;
                 }
 

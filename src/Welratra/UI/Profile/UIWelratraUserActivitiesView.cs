@@ -171,7 +171,7 @@ namespace Welratra.UI.Profile
                 UserManager.Instance.FetchTargetUserDetails(userId, 0, userDetail =>
                 {
                     isUserLoaded = true;
-                    if (activityButton == null)
+                    if (activityButton == null || userDetail == null)
                     {
                         return;
                     }
