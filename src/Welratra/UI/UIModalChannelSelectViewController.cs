@@ -51,17 +51,13 @@ namespace Welratra.UI
 		public override void OnViewDidAppear()
 		{
 			Singleton<UniversalControl>.Instance.Current = this.RootView.GetComponentInChildren<IUniversalControl>();
-			UnityAction<ScreenShape.Shape> listener = OnShapeChange;
-			ScreenShape instance = ScreenShape.Instance;
-			instance.OnChange = (UnityAction<ScreenShape.Shape>)Delegate.Combine(instance.OnChange, listener);
+			ScreenShape.Instance.OnChange += OnShapeChange;
 			Singleton<WelratraLoggers>.Instance.GeneralLogger.Log("menuEntered", false);
         }
 
 		public override void OnViewWillDisappear()
 		{
-			UnityAction<ScreenShape.Shape> listener = OnShapeChange;
-			ScreenShape instance = ScreenShape.Instance;
-			instance.OnChange = (UnityAction<ScreenShape.Shape>)Delegate.Remove(instance.OnChange, listener);
+			ScreenShape.Instance.OnChange -= OnShapeChange;
 			Singleton<WelratraLoggers>.Instance.GeneralLogger.Log("menuExited", false);
 		}
 

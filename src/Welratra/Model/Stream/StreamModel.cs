@@ -365,13 +365,13 @@ namespace Welratra.Model.Stream
 
         public void AddListenerForStreamDidBranch(UnityAction<Tunable?> subscriber)
         {
-            streamDidBranchInternal = (UnityAction<Tunable?>)Delegate.Combine(streamDidBranchInternal, subscriber);
+            streamDidBranchInternal += subscriber;
             subscriber?.Invoke(CurrentTunable);
         }
 
         public void RemoveListenerForStreamDidBranch(UnityAction<Tunable?> subscriber)
         {
-            streamDidBranchInternal = (UnityAction<Tunable?>)Delegate.Remove(streamDidBranchInternal, subscriber);
+            streamDidBranchInternal -= subscriber;
         }
 
         public void SetTunables(Tunable?[] coreMoods, Tunable?[] subscribed, Tunable?[] otherMoods)
