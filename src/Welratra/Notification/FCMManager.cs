@@ -119,9 +119,7 @@ namespace Welratra.Notification
         {
             if (isDisabled) return;
 
-            string eventString = Events.NOTIFICATION_OPENED;
-
-            LogEvent(eventString);
+            LogEvent(Events.NOTIFICATION_OPENED);
         }
 
         void LogEvent(string eventString, Dictionary<string, object> payload = null)

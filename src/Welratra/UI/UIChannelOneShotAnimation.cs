@@ -40,7 +40,7 @@ namespace Welratra.UI
             _color.a = 1f;
             GetComponent<RawImage>().color = _color;
 
-            var _texture_aspect = (float)texture.width / (float)texture.height;
+            var _texture_aspect = (float)texture.width / texture.height;
 
             var _set_width_aspect = 250f; // size delta
             var _set_size = _texture_aspect < 1 ? new Vector2(_set_width_aspect * _texture_aspect, _set_width_aspect) : new Vector2(_set_width_aspect, _set_width_aspect / _texture_aspect);

@@ -57,7 +57,7 @@ namespace Welratra.UI
 
             m_RawImage.enabled = true;
             m_RawImage.texture = image;
-            var x = (float)image.width / (float)image.height;
+            var x = (float)image.width / image.height;
             Vector2 size;
             if (x < 1)
             {

@@ -750,9 +750,7 @@ namespace Welratra.UI
 
         private IEnumerator WaitAndDo(System.Func<bool> predicate, System.Action callback)
         {
-            var _r = new WaitUntil(predicate);
-
-            yield return _r;
+            yield return new WaitUntil(predicate);
 
             callback?.Invoke();
         }

@@ -136,25 +136,25 @@ namespace Welratra.Model.Stream
 
         public void SetPlaylistIndexForCurrentBranch(int index)
         {
-            if (HasClipsForBranch(Singleton<SessionManager>.Instance.CurrentSession.Stream.CurrentTunable?.branchId ?? null))
+            if (HasClipsForBranch(Singleton<SessionManager>.Instance.CurrentSession.Stream.CurrentTunable?.branchId))
             {
-                branches[Singleton<SessionManager>.Instance.CurrentSession.Stream.CurrentTunable?.branchId ?? null].index = index;
+                branches[Singleton<SessionManager>.Instance.CurrentSession.Stream.CurrentTunable?.branchId].index = index;
             }
         }
 
         public int GetPlaylistIndexForCurrentBranch()
         {
-            if (!HasClipsForBranch(Singleton<SessionManager>.Instance.CurrentSession.Stream.CurrentTunable?.branchId ?? null))
+            if (!HasClipsForBranch(Singleton<SessionManager>.Instance.CurrentSession.Stream.CurrentTunable?.branchId))
             {
                 return 0;
             }
 
-            return branches[Singleton<SessionManager>.Instance.CurrentSession.Stream.CurrentTunable?.branchId ?? null].index;
+            return branches[Singleton<SessionManager>.Instance.CurrentSession.Stream.CurrentTunable?.branchId].index;
         }
 
         public Clip GetCurrentClip()
         {
-            string branchID = Singleton<SessionManager>.Instance.CurrentSession.Stream.CurrentTunable?.branchId ?? null;
+            string branchID = Singleton<SessionManager>.Instance.CurrentSession.Stream.CurrentTunable?.branchId;
             if (!HasClipsForBranch(branchID))
             {
                 return null;

@@ -337,11 +337,11 @@ namespace Welratra.Model.Stream
             {
                 if (pair.Key == CurrentTunable?.branchId)
                 {
-                    receivedClips = this.m_ClipModel.RegisterClips(pair.Value.Cast<Clip>().ToArray(), pair.Key);
+                    receivedClips = this.m_ClipModel.RegisterClips(pair.Value.ToArray(), pair.Key);
                 }
                 else
                 {
-                    this.m_ClipModel.RegisterClips(pair.Value.Cast<Clip>().ToArray(), pair.Key);
+                    this.m_ClipModel.RegisterClips(pair.Value.ToArray(), pair.Key);
                 }
             }
 

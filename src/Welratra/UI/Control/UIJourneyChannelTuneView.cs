@@ -27,7 +27,7 @@ namespace Welratra.UI.Control
                 else
                     item = Instantiate(m_OtherTune_Prefab);
                 item.Set(tunable);
-                Add((UITunableItemView)(item));
+                Add(item);
                 i++;
             }
         }
