@@ -493,7 +493,7 @@ namespace Welratra.Model.Stream
                 if (status == GateWayRequestStatus.OK)
                 {
                     this.Update(null, response.branchClips, null);
-                    WebRequest.REQUEST_TIMEOUT = 15;
+                    WebRequest.REQUEST_TIMEOUT = WebRequest.DEFAULT_REQUEST_TIMEOUT;
                 }
                 else
                 {
