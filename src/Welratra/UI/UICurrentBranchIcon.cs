@@ -57,15 +57,15 @@ namespace Welratra.UI
 
             m_RawImage.enabled = true;
             m_RawImage.texture = image;
-            var x = (float)image.width / image.height;
+            var aspect = (float)image.width / image.height;
             Vector2 size;
-            if (x < 1)
+            if (aspect < 1)
             {
-                size = new Vector2(100 * x, 100);
+                size = new Vector2(100 * aspect, 100);
             }
             else
             {
-                size = new Vector2(100, 100 / x);
+                size = new Vector2(100, 100 / aspect);
             }
 
             GetComponent<RectTransform>().sizeDelta = size;

@@ -655,9 +655,9 @@ namespace Welratra.UI
 
         private Coroutine WaitAndDoAfterTransition(int idx, System.Action callback)
         {
-            UIStreamItemHandle _if = m_item_handlers[idx];
+            UIStreamItemHandle _handle = m_item_handlers[idx];
             return StartCoroutine(WaitAndDo(
-                () => { return _if.TransitValue == 0 ? true : false; },
+                () => { return _handle.TransitValue == 0 ? true : false; },
                 () =>
                 {
                     callback();
@@ -700,11 +700,11 @@ namespace Welratra.UI
         private void OffsetTransit(int item_id, float delta)
         {
             // apply
-            UIStreamItemHandle _if = m_item_handlers[item_id];
+            UIStreamItemHandle _handle = m_item_handlers[item_id];
             bool _edge = item_id != m_current_item;
 
-            var _value = delta + _if.TransitValue;
-            _if.SetTransit(_value, -1, 1, _edge);
+            var _value = delta + _handle.TransitValue;
+            _handle.SetTransit(_value, -1, 1, _edge);
         }
 
         // one way
@@ -712,13 +712,13 @@ namespace Welratra.UI
         // get limit or reset limiter
         private void ApplyTransition(int item_id, float rate, float value)
         {
-            var _be = m_Focus && item_id != m_current_item;// no transition effect if not focused
+            var _fade = m_Focus && item_id != m_current_item;// no transition effect if not focused
 
             // reset limiter after drag
             m_item_handlers[item_id].View.SetTransit(m_item_handlers[item_id].TransitValue, -1, 1);
 
             // trigger transition
-            m_item_handlers[item_id].Transit(rate, value, _be);
+            m_item_handlers[item_id].Transit(rate, value, _fade);
         }
         
         // input delta of raw touch -- frame to frame

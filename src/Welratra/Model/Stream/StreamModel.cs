@@ -189,9 +189,9 @@ namespace Welratra.Model.Stream
 
             if (command.IsPlayBranch)
             {
-                var list = new Tunable() { branchId = command.BranchID, itemType = Tunable.ItemType.unknown };
-                this.CurrentTunable = list;
-                LogEvent("playFromLink", list.branchId, null);
+                var tunable = new Tunable() { branchId = command.BranchID, itemType = Tunable.ItemType.unknown };
+                this.CurrentTunable = tunable;
+                LogEvent("playFromLink", tunable.branchId, null);
             }
 
             if (command.IsPlayClip)
