@@ -51,16 +51,16 @@ public class UIIconURL : UIURLImage
         }
 
         float ratio = (float) GetComponent<RawImage>().texture.width / (float) GetComponent<RawImage>().texture.height;
-        var tmp = m_Size;
+        var size = m_Size;
         if (ratio > 1f)
         {
-            tmp = new Vector2(tmp.x, tmp.y / ratio);
+            size = new Vector2(size.x, size.y / ratio);
         }
         else
         {
-            tmp = new Vector2(tmp.x * ratio, tmp.y);
+            size = new Vector2(size.x * ratio, size.y);
         }
 
-        GetComponent<RectTransform>().sizeDelta = tmp;
+        GetComponent<RectTransform>().sizeDelta = size;
     }
 }

@@ -213,11 +213,11 @@ public class UIStreamItemHandle : IPoolHandle
 		}
 	}
 
-	public void SetTransit(float val, int v1, int v2, bool fade)
+	public void SetTransit(float val, int min, int max, bool fade)
 	{
         if(m_view != null)
         {
-            m_view.SetTransit(val, v1, v2, fade);
+            m_view.SetTransit(val, min, max, fade);
             return;
         }
         ThrowErrorNoViewAvailable("Cannot set transit. ");

@@ -278,8 +278,8 @@ public partial class UIStreamItemView : UIView, ITapEventHandler, IActionWithIDE
       m_ClipLogModel = new ClipLogModel();
 
       var clipLogHolders = GetComponentsInChildren<IClipLogModelHolder>(true);
-      foreach (var ho in clipLogHolders)
-        ho.ClipLogModel = m_ClipLogModel;
+      foreach (var holder in clipLogHolders)
+        holder.ClipLogModel = m_ClipLogModel;
     }
 
     return m_ClipLogModel;

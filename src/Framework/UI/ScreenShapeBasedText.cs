@@ -21,12 +21,12 @@ namespace Framework.UI
                 Debug.Log("ScreenShapeBasedText: On Shape Change: " + shape + ", gameobject: " + gameObject.name);
             }
 
-            var i = System.Array.Find(m_Targets, x =>
+            var target = System.Array.Find(m_Targets, x =>
             {
                 return x.Shape == shape;
             });
 
-            if (i != null)
+            if (target != null)
             {
                 if (LogVerbose)
                 {
@@ -35,7 +35,7 @@ namespace Framework.UI
                 var text = GetComponent<Text>();
                 if (text != null)
                 {
-                    text.alignment = i.Align;
+                    text.alignment = target.Align;
                 }
             }
         }

@@ -22,18 +22,18 @@ namespace Framework.UI
                 Debug.Log("ScreenShapeBasedTransform: On Shape Change: " + shape + ", gameobject: " + gameObject.name);
             }
 
-            var i = System.Array.Find(m_Targets, x =>
+            var target = System.Array.Find(m_Targets, x =>
             {
                 return x.Shape == shape;
             });
 
-            if (i != null)
+            if (target != null)
             {
                 if (LogVerbose)
                 {
                     Debug.Log("ScreenShapeBasedTransform: Found transform shape: " + shape + ", gameobject: " + gameObject.name);
                 }
-                transform.parent = i.PlaceHolderParent;
+                transform.parent = target.PlaceHolderParent;
                 var rt = GetComponent<RectTransform>();
                 if (rt != null)
                 {

@@ -574,11 +574,11 @@ namespace Norvanor.Player
             if (videoPlayerPtr == System.IntPtr.Zero)
                 return;
 
-            var textureIDPtr = GetVideoTextureID(videoPlayerPtr);
-            if (textureIDPtr == -1)
+            var newTextureID = GetVideoTextureID(videoPlayerPtr);
+            if (newTextureID == -1)
                 return;
 
-            textureID = textureIDPtr;
+            textureID = newTextureID;
 
             if (surfaceTexture != null)
             {
