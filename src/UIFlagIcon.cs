@@ -11,7 +11,7 @@ public class UIFlagIcon : MonoBehaviour
         material = new Material(Shader.Find("UI/Unlit/Transparent"));
         gameObject.GetComponent<Image>().material = material;
 
-        float ratio = (float)flag.width / (float)flag.height;
+        float ratio = (float)flag.width / flag.height;
         GetComponent<RectTransform>().sizeDelta = new Vector2(ImageWidth, ImageWidth / ratio);
     
         FlagDisplayMeta meta = Singleton<FlagUtility>.Instance.GetDisplayMeta(flag);

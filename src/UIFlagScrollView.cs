@@ -14,13 +14,10 @@ public class UIFlagScrollView : UIView
 
         var filteredData = countryDatas.Where(x => fetchedData.Any(c => c == x.tlc)).ToArray();
 
-        int i = 0;
         foreach (var c in filteredData)
         {
             var instance = Instantiate(prefab, content.transform);
             instance.GetComponent<UIFlagView>().SetCountryData(c);
-
-            i++;
         }
     }
 

@@ -50,7 +50,7 @@ public class UIIconURL : UIURLImage
             return;
         }
 
-        float ratio = (float) GetComponent<RawImage>().texture.width / (float) GetComponent<RawImage>().texture.height;
+        float ratio = (float) GetComponent<RawImage>().texture.width / GetComponent<RawImage>().texture.height;
         var size = m_Size;
         if (ratio > 1f)
         {

@@ -157,8 +157,7 @@ public class UIStreamItemHandle : IPoolHandle
 
     private IEnumerator WaitAndDo(Func<bool> predicate, Action callback)
     {
-        WaitUntil wait = new WaitUntil(predicate);
-        yield return wait;
+        yield return new WaitUntil(predicate);
         if(callback != null)
             callback();
     }

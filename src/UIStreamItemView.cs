@@ -121,13 +121,13 @@ public partial class UIStreamItemView : UIView, ITapEventHandler, IActionWithIDE
   public bool PreparePlayer(long position)
   {
     m_VideoEndReached = false;
-    Player.OnEndReached += new UnityAction(OnPlayerEndReached);
+    Player.OnEndReached += OnPlayerEndReached;
     return Player.Warmup("VIDEO_PLAYERS", position);
   }
 
   public void ReleasePlayer()
   {
-    Player.OnEndReached -= new UnityAction(OnPlayerEndReached);
+    Player.OnEndReached -= OnPlayerEndReached;
     Player.Release();
   }
 

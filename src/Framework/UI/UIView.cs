@@ -57,8 +57,7 @@ namespace Framework.UI
             {
                 if(_super == null)
                 {
-                    var responder = transform.parent?.GetComponentInParent<UIView>();
-                    return responder;
+                    return transform.parent?.GetComponentInParent<UIView>();
                 }
                 return _super;
             }

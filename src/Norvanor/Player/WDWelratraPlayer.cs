@@ -303,7 +303,7 @@ namespace Norvanor.Player
             {
                 volume = Mathf.Clamp(value, 0, 100);
                 if (videoPlayerPtr != System.IntPtr.Zero)
-                    SetVolume(videoPlayerPtr, (float)volume / 100f);
+                    SetVolume(videoPlayerPtr, volume / 100f);
             }
         }
 
@@ -552,9 +552,7 @@ namespace Norvanor.Player
             if (m_StatusText == null)
                 return;
 
-            string status = "";
-
-            status = "Playback State : " + PlayBackState.ToString() + "\n";
+            string status = "Playback State : " + PlayBackState.ToString() + "\n";
             status += Position + "/" + BufferedPosition + "/" + VideoDuration + "\n";
             status += "IsPaused : " + IsPaused.ToString() + "\n";
             status += "EventBase : " + eventBase + "\n";
