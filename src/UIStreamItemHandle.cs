@@ -68,7 +68,7 @@ public class UIStreamItemHandle : IPoolHandle
             return false;
         }
 
-        var pair              = PoolLookUp.GetPool<UIStreamItemPool>("ui-stream-item").GetWithClip(this, m_view_context.clip.id);
+        var pair              = PoolLookUp.GetPool<UIStreamItemPool>(UIStreamItemPool.POOL_ID).GetWithClip(this, m_view_context.clip.id);
         if(pair.Item1 == -1)
         {
             UnityEngine.Debug.LogError($"UIStreamItemHandle: no stream item views available for handle {Clip.title}");
@@ -110,7 +110,7 @@ public class UIStreamItemHandle : IPoolHandle
             m_view.OnEnabled                -= OnViewEnabled;
             SaveContext(m_view);
             m_view.Hide();
-            PoolLookUp.GetPool<UIStreamItemPool>("ui-stream-item").Release(m_view_id);
+            PoolLookUp.GetPool<UIStreamItemPool>(UIStreamItemPool.POOL_ID).Release(m_view_id);
         }
         m_view_id                           = -1;
         m_view                              = null;

@@ -122,7 +122,7 @@ public partial class UIStreamItemView : UIView, ITapEventHandler, IActionWithIDE
   {
     m_VideoEndReached = false;
     Player.OnEndReached += OnPlayerEndReached;
-    return Player.Warmup("VIDEO_PLAYERS", position);
+    return Player.Warmup(Framework.Video.VideoPlayerPool.POOL_ID, position);
   }
 
   public void ReleasePlayer()
