@@ -51,5 +51,5 @@ namespace SRF.Service
 namespace SRF.UI
 {
     // Only imported by the project; a type makes the namespace exist in the assembly.
-    internal static class NamespaceAnchor { }
+    internal static class NamespaceMarker { }
 }

@@ -82,4 +82,4 @@ namespace UnityEngine.UI.Extensions
 }
 
 // A namespace with no types doesn't reach other assemblies, so it holds one internal placeholder.
-namespace UIWidgets { internal static class StandInNamespace { } }
+namespace UIWidgets { internal static class NamespaceMarker { } }
