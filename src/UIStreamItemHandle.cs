@@ -68,7 +68,7 @@ public class UIStreamItemHandle : IPoolHandle
             return false;
         }
 
-        var pair              = PoolLookUp.GetPool<UIStreamItemPool>("ui-stream-item").GetWithClip(this, m_view_context.clip.id);
+        var pair              = PoolLookUp.GetPool<UIStreamItemPool>(UIStreamItemPool.POOL_ID).GetWithClip(this, m_view_context.clip.id);
         if(pair.Item1 == -1)
         {
             UnityEngine.Debug.LogError($"UIStreamItemHandle: no stream item views available for handle {Clip.title}");
@@ -110,7 +110,7 @@ public class UIStreamItemHandle : IPoolHandle
             m_view.OnEnabled                -= OnViewEnabled;
             SaveContext(m_view);
             m_view.Hide();
-            PoolLookUp.GetPool<UIStreamItemPool>("ui-stream-item").Release(m_view_id);
+            PoolLookUp.GetPool<UIStreamItemPool>(UIStreamItemPool.POOL_ID).Release(m_view_id);
         }
         m_view_id                           = -1;
         m_view                              = null;
@@ -157,8 +157,7 @@ public class UIStreamItemHandle : IPoolHandle
 
     private IEnumerator WaitAndDo(Func<bool> predicate, Action callback)
     {
-        WaitUntil wait = new WaitUntil(predicate);
-        yield return wait;
+        yield return new WaitUntil(predicate);
         if(callback != null)
             callback();
     }
@@ -213,11 +212,11 @@ public class UIStreamItemHandle : IPoolHandle
 		}
 	}
 
-	public void SetTransit(float val, int v1, int v2, bool fade)
+	public void SetTransit(float val, int min, int max, bool fade)
 	{
         if(m_view != null)
         {
-            m_view.SetTransit(val, v1, v2, fade);
+            m_view.SetTransit(val, min, max, fade);
             return;
         }
         ThrowErrorNoViewAvailable("Cannot set transit. ");

@@ -121,13 +121,13 @@ public partial class UIStreamItemView : UIView, ITapEventHandler, IActionWithIDE
   public bool PreparePlayer(long position)
   {
     m_VideoEndReached = false;
-    Player.OnEndReached += new UnityAction(OnPlayerEndReached);
-    return Player.Warmup("VIDEO_PLAYERS", position);
+    Player.OnEndReached += OnPlayerEndReached;
+    return Player.Warmup(Framework.Video.VideoPlayerPool.POOL_ID, position);
   }
 
   public void ReleasePlayer()
   {
-    Player.OnEndReached -= new UnityAction(OnPlayerEndReached);
+    Player.OnEndReached -= OnPlayerEndReached;
     Player.Release();
   }
 
@@ -278,8 +278,8 @@ public partial class UIStreamItemView : UIView, ITapEventHandler, IActionWithIDE
       m_ClipLogModel = new ClipLogModel();
 
       var clipLogHolders = GetComponentsInChildren<IClipLogModelHolder>(true);
-      foreach (var ho in clipLogHolders)
-        ho.ClipLogModel = m_ClipLogModel;
+      foreach (var holder in clipLogHolders)
+        holder.ClipLogModel = m_ClipLogModel;
     }
 
     return m_ClipLogModel;
