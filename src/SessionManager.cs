@@ -304,7 +304,7 @@ public class SessionManager : Singleton<SessionManager>
                         Save(session);
                         queuedCommands.Remove(playCommand);
                         // make request timeout back to default
-                        WebRequest.REQUEST_TIMEOUT = 15;
+                        WebRequest.REQUEST_TIMEOUT = WebRequest.DEFAULT_REQUEST_TIMEOUT;
                     }
                     else
                     {
