@@ -123,7 +123,7 @@ public class GatewayWebRequest : JsonWebRequest, IGateWayRequest
                 return CTVNetworkError.none;
             case (long) HttpStatusCode.Forbidden:
                 return CTVNetworkError.banned;
-            case (long) 420:
+            case 420:
             case (long) HttpStatusCode.RequestTimeout:
             case (long) HttpStatusCode.ServiceUnavailable:
                 return CTVNetworkError.backoffError;

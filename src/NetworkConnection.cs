@@ -77,8 +77,7 @@ public class NetworkConnection : Singleton<NetworkConnection>
     {
         if (helloResponse != null)
         {
-            string response = helloResponse.token;
-            m_signature = DecryptToken(response);
+            m_signature = DecryptToken(helloResponse.token);
         }
 
         if (m_helloResponse == null && helloResponse != null)

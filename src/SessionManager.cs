@@ -397,9 +397,7 @@ public class SessionManager : Singleton<SessionManager>
 
     IEnumerator WaitAndDo(Func<bool> predicate, Action callback)
     {
-        var pred = new WaitUntil(predicate);
-
-        yield return pred;
+        yield return new WaitUntil(predicate);
 
         callback?.Invoke();
     }

@@ -670,8 +670,7 @@ public class VideoPlayerHandler : MonoBehaviour, IPoolHandle, IClipLogModelHolde
 
     private IEnumerator WaitAndDo(Func<bool> predicate, Action callback)
     {
-        var wuntil = new WaitUntil(predicate);
-        yield return wuntil;
+        yield return new WaitUntil(predicate);
         callback?.Invoke();
     }
 

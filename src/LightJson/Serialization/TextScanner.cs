@@ -39,7 +39,7 @@ namespace LightJson.Serialization
         /// </summary>
         public TextScanner(TextReader reader)
         {
-            this.reader = reader ?? null;
+            this.reader = reader;
         }
 
         /// <summary>
