@@ -15,11 +15,11 @@ public class ContextService
      */ 
     private static JObject GetJsonObjectBodySessionInterface()
     {
-        JObject errorsObject = new JObject();
-        errorsObject.Add("service", "ContextService");
-        errorsObject.Add("interface", "SessionInterface");
-        errorsObject.Add("signature", NetworkConnection.Signature);
-        return errorsObject;
+        JObject body = new JObject();
+        body.Add("service", "ContextService");
+        body.Add("interface", "SessionInterface");
+        body.Add("signature", NetworkConnection.Signature);
+        return body;
     }
 
     private static WebRequest.RequestParams GetRequestParams()
@@ -268,11 +268,11 @@ public class ContextService
 
     private static JObject GetJsonObjectBodyTunableInterface()
     {
-        JObject errorsObject = new JObject();
-        errorsObject.Add("service", "ContextService");
-        errorsObject.Add("interface", "TunableInterface");
-        errorsObject.Add("signature", NetworkConnection.Signature);
-        return errorsObject;    
+        JObject body = new JObject();
+        body.Add("service", "ContextService");
+        body.Add("interface", "TunableInterface");
+        body.Add("signature", NetworkConnection.Signature);
+        return body;    
     }
 
     public static void GetTunableConfig<T, U>(int userID, UnityAction<GateWayRequestStatus, T, U> onComplete = null) where U : Error, new()
@@ -309,11 +309,11 @@ public class ContextService
 
     private static JObject GetJsonObjectBodyUserInterface()
     {
-        JObject errorsObject = new JObject();
-        errorsObject.Add("service", "ContextService");
-        errorsObject.Add("interface", "UserInterface");
-        errorsObject.Add("signature", NetworkConnection.Signature);
-        return errorsObject;
+        JObject body = new JObject();
+        body.Add("service", "ContextService");
+        body.Add("interface", "UserInterface");
+        body.Add("signature", NetworkConnection.Signature);
+        return body;
     }
 
     public static void FindUserByName<T, U>(int userID, string sessionID, string name, UnityAction<GateWayRequestStatus, T, U> onComplete = null) where U : Error, new()
@@ -752,11 +752,11 @@ public class ContextService
     
     private static JObject GetJsonObjectBodySearchInterface()
     {
-        JObject errorsObject = new JObject();
-        errorsObject.Add("service", "FillerMicroService");
-        errorsObject.Add("interface", "SearchInterface");
-        errorsObject.Add("signature", NetworkConnection.Signature);
-        return errorsObject;
+        JObject body = new JObject();
+        body.Add("service", "FillerMicroService");
+        body.Add("interface", "SearchInterface");
+        body.Add("signature", NetworkConnection.Signature);
+        return body;
     }
 
     public enum SearchTypes

@@ -118,9 +118,9 @@ public class NetworkConnection : Singleton<NetworkConnection>
 
     private string DecryptToken(string token)
     {
-        var keyBytes = System.Convert.FromBase64String(token);
+        var tokenBytes = System.Convert.FromBase64String(token);
         var key = System.Text.Encoding.UTF8.GetBytes(decryptTokenKey);
-        var decrypted = RC4.Encrypt(key, keyBytes);
+        var decrypted = RC4.Encrypt(key, tokenBytes);
         var decryptedText = System.Text.Encoding.UTF8.GetString(decrypted);
         return decryptedText;
     }

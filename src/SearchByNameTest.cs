@@ -57,8 +57,8 @@ public class SearchByNameTest : UIView
         log += clip.title + "\n";
       Debug.Log(log);
       log = "Search results Shows";
-      foreach (var clip in response.shows)
-        log += clip.branchId + "\n";
+      foreach (var show in response.shows)
+        log += show.branchId + "\n";
       Debug.Log(log);
     }
   }

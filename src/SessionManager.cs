@@ -133,8 +133,8 @@ public class SessionManager : Singleton<SessionManager>
         {
             // Load session from file
             var savedSession = Load();
-            var playCommand = queuedCommands.FindIndex(cmd => cmd.ShouldSaveBranch);
-            if (playCommand != -1)
+            var playCommandIndex = queuedCommands.FindIndex(cmd => cmd.ShouldSaveBranch);
+            if (playCommandIndex != -1)
             {
                 ResetSession();
             }
@@ -320,11 +320,11 @@ public class SessionManager : Singleton<SessionManager>
         // device token
         bool isTokenNew = FCMManager.Instance.HasNewToken;
         
-        int[] temp = null;
+        int[] pivotClips = null;
 
         if (playCommand != null && playCommand.IsPlayClip)
         {
-            temp = new int[1] {int.Parse(playCommand.ClipID)};
+            pivotClips = new int[1] {int.Parse(playCommand.ClipID)};
         }
 
         int userID = LoginManager.Instance.currentCredentials?.id ?? 0;
@@ -341,9 +341,9 @@ public class SessionManager : Singleton<SessionManager>
             newSessionParams.Add("deviceToken", FCMManager.Instance.NotificationToken);
         }
 
-        if (temp != null)
+        if (pivotClips != null)
         {
-            newSessionParams.Add("pivot_clips", temp);
+            newSessionParams.Add("pivot_clips", pivotClips);
             newSessionParams.Add("pivot_clip_metadata_needed", true);
         }
 

@@ -39,38 +39,38 @@ public class UploadWebRequest
             body = body
         };
 
-        var m_unityWebRequest = new UnityWebRequest(NetworkConnection.Instance.imageUploadURL)
+        var unityWebRequest = new UnityWebRequest(NetworkConnection.Instance.imageUploadURL)
         {
             method = requestParams.method
         };
         foreach (var h in requestParams.requestHeaders)
         {
-            m_unityWebRequest.SetRequestHeader(h.Key, h.Value);
+            unityWebRequest.SetRequestHeader(h.Key, h.Value);
         }
 
         var bodyRaw = System.Text.Encoding.UTF8.GetBytes(requestParams.body);
-        m_unityWebRequest.uploadHandler = new UploadHandlerRaw(bodyRaw);
-        m_unityWebRequest.downloadHandler = new DownloadHandlerBuffer();
+        unityWebRequest.uploadHandler = new UploadHandlerRaw(bodyRaw);
+        unityWebRequest.downloadHandler = new DownloadHandlerBuffer();
 
-        m_unityWebRequest.SendWebRequest().completed += @async =>
+        unityWebRequest.SendWebRequest().completed += @async =>
         {
             Error error = null;
             UploadURL uploadResp = null;
-            if (m_unityWebRequest.isNetworkError || m_unityWebRequest.isHttpError)
+            if (unityWebRequest.isNetworkError || unityWebRequest.isHttpError)
             {
-                error = new Error(m_unityWebRequest.error);
+                error = new Error(unityWebRequest.error);
             }
             else
             {
-                Debug.Log("Response : " + m_unityWebRequest.downloadHandler.text);
-                if (!string.IsNullOrEmpty(m_unityWebRequest.downloadHandler.text))
+                Debug.Log("Response : " + unityWebRequest.downloadHandler.text);
+                if (!string.IsNullOrEmpty(unityWebRequest.downloadHandler.text))
                 {
-                    uploadResp = JsonConvert.DeserializeObject<UploadURL>(m_unityWebRequest.downloadHandler.text);
+                    uploadResp = JsonConvert.DeserializeObject<UploadURL>(unityWebRequest.downloadHandler.text);
                 }
             }
 
             onComplete?.Invoke(uploadResp, error);
-            m_unityWebRequest.Dispose();
+            unityWebRequest.Dispose();
         };
     }
 }

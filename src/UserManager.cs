@@ -430,7 +430,7 @@ public class UserManager : Singleton<UserManager>
     }
 
     #endregion
-    #region Debudixtionars
+    #region Debug
     [ContextMenu("Change branch")]
     public void DevSwitchToAlanChannel() {
         userAlan = new User();

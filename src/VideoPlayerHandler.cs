@@ -351,8 +351,8 @@ public class VideoPlayerHandler : MonoBehaviour, IPoolHandle, IClipLogModelHolde
         _hasURL = !_isYoutubeVideo;
         m_startTime = startTime;
         m_endTime = endTime;
-        var vvm = GetComponent<UIStreamItemView>();
-        _thumbImage.Set(vvm.Clip);
+        var streamItemView = GetComponent<UIStreamItemView>();
+        _thumbImage.Set(streamItemView.Clip);
 
         SetPosition(seek);
     }
