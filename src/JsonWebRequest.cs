@@ -44,7 +44,7 @@ public class JsonWebRequest : WebRequest
             try
             {
                 //For valid JSON
-                var obj = JToken.Parse(strInput);
+                JToken.Parse(strInput);
                 return true;
             }
             catch (JsonReaderException jex)
