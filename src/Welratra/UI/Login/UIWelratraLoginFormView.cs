@@ -40,7 +40,7 @@ namespace Welratra.UI.Login
             rawImage.texture = texture;
             var width = m_Logo.GetComponent<RectTransform>().sizeDelta.x;
             var scaledWidthRatio = (float)texture.width;
-            var height = ((float)texture.height / scaledWidthRatio) * width;
+            var height = (texture.height / scaledWidthRatio) * width;
             var size = new Vector2(width, height);
             m_Logo.GetComponent<RectTransform>().sizeDelta = size;
         }

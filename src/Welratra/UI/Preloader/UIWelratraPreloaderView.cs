@@ -71,12 +71,12 @@ namespace Welratra.UI.Preloader
             RectTransform rectTransform = image.GetComponent<RectTransform>();
             if (image.texture != null)
             {
-                if (!(bool)componentInParent)
+                if (!componentInParent)
                 {
                     return rectTransform.sizeDelta;
                 }
                 padding = 1f - padding;
-                float ratio = (float)image.texture.width / (float)image.texture.height;
+                float ratio = (float)image.texture.width / image.texture.height;
                 Rect r = new Rect(0f, 0f, componentInParent.rect.width, componentInParent.rect.height);
                 if (Mathf.RoundToInt(rectTransform.eulerAngles.z) % 180 == 90)
                 {

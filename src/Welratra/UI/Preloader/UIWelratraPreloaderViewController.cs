@@ -50,7 +50,7 @@ namespace Welratra.UI.Preloader
                     case NetworkConnectionState.banned:
                     case NetworkConnectionState.downForMaintenance:
                     case NetworkConnectionState.updateRequired:
-                        Debug.LogWarning(string.Format("NetworkConnectionState: {0}", (object)NetworkConnection.Instance.state));
+                        Debug.LogWarning(string.Format("NetworkConnectionState: {0}", NetworkConnection.Instance.state));
                         PreloaderModel.Instance.OnTechnicalError.Invoke(true);
                         return;
                 }

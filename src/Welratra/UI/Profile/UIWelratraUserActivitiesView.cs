@@ -181,7 +181,7 @@ namespace Welratra.UI.Profile
 
                     if (avatarUrlImage != null)
                     {
-                        avatarUrlImage.OnImageReady = (UnityAction<Texture2D>)(texture =>
+                        avatarUrlImage.OnImageReady = texture =>
                         {
                             if (activityButton.avatarImage == null)
                             {
@@ -192,7 +192,7 @@ namespace Welratra.UI.Profile
 
                             UIUtils.FixAspectRatio(activityButton.avatarImage.GetComponent<RectTransform>(),
                                 texture.width, texture.height, avatarWidth, avatarHeight);
-                        });
+                        };
                         var user = userDetail.users.First().Value;
                         avatarUrlImage.LoadImage(user.avatar, $"users/{user.id}");
                     }
@@ -216,7 +216,7 @@ namespace Welratra.UI.Profile
 
             if(videoUrlImage != null)
             {
-                videoUrlImage.OnImageReady = (UnityAction<Texture2D>)(texture =>
+                videoUrlImage.OnImageReady = texture =>
                 {
                     if (activityButton.videoThumbnail == null)
                     {
@@ -229,7 +229,7 @@ namespace Welratra.UI.Profile
 
                     UIUtils.FixAspectRatio(activityButton.videoThumbnail.GetComponent<RectTransform>(),
                         texture.width, texture.height, videoThumbnailWidth, videoThumbnailHeight);
-                });
+                };
                 videoUrlImage.LoadImage(userActivity.action.imageURL);
             }
 

@@ -242,13 +242,13 @@ namespace Welratra.UI.Profile
             if (!string.IsNullOrEmpty(userItem.avatar))
             {
                 var image = m_ProfilePicture.GetComponent<UIURLImage>();
-                image.OnImageReady = new UnityEngine.Events.UnityAction<Texture2D>(texture =>
+                image.OnImageReady = texture =>
                 {
                     if (texture != null)
                     {
                         m_ProfilePicture.texture = texture;
                     }
-                });
+                };
                 image.LoadImage(userItem.avatar);
             }
             else

@@ -46,7 +46,7 @@ namespace Welratra.UI.Profile
             if (SimpleSingleton<EditProfileModel>.Instance.TargetUsers != null && SimpleSingleton<EditProfileModel>.Instance.TargetUsers.Count > 1)
             {
                 SimpleSingleton<EditProfileModel>.Instance.TargetUsers.Pop();
-                SimpleSingleton<EditProfileModel>.Instance.TargetUserId = (int)SimpleSingleton<EditProfileModel>.Instance.TargetUsers.Peek().id;
+                SimpleSingleton<EditProfileModel>.Instance.TargetUserId = SimpleSingleton<EditProfileModel>.Instance.TargetUsers.Peek().id;
                 SimpleSingleton<EditProfileModel>.Instance.TargetUsers.Pop();
                 m_UserProfileView.DisplayOtherUserData();
             }

@@ -90,7 +90,7 @@ namespace Welratra.UI.Profile
             rawImage.color = Color.clear;
             if (image != null)
             {
-                image.OnImageReady = new UnityEngine.Events.UnityAction<Texture2D>(texture =>
+                image.OnImageReady = texture =>
                 {
                     if (rawImage == null)
                     {
@@ -100,7 +100,7 @@ namespace Welratra.UI.Profile
                     rawImage.color = Color.white;
                     GridLayoutGroup layout = m_VideoParent.GetComponent<GridLayoutGroup>();
                     Norvanor.UI.UIUtils.FixAspectRatio(rawImage.GetComponent<RectTransform>(), texture.width, texture.height, (int)layout.cellSize.x, (int)layout.cellSize.y);
-                });
+                };
                 image.LoadImage(clip.thumbnailURL);
             }
 

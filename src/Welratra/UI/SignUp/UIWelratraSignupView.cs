@@ -98,7 +98,7 @@ namespace Welratra.UI.SignUp
                 rawImage.texture = texture;
                 var width = m_Logo.GetComponent<RectTransform>().sizeDelta.x;
                 var scaledWidthRatio = (float)texture.width;
-                var height = ((float) texture.height/ scaledWidthRatio) * width;
+                var height = (texture.height / scaledWidthRatio) * width;
                 var size = new Vector2(width, height);
                 m_Logo.GetComponent<RectTransform>().sizeDelta = size;
             }
@@ -171,7 +171,7 @@ namespace Welratra.UI.SignUp
             {
                 return;
             }
-            var ratio = (float)rawImage.texture.width / (float)rawImage.texture.height;
+            var ratio = (float)rawImage.texture.width / rawImage.texture.height;
             var size = rawImage.GetComponent<RectTransform>().sizeDelta;
             if (ratio > 1)
             {

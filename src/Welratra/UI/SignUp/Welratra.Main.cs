@@ -33,7 +33,7 @@ namespace Welratra.UI.SignUp
         {
             base.OnViewDidAppear();
             Debug.Log("UIWelratraLoadingViewController.OnViewDidAppear");
-            if (Singleton<NetworkConnection>.Instance.IsReady == true)
+            if (Singleton<NetworkConnection>.Instance.IsReady)
             {
                 OnReadyStatus(null);
                 return;
