@@ -122,10 +122,8 @@ namespace Welratra.UI.Login
         {
 			this.ParentViewController.Show(m_LoadingViewController);
             LoginData data = (eventData as LoginData);
-			var userID = data.userID;
-			var password = data.password;
 			LoginRequestModel.Instance.onResponseReceived += OnResponseReceived;
-			LoginRequestModel.Instance.SendLoginRequest(userID, password);
+			LoginRequestModel.Instance.SendLoginRequest(data.userID, data.password);
         }
         #endregion
     }

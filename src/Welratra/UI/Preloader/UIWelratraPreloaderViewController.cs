@@ -27,16 +27,14 @@ namespace Welratra.UI.Preloader
 
         private void Start()
         {
-            NetworkConnection networkConnection = NetworkConnection.Instance;
-            networkConnection.OnReady += OnReadyStatus;
+            NetworkConnection.Instance.OnReady += OnReadyStatus;
         }
 
         private void OnDestroy()
         {
             if (NetworkConnection.Instance != null)
             {
-                NetworkConnection networkConnection = NetworkConnection.Instance;
-                networkConnection.OnReady -= OnReadyStatus;
+                NetworkConnection.Instance.OnReady -= OnReadyStatus;
             }
         }
 

@@ -114,8 +114,7 @@ namespace Welratra.UI.Profile
                     continue;
                 }
                 
-                var existedUser = followingUsers.Find(x => x.user.id == user.id);
-                if (existedUser != null)
+                if (followingUsers.Find(x => x.user.id == user.id) != null)
                 {
                    continue;
                 }
@@ -151,8 +150,6 @@ namespace Welratra.UI.Profile
                     }
                     rawImage.texture = texture;
                     rawImage.color = Color.white;
-                    
-                    var gridLayoutGroup = m_FollowingUserParent.GetComponent<GridLayoutGroup>();
                     UIUtils.FixAspectRatio(rawImage.GetComponent<RectTransform>(), 
                         avatarWidth, 
                         avatarHeight, 

@@ -65,13 +65,8 @@ namespace Welratra.UI.Profile
                 AddRecommendedUser(user);
             }
 
-            {
-                Framework.EventSystems.WDBaseEventData eventData = new Framework.EventSystems.WDBaseEventData(gameObject);
-                FireEvent<IActionWithIDEventHandler>(eventData, delegate (IActionWithIDEventHandler x, UnityEngine.EventSystems.BaseEventData y)
-                {
-                    x.OnActionWithID("UIRefresh", eventData);
-                });
-            }
+            var eventData = new Framework.EventSystems.WDBaseEventData(gameObject);
+            FireEvent<IActionWithIDEventHandler>(eventData, (x, y) => x.OnActionWithID("UIRefresh", eventData));
         }
 
         private void SetGridCellSize()

@@ -141,8 +141,7 @@ namespace Welratra.UI.Profile
                     continue;
                 }
                 
-                var existedUser = activities.Find(x => x.userActivity.action.url == userActivity.action.url);
-                if (existedUser != null)
+                if (activities.Find(x => x.userActivity.action.url == userActivity.action.url) != null)
                 {
                    continue;
                 }
@@ -224,8 +223,6 @@ namespace Welratra.UI.Profile
                     }
                     activityButton.videoThumbnail.texture = texture;
                     activityButton.videoThumbnail.color = Color.white;
-
-                    var gridLayoutGroup = m_UserActivityParent.GetComponent<GridLayoutGroup>();
 
                     UIUtils.FixAspectRatio(activityButton.videoThumbnail.GetComponent<RectTransform>(),
                         texture.width, texture.height, videoThumbnailWidth, videoThumbnailHeight);

@@ -73,8 +73,7 @@ namespace Welratra.UI.Profile
                     continue;
                 }
                 
-                var existedUser = userProfiles.Find(x => x.user.id == user.id);
-                if (existedUser != null)
+                if (userProfiles.Find(x => x.user.id == user.id) != null)
                 {
                    continue;
                 }

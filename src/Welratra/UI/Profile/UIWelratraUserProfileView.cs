@@ -118,7 +118,7 @@ namespace Welratra.UI.Profile
             {
                 if (userDetail != null)
                 {
-                    if (userDetail?.users.Count > 0)
+                    if (userDetail.users.Count > 0)
                     {
                         var targetUser = userDetail.users.First(firstUser => firstUser.Value.id == userDetail.user).Value;
                         SetFieldValues(targetUser);
@@ -311,8 +311,7 @@ namespace Welratra.UI.Profile
                         shareableItem.SetURL(url);
                         ShareManager.Share(shareableItem);
 
-                        UserLogModel log = new UserLogModel();
-                        log?.LogEvent("shared");
+                        new UserLogModel().LogEvent("shared");
                     }
                     if (error == null && url == null)
                     {

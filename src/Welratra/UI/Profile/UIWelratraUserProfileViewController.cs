@@ -58,7 +58,7 @@ namespace Welratra.UI.Profile
 
         void OnStreamView()
         {
-            (this.ParentViewController as Framework.UI.UINavigationController).PopTo(m_MasterPlayerViewController); ;
+            (this.ParentViewController as Framework.UI.UINavigationController).PopTo(m_MasterPlayerViewController);
         }
 
         public override void OnViewDidAppear()

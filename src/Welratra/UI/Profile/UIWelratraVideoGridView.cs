@@ -63,8 +63,7 @@ namespace Welratra.UI.Profile
                         AddVideo(clip);
 
             // Force layout update
-            GameObject selfObj = this.gameObject;
-            var eventData = new WDBaseEventData(selfObj);
+            var eventData = new WDBaseEventData(gameObject);
             FireEvent<IActionWithIDEventHandler>(eventData, (x, y) => x.OnActionWithID("UIRefresh", eventData));
         }
 
@@ -140,8 +139,7 @@ namespace Welratra.UI.Profile
             ShareManager.Share(shareableItem);
 
             // LOG KEY EVENT
-            ClipLogModel logModel = new ClipLogModel { Clip = clip, PlayTime = 0L, Duration = clip.duration ?? 0L };
-            logModel?.LogEvent("shared");
+            new ClipLogModel { Clip = clip, PlayTime = 0L, Duration = clip.duration ?? 0L }.LogEvent("shared");
         }
 
         private void DeleteVideos(string id)

@@ -79,8 +79,7 @@ namespace Welratra.UI.Profile
                     continue;
 
                 // Avoid duplicate entries
-                var tmpVideo = videos.Find(x => x.clip.id == clip.id);
-                if (tmpVideo != null)
+                if (videos.Find(x => x.clip.id == clip.id) != null)
                     continue;
 
                 AddVideo(clip);

@@ -191,7 +191,6 @@ namespace Welratra.UI.SignUp
         void PrepareVideo(GameObject videoPlayerObject)
         {
             var player = videoPlayerObject.GetComponent<VideoPlayer>();
-            var rawImage = videoPlayerObject.GetComponent<RawImage>();
             player.errorReceived += OnErrorReceived;
             player.prepareCompleted += OnVideoPrepared;
             player.Prepare();

@@ -86,7 +86,7 @@ namespace Welratra.UI.SignUp
             }
             try
             {
-                MailAddress address = new MailAddress(email);
+                new MailAddress(email);
                 return true;
             }
             catch (FormatException)
