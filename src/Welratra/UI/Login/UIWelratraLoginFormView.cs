@@ -39,8 +39,8 @@ namespace Welratra.UI.Login
             rawImage.enabled = true;
             rawImage.texture = texture;
             var width = m_Logo.GetComponent<RectTransform>().sizeDelta.x;
-            var scaledWidthRatio = (float)texture.width;
-            var height = (texture.height / scaledWidthRatio) * width;
+            var textureWidth = (float)texture.width;
+            var height = (texture.height / textureWidth) * width;
             var size = new Vector2(width, height);
             m_Logo.GetComponent<RectTransform>().sizeDelta = size;
         }

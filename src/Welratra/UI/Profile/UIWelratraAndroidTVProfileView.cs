@@ -92,8 +92,8 @@ namespace Welratra.UI.Profile
 
             if (m_TabToggleGroup.ActiveToggles().ToArray().Any())
             {
-                string s = m_TabToggleGroup.ActiveToggles().ToArray()[0].name;
-                int.TryParse(s.Substring(s.Length - 1), out activeToggleIndex);
+                string activeToggle = m_TabToggleGroup.ActiveToggles().ToArray()[0].name;
+                int.TryParse(activeToggle.Substring(activeToggle.Length - 1), out activeToggleIndex);
                 EnableTab(activeToggleIndex);
             }
         }

@@ -134,15 +134,15 @@ namespace Welratra.UI.Profile
         {
             UIWelratraFollowingUserButtonView followingUserButton = Instantiate(m_FollowingUserPrefab, m_FollowingUserParent);
             followingUserButton.usernameText.text = user.username;
-            var ressource = followingUserButton.GetComponent<UIURLImage>();
+            var avatarUrlImage = followingUserButton.GetComponent<UIURLImage>();
             followingUserButton.gameObject.SetActive(true);
 
             var rawImage = followingUserButton.avatarImage;
             rawImage.color = Color.clear;
 
-            if (ressource != null)
+            if (avatarUrlImage != null)
             {
-                ressource.OnImageReady = texture =>
+                avatarUrlImage.OnImageReady = texture =>
                 {
                     if (rawImage == null)
                     {
@@ -155,7 +155,7 @@ namespace Welratra.UI.Profile
                         avatarHeight, 
                         avatarWidth, avatarHeight);
                 };
-                ressource.LoadImage(user.avatar);
+                avatarUrlImage.LoadImage(user.avatar);
             }
 
             followingUserButton.followingUserButton.onClick.AddListener(() =>

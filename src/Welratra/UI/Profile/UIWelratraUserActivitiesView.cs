@@ -93,10 +93,10 @@ namespace Welratra.UI.Profile
             readIndices = 0;
             Clear();
             DisplayLoadingPanel();
-            UserManager.Instance.FetchUserActivities(0, users =>
+            UserManager.Instance.FetchUserActivities(0, userDetail =>
             {
                 Debug.Log("Setup: " + gameObject.name);
-                loadedUserActivities = users.activity.ToList();
+                loadedUserActivities = userDetail.activity.ToList();
                 Clear();
                 LoadLimitedNumberOfActivities();
             });

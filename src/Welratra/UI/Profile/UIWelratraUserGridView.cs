@@ -98,13 +98,13 @@ namespace Welratra.UI.Profile
             userButton.Initialize(user.name,
                 user.id, 
                 followingState);
-            var ressource = userButton.GetComponent<UIURLImage>();
+            var avatarUrlImage = userButton.GetComponent<UIURLImage>();
             userButton.gameObject.SetActive(true);
             userButton.avatarImage.color = Color.white;
 
-            if (ressource != null && !string.IsNullOrEmpty(user.avatar))
+            if (avatarUrlImage != null && !string.IsNullOrEmpty(user.avatar))
             {
-                ressource.OnImageReady = texture =>
+                avatarUrlImage.OnImageReady = texture =>
                 {
                     if (userButton.avatarImage == null)
                     {
@@ -116,7 +116,7 @@ namespace Welratra.UI.Profile
                         texture.height, 
                         avatarWidth, avatarHeight);
                 };
-                ressource.LoadImage(user.avatar, $"users/{user.id}");
+                avatarUrlImage.LoadImage(user.avatar, $"users/{user.id}");
             }
 
             userButton.userButton.onClick.AddListener(() =>

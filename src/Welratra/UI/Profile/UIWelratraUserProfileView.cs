@@ -157,9 +157,9 @@ namespace Welratra.UI.Profile
 
         // TOGGLE
 
-        public async void OnTabToggleClicked(bool dummyValue)
+        public async void OnTabToggleClicked(bool isOn)
         {
-            if (!dummyValue)
+            if (!isOn)
             {
                 return;
             }
@@ -279,10 +279,10 @@ namespace Welratra.UI.Profile
         private void ShareUser()
         {
             // Get the User
-            User TargetUser = SimpleSingleton<EditProfileModel>.Instance.TargetUser;
+            User targetUser = SimpleSingleton<EditProfileModel>.Instance.TargetUser;
 
             // Create the object for sharing the music video
-            ShareableItem shareableItem = ShareableItem.GetShareableUserItem(TargetUser);
+            ShareableItem shareableItem = ShareableItem.GetShareableUserItem(targetUser);
 
             // NOTE: Branch-based user sharing
             // Create the ShareableData object
@@ -290,15 +290,15 @@ namespace Welratra.UI.Profile
             {
                 BranchUniversalObject buo = new BranchUniversalObject();
                 buo.contentIndexMode = 1;
-                buo.canonicalIdentifier = TargetUser.id.ToString();
-                buo.title = TargetUser.name;
-                buo.contentDescription = TargetUser.username;
-                buo.imageUrl = TargetUser.avatar;
+                buo.canonicalIdentifier = targetUser.id.ToString();
+                buo.title = targetUser.name;
+                buo.contentDescription = targetUser.username;
+                buo.imageUrl = targetUser.avatar;
 
-                BranchLinkProperties lp = new BranchLinkProperties();
-                lp.feature = "sharing";
+                BranchLinkProperties linkProperties = new BranchLinkProperties();
+                linkProperties.feature = "sharing";
 
-                Branch.getShortURL(buo, lp, (url, error) =>
+                Branch.getShortURL(buo, linkProperties, (url, error) =>
                 {
                     if (error != null)
                     {

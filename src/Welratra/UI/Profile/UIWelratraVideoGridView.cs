@@ -82,10 +82,10 @@ namespace Welratra.UI.Profile
 
         public void AddVideo(Clip clip)
         {
-            UIWelratraVideoButtonView VideoButtonView = Instantiate(m_VideoPrefab, m_VideoParent);
-            var image = VideoButtonView.GetComponent<UIURLImage>();
-            VideoButtonView.gameObject.SetActive(true);
-            var rawImage = VideoButtonView.GetComponentInChildren<RawImage>(true);
+            UIWelratraVideoButtonView videoButtonView = Instantiate(m_VideoPrefab, m_VideoParent);
+            var image = videoButtonView.GetComponent<UIURLImage>();
+            videoButtonView.gameObject.SetActive(true);
+            var rawImage = videoButtonView.GetComponentInChildren<RawImage>(true);
             rawImage.color = Color.clear;
             if (image != null)
             {
@@ -103,13 +103,13 @@ namespace Welratra.UI.Profile
                 image.LoadImage(clip.thumbnailURL);
             }
 
-            VideoButtonView.videoButton.onClick.AddListener(() => OnVideoClickedAction(clip.id));
-            VideoButtonView.optionButton.onClick.AddListener(() => OnVideoOptionsAction(clip.id));
+            videoButtonView.videoButton.onClick.AddListener(() => OnVideoClickedAction(clip.id));
+            videoButtonView.optionButton.onClick.AddListener(() => OnVideoOptionsAction(clip.id));
 
             videos.Add(new Video()
             {
                 clip = clip,
-                videoButtonView = VideoButtonView
+                videoButtonView = videoButtonView
             });
         }
 
@@ -144,11 +144,11 @@ namespace Welratra.UI.Profile
 
         private void DeleteVideos(string id)
         {
-            var ToDelete = videos.Find(x => x.clip.id == id);
-            if (ToDelete != null)
+            var toDelete = videos.Find(x => x.clip.id == id);
+            if (toDelete != null)
             {
-                Destroy(ToDelete.videoButtonView.gameObject);
-                videos.Remove(ToDelete);
+                Destroy(toDelete.videoButtonView.gameObject);
+                videos.Remove(toDelete);
             }
         }
 

@@ -22,8 +22,8 @@ namespace Welratra.UI.Settings
 
         public void OnSubmit(BaseEventData eventData)
         {
-            FormEventData _eventData = (FormEventData)eventData;
-            Dictionary<string, object> postData = (Dictionary<string, object>)_eventData.Value;            
+            FormEventData formEventData = (FormEventData)eventData;
+            Dictionary<string, object> postData = (Dictionary<string, object>)formEventData.Value;            
 
             Debug.Log("UIWelratraReportAConcernViewController: Trying to submit... \n " + JsonConvert.SerializeObject(postData));
 
