@@ -197,7 +197,7 @@ namespace Welratra.UI.Profile
         void OnGenderValueChanged(int value)
         {
             EditProfileModel.Instance.gender = (Gender)value;
-            if (value == 2) ToggleCustomGenderPanel(true);
+            if (value == (int)Gender.custom) ToggleCustomGenderPanel(true);
         }
 
         void OnCustomGenderSet()

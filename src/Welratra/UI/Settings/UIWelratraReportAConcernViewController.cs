@@ -27,7 +27,7 @@ namespace Welratra.UI.Settings
 
             Debug.Log("UIWelratraReportAConcernViewController: Trying to submit... \n " + JsonConvert.SerializeObject(postData));
 
-            ConcernType concernType = (ConcernType)postData["CONCERN_TYPE"];
+            ConcernType concernType = (ConcernType)postData[UIWelratraReportAConcernView.KEY_FORM_FIELD_CONCERN_TYPE_DROP_DOWN];
             string concernMessage = (string)postData["CONCERN_MESSAGE"];
             if(string.IsNullOrEmpty(concernMessage))
             {
