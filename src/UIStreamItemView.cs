@@ -237,14 +237,23 @@ public partial class UIStreamItemView : UIView, ITapEventHandler, IActionWithIDE
     FADE_OUT
   }
 
-  private Welratra.UI.UIStreamView m_UIStreamView;
+  private Welratra.UI.UIStreamView m_stream_view;
+  // a view first shown while its stream is hidden gets no Awake until the stream shows again
+  private Welratra.UI.UIStreamView m_UIStreamView
+  {
+    get
+    {
+      if (m_stream_view == null)
+        m_stream_view = GetComponentInParent<Welratra.UI.UIStreamView>(true);
+      return m_stream_view;
+    }
+  }
   FADESTATE m_fade_state = FADESTATE.NONE;
   private bool m_prev_video_is_seeking_state;
   private bool m_need_to_reset_selected = false;
 
   private void Awake()
   {
-    m_UIStreamView = GetComponentInParent<Welratra.UI.UIStreamView>();
     FadeUI(true, false);
   }
 

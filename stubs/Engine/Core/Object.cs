@@ -70,6 +70,7 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
+        public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
     }
 
     public class Behaviour : Component
@@ -138,7 +139,8 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)Find(typeof(T), true, includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Find(typeof(T), true, includeInactive).Cast<T>().ToArray();
-        public T GetComponentInParent<T>() => (T)(object)Parents().SelectMany(g => g.Own(typeof(T))).FirstOrDefault();
+        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
+        public T GetComponentInParent<T>(bool includeInactive) => (T)(object)Parents(includeInactive).SelectMany(g => g.Own(typeof(T))).FirstOrDefault();
 
         internal IEnumerable<Component> Own(Type type) => m_Components.Where(c => !c.m_Destroyed && type.IsInstanceOfType(c));
 
@@ -148,10 +150,10 @@ namespace UnityEngine
             return Hierarchy().Where(g => includeInactive || g.ActiveChain).SelectMany(g => g.Own(type));
         }
 
-        IEnumerable<GameObject> Parents()
+        IEnumerable<GameObject> Parents(bool includeInactive)
         {
             for (var t = transform; t != null; t = t.parent)
-                if (t.gameObject.ActiveChain) yield return t.gameObject;
+                if (includeInactive || t.gameObject.ActiveChain) yield return t.gameObject;
         }
 
         // This object and all its descendants, depth first.
